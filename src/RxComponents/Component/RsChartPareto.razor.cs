@@ -1,0 +1,174 @@
+using ApexCharts;
+using BlazorDownloadFile;
+using Microsoft.AspNetCore.Components;
+using Microsoft.JSInterop;
+using RazorEngineCore;
+using RxMES.Core;
+using System.Collections.Generic;
+using System.Net.Http;
+using Telerik.BCL;
+using Telerik.Blazor.Components;
+using Telerik.DataSource;
+using Telerik.DataSource.Extensions;
+using JalveTec.Common.Models;
+using JalveTec.Common.Services;
+using JalveTec.RsComponent;
+using JalveTec.RxComponents._keenthemes;
+using JalveTec.RxComponents.Partial.CD;
+using JalveTec.Services;
+using static JalveTec.Common.Extentions.DataAccessExtentions;
+using Task = System.Threading.Tasks.Task;
+
+namespace JalveTec.RxComponents.Component
+{
+    public partial class RsChartPareto : RsComponentBase
+    {
+        #region [프로퍼티 Data Model]
+
+        public ViewModel ItemSource { get; set; } = new ViewModel();
+        private RsChartOption Option { get; set; } = new RsChartOption();
+
+        #endregion
+
+        #region [Inject]
+
+        [Inject] AppDataService AppDataSvc { get; set; } = null!;
+        [Inject] IBlazorDownloadFileService DownFileService { get; set; } = null!;
+        [Inject] NavigationManager NavManager { get; set; } = null!;
+        [Inject] CommonJSRuntime JS { get; set; } = null!;
+        [Inject] IKTTheme KTTheme { get; set; } = null!;
+
+        #endregion
+
+        #region [Prameter]
+
+        [Parameter] public List<string> Labels { get; set; }
+        [Parameter] public List<decimal> Data { get; set; }
+        [Parameter] public string Height { get; set; } = "350px";
+
+        #endregion
+
+        #region [LifeCycle]
+
+        protected override async Task OnAfterRenderAsync(bool firstRender)
+        {
+            // This rebinds from the Labels and Data parameters after every render, so values added
+            // only through AddData are replaced on the next render.
+            DataBind(Labels, Data);
+
+            if (firstRender) await Task.Delay(0);
+        }
+
+        #endregion
+
+        #region [Function - Data]
+
+        public void ClearData()
+        {
+            ItemSource.Labels.Clear();
+            ItemSource.Values1.Clear();
+            ItemSource.Values2.Clear();
+        }
+
+        public void AddData(string name, decimal value)
+        {
+            ItemSource.Labels.Add(name);
+            ItemSource.Values1.Add(value);
+        }
+
+        public void DataBind(List<string> labels, List<decimal> values)
+        {
+            ClearData();
+            // A null labels list skips the loop. Values are read by label position, so values must
+            // have at least as many entries as labels.
+            for (int i = 0; i < labels?.Count; i++)
+            {
+                AddData(labels[i], values[i]);
+            }
+
+            DataBind();
+        }
+
+        public async void DataBind()
+        {
+            Destroy();
+            // An empty list or a label and count length mismatch leaves the chart destroyed with
+            // nothing drawn.
+            if (ItemSource.Labels.Count == 0 || ItemSource.Values1.Count != ItemSource.Labels.Count) return;
+
+            ItemSource.Values2.Clear();
+            ItemSource.Values3.Clear();
+
+            decimal total = ItemSource.Values1.Sum();
+
+            //해당건이 없을 경우 overflow exception 방지
+            decimal itemSum = new decimal(0);
+            // A zero total returns before any division, and the chart stays cleared.
+            if (total == decimal.Zero) {
+                return;
+            }
+
+            // Values2 is the running share and Values3 the single share. For counts 5, 3, 2 (total
+            // 10), Values2 is 50, 80, 100 and Values3 is 50, 30, 20. Math.Round on decimal rounds
+            // halves to even, so 12.5 becomes 12.
+            foreach (decimal val in ItemSource.Values1)
+            {
+                itemSum += val;
+                ItemSource.Values2.Add(Math.Round(itemSum / total * 100));
+                ItemSource.Values3.Add(Math.Round(val / total * 100));
+            }
+
+            Option.Height = Height;
+            // Title comes from the base component, not from a parameter of this class.
+            Option.Title = Title;
+
+            // The script option takes labels as objects, so the strings are cast.
+            Option.Labels = ItemSource.Labels.Cast<object>().ToList();
+            // Series is cleared so each bind sends exactly the three series below.
+            Option.Series.Clear();
+            Option.Series.Add(new()
+            {
+                SeriesType = RsChartSeriesType.Column,
+                Name = "카운트",
+                Data = ItemSource.Values1
+            });
+            Option.Series.Add(new()
+            {
+                SeriesType = RsChartSeriesType.Line,
+                Name = "백분율",
+                Data = ItemSource.Values2
+            });
+            Option.Series.Add(new()
+            {
+                SeriesType = RsChartSeriesType.Line,
+                Name = "점유율",
+                Data = ItemSource.Values3
+            });
+
+            await JS.TryInvokeVoidAsync(AppDataSvc.LoginInfo, "rschartParetoRender", ID, Option);
+        }
+
+        #endregion
+
+        #region [Function - Other]
+
+        public async void Destroy()
+        {
+            await JS.TryInvokeVoidAsync(AppDataSvc.LoginInfo, "rschartDestroy", ID, "");
+        }
+
+        #endregion
+
+        #region [View Model]
+
+        public class ViewModel
+        {
+            public List<string> Labels { get; set; } = new List<string>();
+            public List<decimal> Values1 { get; set; } = new List<decimal>(); //카운트
+            public List<decimal> Values2 { get; set; } = new List<decimal>(); //누적율
+            public List<decimal> Values3 { get; set; } = new List<decimal>(); //점유율
+        }
+
+        #endregion
+    }
+}
