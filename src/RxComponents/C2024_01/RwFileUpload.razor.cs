@@ -397,7 +397,7 @@ public partial class RwFileUpload : BaseComponent, IDisposable
 
     void IDisposable.Dispose()
     {
-        _fileList?.Where(x => x.IsCompleted == false && x.ServerFileName.IsNullOrEmpty()).ToList()
+        _fileList?.Where(x => x.IsCompleted == false && !x.ServerFileName.IsNullOrEmpty()).ToList()
         .ForEach(x => File.Delete(Path.Combine(UploadPath, x.ServerFileName)));
         _fileList?.Clear();
     }

@@ -96,7 +96,7 @@ namespace JalveTec.RxComponents.C2024_01
                             __builder.OpenElement(27, "li");
                             // Item ids follow the pattern "autocomplete-item-N", which
                             // MoveSelection passes to scrollIntoViewIfNeeded.
-                            __builder.AddAttribute(28, "id", "autocomplete-item " + $"autocomplete-item-" + filteredItems.IndexOf(item).ToString());
+                            __builder.AddAttribute(28, "id", "autocomplete-item-" + filteredItems.IndexOf(item).ToString());
                             __builder.AddAttribute(29, "class", item == selectedItem ? "selected" : "");
                             // Selection uses onmousedown because mousedown fires before the
                             // input's focusout. A click handler would run only after

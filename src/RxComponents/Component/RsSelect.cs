@@ -254,7 +254,7 @@ namespace JalveTec.RxComponents.Component
             }
             catch (Exception ex)
             {
-                Console.WriteLine("RsSelect Error {3} null {0} = Value {1}", Path, item, ex.Message);
+                Console.WriteLine("RsSelect Error {2} null {0} = Value {1}", Path, item, ex.Message);
                 throw;
             }
         }

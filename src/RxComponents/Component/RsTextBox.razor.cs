@@ -55,13 +55,13 @@ namespace JalveTec.RxComponents.Component
         {
             get
             {
-                if (Value is DateTime)
+                if (_Value is DateTime)
                 {
                     return _DtValue;
                 }
-                else if (Value is int)
+                else if (_Value is int)
                 {
-                    return Value.ToString();
+                    return _Value.ToString();
                 }
                 else
                     return _Value.Converter(TargetType.PropertyType);

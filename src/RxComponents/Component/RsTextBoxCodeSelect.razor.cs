@@ -176,13 +176,13 @@ namespace JalveTec.RxComponents.Component
             builder.AddComponentParameter(31, "PageSize", 20);
             // OnRowClicked takes object, so the grid row reaches it boxed and is cast back there.
             builder.AddComponentParameter(32, "OnRowClick", new Action<CodeViewModel>(OnRowClicked));
-            builder.AddComponentParameter(33, "Pageable", true);
+            builder.AddComponentParameter(33, "IsPageable", true);
             builder.AddComponentParameter(34, "RowHeight", 18);
             builder.AddComponentParameter(35, "SelectionMode", GridSelectionMode.Single);
-            builder.AddComponentParameter(36, "Columns", GridColumns);
-            builder.AddComponentParameter(37, "Filterable", false);
+            builder.AddComponentParameter(36, "ColumnsSource", GridColumns);
+            builder.AddComponentParameter(37, "FilterMode", GridFilterMode.None);
             builder.AddComponentParameter(38, "SelectedItems", SelectedItems);
-            builder.AddComponentParameter(39, "Data", CodeItems);
+            builder.AddComponentParameter(39, "ItemsSource", CodeItems);
             builder.AddComponentReferenceCapture(40, grid => Grid1 = (RsGrid<CodeViewModel>)grid);
             builder.CloseComponent();
             builder.CloseElement();

@@ -152,13 +152,13 @@ namespace JalveTec.RxComponents.Component
                  * 그리미까, Value가 변경되면, ItemSouce의 Path에 값이 업데이트 되는 형식
                  * */
                 #endregion
-                if (Value is DateTime)
+                if (_Value is DateTime)
                 {
                     return _DtValue;
                 }
-                else if(Value is int)
+                else if(_Value is int)
                 {
-                    return Value.ToString();
+                    return _Value.ToString();
                 }
                 return _Value.Converter(TargetType.PropertyType);
             }
