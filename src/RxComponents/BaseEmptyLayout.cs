@@ -9,7 +9,6 @@ using RxMES.Core.Model.System;
 using JalveTec.RxComponents.Component;
 using JalveTec.Services;
 using JalveTec.Common.AppCommon;
-using static JalveTec.RsComponent.SweetAlert;
 using Microsoft.JSInterop;
 
 namespace JalveTec.RxComponents;

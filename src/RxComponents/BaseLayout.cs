@@ -7,7 +7,6 @@ using JalveTec.Models;
 using JalveTec.RsComponent;
 using RxMES.Core.Model.System;
 using JalveTec.RxComponents.Component;
-using static JalveTec.RsComponent.SweetAlert;
 using Microsoft.JSInterop;
 using JalveTec.Services;
 

@@ -9,7 +9,6 @@ using JalveTec.Common.Component;
 using JalveTec.Common.Services;
 using JalveTec.RsComponent;
 using JalveTec.Services;
-using static JalveTec.RsComponent.SweetAlert;
 
 namespace JalveTec.RxComponents;
 

@@ -28,7 +28,6 @@ using JalveTec.RxComponents._keenthemes;
 using JalveTec.Services;
 using Microsoft.AspNetCore.Components.Forms;
 using Elvavo.RxControls.Data.Common;
-using static JalveTec.RsComponent.RsGrid;
 using Telerik.DataSource.Extensions;
 using Telerik.DataSource;
 using Telerik.Blazor.Components.Grid.Toolbar;

@@ -2312,7 +2312,7 @@ namespace JalveTec.RxComponents.Component
                                 // its column.
                                 __builder.AddAttribute(3, "data-rs-column-id", column.EdID);
 
-                                __builder.OpenComponent<JalveTec.RsComponent.RsTextbox>(4);
+                                __builder.OpenComponent<JalveTec.RxComponents.Component.RsTextbox>(4);
                                 __builder.AddAttribute(5, "Type", JalveTec.RsComponent.RsTextBoxTypes.Textbox);
                                 __builder.AddAttribute(6, "Enabled", enabled);
                                 __builder.AddAttribute(7, "Tag", column);
