@@ -6,6 +6,8 @@ using BlazorDownloadFile;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
+using JalveTec.RxComponents.C2024._01;
+using JalveTec.RxComponents._2024._01;
 
 namespace JalveTec.RxComponents.C2024_01
 {

@@ -12,6 +12,8 @@ using JalveTec.Common.AppCommon;
 using JalveTec.Common.Services;
 using JalveTec.Components.Component.Chart.Series;
 using JalveTec.RxComponents._keenthemes;
+using JalveTec.RxComponents.C2024._01;
+using JalveTec.RxComponents.C2024_01;
 using JalveTec.RxComponents.Extensions;
 using JalveTec.Services;
 using Elvavo.RxControls.Data;
