@@ -21,7 +21,6 @@ using System.Globalization;
 using System.Reflection;
 using System.Text.Json;
 using BlazorDownloadFile;
-using ViewerJsBlazor.Models;
 using JalveTec.RxComponents.Common.Excel;
 using JalveTec.RsComponent;
 using Elvavo.RxControls.Data.Cipher;

@@ -12,7 +12,6 @@ using Telerik.Blazor;
 using Telerik.Blazor.Components;
 using Telerik.DataSource;
 using Telerik.DataSource.Serialization;
-using ViewerJsBlazor.Models;
 using Elvavo.RxControls.Data;
 using Elvavo.RxControls.Data.Cipher;
 using Elvavo.RxControls.Data.Entity;
