@@ -14,12 +14,6 @@ namespace Telerik.Blazor
     public enum GanttTreeListEditMode { Popup }
 }
 
-namespace Telerik.Blazor.ComponentParameters
-{
-    /// <summary>Named by a <c>using static</c> only.</summary>
-    public static class Layout { }
-}
-
 namespace Telerik.DataSource
 {
     public interface IFilterDescriptor { }

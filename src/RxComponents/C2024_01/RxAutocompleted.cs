@@ -10,7 +10,6 @@ using RxMES.Core.Model.System;
 using System.Linq;
 using System.Text.Json;
 using Elvavo.RxControls.Data.Action;
-using static Telerik.Blazor.ComponentParameters.Layout;
 using static JalveTec.Common.AppCommon.AppCommon;
 using Elvavo.RxControls.Data.Entity;
 using JalveTec.Common.Services;

@@ -6,7 +6,6 @@ using RazorEngineCore;
 using RxMES.Core;
 using System.Collections.Generic;
 using System.Net.Http;
-using Telerik.BCL;
 using Telerik.Blazor.Components;
 using Telerik.DataSource;
 using Telerik.DataSource.Extensions;

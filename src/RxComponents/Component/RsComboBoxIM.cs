@@ -9,7 +9,6 @@ using System.Linq.Expressions;
 using System.Threading.Tasks;
 using Telerik.Blazor;
 using Telerik.Blazor.Components;
-using Telerik.Blazor.Components.Validation;
 using Telerik.DataSource;
 using Telerik.DataSource.Extensions;
 using JalveTec.RsComponent;

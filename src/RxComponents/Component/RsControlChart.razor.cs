@@ -15,8 +15,6 @@ using System.Threading.Tasks;
 using System.Web;
 using Telerik.Blazor;
 using Telerik.Blazor.Components;
-using Telerik.Blazor.Components.Inputs;
-using Telerik.Blazor.Components.TimePicker;
 using JalveTec.Common.AppCommon;
 using JalveTec.Common.Services;
 using JalveTec.V2;
@@ -29,8 +27,6 @@ using Microsoft.AspNetCore.Components.Forms;
 using Elvavo.RxControls.Data.Common;
 using Telerik.DataSource.Extensions;
 using Telerik.DataSource;
-using Telerik.Blazor.Components.Grid.Toolbar;
-using Telerik.Blazor.Services;
 using JalveTec.Common.Models;
 
 namespace JalveTec.RxComponents.Component

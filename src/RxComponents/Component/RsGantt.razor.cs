@@ -16,7 +16,6 @@ using MiniExcelLibs.Utils;
 using JalveTec.RxComponents._keenthemes;
 using Telerik.Blazor;
 using Telerik.Blazor.Components;
-using Telerik.SvgIcons;
 using JalveTec.Common.Components.Popup;
 using JalveTec.Services;
 using JalveTec.Common.Services;

@@ -22,7 +22,6 @@ using Microsoft.AspNetCore.Components.Web;
 using static System.Runtime.InteropServices.JavaScript.JSType;
 using System.Collections.ObjectModel;
 using System.Dynamic;
-using Telerik.FontIcons;
 using RxMES.Core.Model.BS;
 
 

@@ -11,7 +11,6 @@ using System.Text.Json;
 using Telerik.Blazor;
 using Telerik.Blazor.Components;
 using Telerik.DataSource;
-using Telerik.DataSource.Serialization;
 using Elvavo.RxControls.Data;
 using Elvavo.RxControls.Data.Cipher;
 using Elvavo.RxControls.Data.Entity;
