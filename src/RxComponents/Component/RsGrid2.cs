@@ -8,7 +8,7 @@ using System.Reflection;
 using System.Threading.Tasks;
 using Telerik.Blazor;
 using Telerik.Blazor.Components;
-using Wavegram.RxEntityFramework;
+using Elvavo.RxEntityFramework;
 using AbleMES.WebApp.Services;
 using RxMES.Core.Model.MM;
 using RxMES.Core.Model.ProdTask.uHistories;
@@ -487,7 +487,7 @@ namespace JalveTec.RxComponents.Component
 			await Task.Delay(0);
 			// Only the active item masters, where IsUse is true, are loaded. OnValueChanged looks
 			// item codes up in this list.
-			ItemMasterList = await dbItemMaster.SetFilter(x => x.IsUse, Wavegram.RxControls.Data.Entity.FilterTypes.Equals, true).SelectListAsync();
+			ItemMasterList = await dbItemMaster.SetFilter(x => x.IsUse, Elvavo.RxControls.Data.Entity.FilterTypes.Equals, true).SelectListAsync();
 			// GridSelectMode is set here, but the grid is rendered with GridSelectionMode.Single
 			// whatever this value is.
 			if(IsGridSelectionMulti == true)
@@ -648,7 +648,7 @@ namespace JalveTec.RxComponents.Component
 
 		public void UpdateItem(GridCommandEventArgs args)
 		{
-			Wavegram.RxControls.Data.Entity.BaseEntity item = (Wavegram.RxControls.Data.Entity.BaseEntity)args.Item;
+			Elvavo.RxControls.Data.Entity.BaseEntity item = (Elvavo.RxControls.Data.Entity.BaseEntity)args.Item;
 		}
 		/// <summary>
 		/// This builds a signed two-decimal string, for example 2 becomes "+2.00" and -1.5 becomes

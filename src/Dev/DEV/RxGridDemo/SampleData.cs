@@ -1,4 +1,4 @@
-using Wavegram.RxControls.Data.Entity;
+using Elvavo.RxControls.Data.Entity;
 using JalveTec.Common.Interfaces;
 using JalveTec.RxComponents;
 
