@@ -5,11 +5,9 @@ using Microsoft.AspNetCore.Mvc.RazorPages;
 using Microsoft.AspNetCore.WebUtilities;
 using Microsoft.Extensions.Configuration;
 using RxMES.Core.Model.System;
-using RxMES.Core.Model.System.JsonRequest;
 using System;
 using System.Collections.Generic;
 using System.Net.Http;
-using JalveTec.Components;
 
 namespace JalveTec.RsComponent
 {

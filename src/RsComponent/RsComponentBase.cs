@@ -2,7 +2,6 @@ using Microsoft.AspNetCore.Components;
 using RxMES.Core.Model.Base;
 using RxMES.Core.Model.System;
 using System.Net.Http;
-using JalveTec.Components;
 
 namespace JalveTec.RsComponent
 {

@@ -5,7 +5,6 @@ using Microsoft.JSInterop;
 using System;
 using System.Threading.Tasks;
 using JalveTec.Common.AppCommon;
-using JalveTec.Common.Component;
 using JalveTec.Common.Services;
 using JalveTec.RsComponent;
 using JalveTec.Services;

@@ -1,18 +1,16 @@
 using Microsoft.AspNetCore.Components;
 using Elvavo.RxControls.Data.Entity;
 using JalveTec.Common.AppCommon;
-using JalveTec.BusinessDesign;
 
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.JSInterop;
 
-using Elvavo.RxEntityFramework.BaseService;
-using Elvavo.RxEntityFramework.Data;
 using System.Data;
 using System.Reflection;
 using JalveTec.Services;
 using JalveTec.RsComponent;
+using static JalveTec.Common.AppCommon.AppCommon;
 using RxMES.Core.Model.BS;
 using RxMES.Core.Model.MM;
 using RxMES.Core.Model.System;

@@ -9,23 +9,11 @@ using RxMES.Core.Model.MM;
 using RxMES.Core.Model.System;
 using Telerik.DataSource;
 using JalveTec.Common;
-using JalveTec.Common.Models.Common;
-using JalveTec.Common.Models.Domain.Common;
 using JalveTec.Common.Services;
 using JalveTec.RsComponent;
-using JalveTec.RxComponents.CommonForms;
 using JalveTec.RxComponents.Component;
-using JalveTec.RxComponents.CustomComponent;
-using JalveTec.RxComponents.Extensions;
-using JalveTec.RxComponents.ManualPages.In;
-using JalveTec.RxComponents.ManualPages.Out;
-using JalveTec.RxComponents.ManualPages.Prod;
-using JalveTec.RxComponents.ManualPages.Qulity;
+using JalveTec.Common.AppCommon;
 using JalveTec.Services;
-using JalveTec.Services.Domain.Common;
-using JalveTec.Services.Domain.Practice.SalesManagement;
-using JalveTec.Services.Domain.Purchasing;
-using JalveTec.Services.Domain.Quality;
 
 namespace JalveTec.RxComponents
 {

@@ -13,7 +13,6 @@ using Telerik.DataSource.Extensions;
 using JalveTec.Common;
 using JalveTec.Common.Services;
 using JalveTec.Services;
-using JalveTec.Services.Domain.Common;
 
 namespace JalveTec.RxComponents;
 

@@ -18,21 +18,15 @@ using Microsoft.JSInterop;
 
 using MiniExcelLibs;
 
-using RxMES.Core.DAL;
 using RxMES.Core.Model.BS;
 using RxMES.Core.Model.System;
-using RxMES.Core.Services.System;
 
 using shortid;
 
 using Elvavo.RxControls.Data.Entity;
-using Elvavo.RxControls.Data.Light;
 
 using JalveTec.Common.AppCommon;
-using JalveTec.Common.Interface;
-using JalveTec.Common.ModelExtensions;
 using JalveTec.Common.Services;
-using JalveTec.Packets.Packet.Dev;
 using JalveTec.RxComponents._keenthemes;
 using JalveTec.RxComponents.C2024._01;
 using JalveTec.Services;
@@ -502,7 +496,7 @@ namespace JalveTec.RxComponents.C2024_01
                     for (var i = 0; i < use_fields.Count; i++)
                     {
                         var field = use_fields[i];
-                        var rowValue = item.GetType().GetProperty(field.FieldName)?.GetValue(item, null);
+                        object rowValue = item.GetType().GetProperty(field.FieldName)?.GetValue(item, null);
                         if (field.Gc_Code_IsCodeBind)
                         {
                             var txtValue = rowValue as string;

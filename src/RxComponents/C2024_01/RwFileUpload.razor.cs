@@ -94,7 +94,7 @@ public partial class RwFileUpload : BaseComponent, IDisposable
                 }
                 catch (Exception ex)
                 {
-                    AppCommon.AppCommon.AppendErrorLog(ex, AppDataSvc.UserID);
+                    AppCommon.AppendErrorLog(ex, AppDataSvc.UserID);
                     throw;
                 }
             }
@@ -149,7 +149,7 @@ public partial class RwFileUpload : BaseComponent, IDisposable
                 catch (Exception ex)
                 {
 
-                    AppCommon.AppCommon.AppendErrorLog(ex, AppDataSvc.UserID);
+                    AppCommon.AppendErrorLog(ex, AppDataSvc.UserID);
                     throw;
                 }
                 _fileList.Add(fileInfo);
@@ -161,7 +161,7 @@ public partial class RwFileUpload : BaseComponent, IDisposable
         }
         catch (Exception ex)
         {
-            AppCommon.AppCommon.AppendErrorLog(ex, AppDataSvc.UserID);
+            AppCommon.AppendErrorLog(ex, AppDataSvc.UserID);
         }
 
     }
@@ -242,7 +242,7 @@ public partial class RwFileUpload : BaseComponent, IDisposable
         }
         catch (Exception ex)
         {
-            AppCommon.AppCommon.AppendErrorLog(ex, AppDataSvc.UserID);
+            AppCommon.AppendErrorLog(ex, AppDataSvc.UserID);
             throw ex;
         }
     }
@@ -334,7 +334,7 @@ public partial class RwFileUpload : BaseComponent, IDisposable
         }
         catch (Exception ex)
         {
-            AppCommon.AppCommon.AppendErrorLog(ex, AppDataSvc.UserID);
+            AppCommon.AppendErrorLog(ex, AppDataSvc.UserID);
             throw ex;
 
         }
@@ -370,7 +370,7 @@ public partial class RwFileUpload : BaseComponent, IDisposable
         }
         catch (Exception ex)
         {
-            AppCommon.AppCommon.AppendErrorLog(ex, AppDataSvc.UserID);
+            AppCommon.AppendErrorLog(ex, AppDataSvc.UserID);
             throw ex;
         }
     }
@@ -381,7 +381,7 @@ public partial class RwFileUpload : BaseComponent, IDisposable
         {
             string key = Guid.NewGuid().ToString("N");
             file.ServerFilePath = Path.Combine(UploadPath, file.ServerFileName);
-            AppCommon.AppCommon.FileDownloadRegistry[key] = file;
+            AppCommon.FileDownloadRegistry[key] = file;
 
             var downloadUrl = $"/api/download/{key}";
             await JS.InvokeVoidAsync("open", downloadUrl, "_blank");

@@ -5,7 +5,6 @@ using Microsoft.AspNetCore.Components.Web;
 using Microsoft.JSInterop;
 using Telerik.Blazor.Components;
 using JalveTec.Common.AppCommon;
-using JalveTec.Common.Extensions;
 using RxMES.Core.Model.BS;
 using JalveTec.Services;
 using BlazorDownloadFile;

@@ -8,7 +8,6 @@ using Telerik.Blazor.Components;
 using Elvavo.RxControls.Data.Entity;
 using JalveTec.RxComponents._keenthemes;
 using JalveTec.RxComponents.C2024._01;
-using JalveTec.RxComponents.C2024._01.Infrastructure;
 using JalveTec.Services;
 
 namespace JalveTec.RxComponents.C2024_01;

@@ -17,10 +17,8 @@ using Telerik.Blazor.Components;
 using Telerik.DataSource;
 using Telerik.DataSource.Extensions;
 
-using JalveTec.Common.Models.Query;
 using JalveTec.Common.Services;
 using JalveTec.RxComponents._keenthemes;
-using JalveTec.RxComponents.RxButton;
 using JalveTec.Services;
 
 namespace JalveTec.RxComponents.C2024_01

@@ -5,15 +5,12 @@ using BlazorDownloadFile;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.JSInterop;
-using RxMES.Core.Model.APS;
 using RxMES.Core.Model.System;
 using System.Linq;
 using System.Text.Json;
-using Elvavo.RxControls.Data.Action;
 using static JalveTec.Common.AppCommon.AppCommon;
 using Elvavo.RxControls.Data.Entity;
 using JalveTec.Common.Services;
-using Elvavo.RxControls.Data.App;
 using JalveTec.Services;
 using JalveTec.RxComponents.C2024._01;
 

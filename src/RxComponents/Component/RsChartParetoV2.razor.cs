@@ -9,13 +9,10 @@ using System.Net.Http;
 using Telerik.Blazor.Components;
 using Telerik.DataSource;
 using Telerik.DataSource.Extensions;
-using JalveTec.Common.Models;
 using JalveTec.Common.Services;
 using JalveTec.RsComponent;
 using JalveTec.RxComponents._keenthemes;
-using JalveTec.RxComponents.Partial.CD;
 using JalveTec.Services;
-using static JalveTec.Common.Extentions.DataAccessExtentions;
 using Task = System.Threading.Tasks.Task;
 
 namespace JalveTec.RxComponents.Component

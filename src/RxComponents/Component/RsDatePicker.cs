@@ -19,14 +19,12 @@ using Telerik.Blazor;
 using Telerik.Blazor.Components;
 using JalveTec.Common.AppCommon;
 using JalveTec.Common.Services;
-using JalveTec.V2;
 using JalveTec.RsComponent;
 using Elvavo.RxControls.Data.Entity;
 using Elvavo.RxEntityFramework;
 using JalveTec.RxComponents._keenthemes;
 using JalveTec.Services;
 using Microsoft.AspNetCore.Components.Forms;
-using Elvavo.RxControls.Data.Common;
 using Telerik.DataSource.Extensions;
 using Telerik.DataSource;
 

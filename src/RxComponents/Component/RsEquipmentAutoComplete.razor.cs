@@ -22,7 +22,6 @@ using JalveTec.RxComponents._keenthemes;
 using JalveTec.RsComponent;
 using JalveTec.Services;
 
-using static RxMES.Core.Common.EnmCommon;
 
 namespace JalveTec.RxComponents.Component
 {

@@ -13,14 +13,12 @@ using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.Primitives;
 using Microsoft.JSInterop;
 
-using RxEntityFramework;
 
 using Telerik.Blazor;
 using Telerik.Blazor.Components;
 
 using Toolbelt.Blazor.FileDropZone;
 
-using Elvavo.RxControl.Data;
 using Elvavo.RxControls;
 
 using JalveTec.Common;
@@ -28,8 +26,6 @@ using JalveTec.Common.AppCommon;
 using JalveTec.Common.Services;
 using JalveTec.RsComponent;
 using JalveTec.RxComponents._keenthemes;
-using JalveTec.RxEntityFramework;
-using JalveTec.RxEntityFramework.Models;
 using JalveTec.Services;
 
 using static System.Net.Mime.MediaTypeNames;

@@ -1,13 +1,10 @@
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
-using RxMES.Core.Helpers;
 using System.Collections.ObjectModel;
 using RxMES.Core.Model.System;
 using BlazorDownloadFile;
-using RxMES.Core.Helpers.Grid;
 using static Microsoft.AspNetCore.Components.Web.RenderMode;
-using JalveTec.Common.Helpers;
 using MiniExcelLibs;
 using MiniExcelLibs.OpenXml;
 
@@ -16,7 +13,6 @@ using MiniExcelLibs.Utils;
 using JalveTec.RxComponents._keenthemes;
 using Telerik.Blazor;
 using Telerik.Blazor.Components;
-using JalveTec.Common.Components.Popup;
 using JalveTec.Services;
 using JalveTec.Common.Services;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
-using Elvavo.RxControls.Data.Controls;
 using Elvavo.RxControls.Data.Entity;
 using BlazorDownloadFile;
 
@@ -27,6 +26,7 @@ using RxMES.Core.Model.BS;
 using RxMES.Core.Model.System;
 using JalveTec.Common;
 using JalveTec.Common.AppCommon;
+using static JalveTec.Common.AppCommon.AppCommon;
 using System.Data;
 
 namespace JalveTec.RxComponents.Component

@@ -9,12 +9,9 @@ using System.Threading.Tasks;
 using Telerik.Blazor;
 using Telerik.Blazor.Components;
 using Elvavo.RxEntityFramework;
-using AbleMES.WebApp.Services;
 using RxMES.Core.Model.MM;
-using RxMES.Core.Model.ProdTask.uHistories;
 using RxMES.Core.Model.ST;
 using RxMES.Core.Model.System;
-using RxMES.Core.Model.PR;
 using JalveTec.Services;
 using JalveTec.Common.Services;
 using JalveTec.RxComponents._keenthemes;
@@ -251,7 +248,7 @@ namespace JalveTec.RxComponents.Component
 					var groupCode = column.Gc_Code_Value;
 					// The options are the shared code list filtered by the column's Gc_Code_Value.
 					// The combo shows CodeName and stores CodeValue.
-					var comboDatas = AbleMES.WebApp.Services.CommonCodeService.Data.Where(x => x.GroupCode == groupCode);
+					var comboDatas = JalveTec.Common.AppCommon.AppCommon.CodeItems.Where(x => x.GroupCode == groupCode);
 
 					if (EditMode)
 					{
@@ -409,7 +406,7 @@ namespace JalveTec.RxComponents.Component
 				else if (typeName.Equals("ComboBox"))
 				{
 					var groupCode = column.Gc_Code_Value;
-					var comboDatas = AbleMES.WebApp.Services.CommonCodeService.Data.Where(x => x.GroupCode == groupCode);
+					var comboDatas = JalveTec.Common.AppCommon.AppCommon.CodeItems.Where(x => x.GroupCode == groupCode);
 
 					if (EditMode)
 					{
@@ -674,7 +671,6 @@ namespace JalveTec.RxComponents.Component
 
 		}
 		public List<ItemStockTotal> GridData { get; set; } = new List<ItemStockTotal>();
-		[Inject] CommonCodeService commonCodeService { get; set; } = null;
 		[Inject] CommonJSRuntime JS { get; set; } = null;
 		[Inject] AppDataService AppDataSvc { get; set; } = null;
 		[Inject] IBlazorDownloadFileService DownFileService { get; set; } = null;

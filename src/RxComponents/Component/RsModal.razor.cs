@@ -12,8 +12,6 @@ using JalveTec.Common.Services;
 using JalveTec.RsComponent;
 using JalveTec.RxComponents._keenthemes;
 using JalveTec.Services;
-using JalveTec.Shipping;
-using JalveTec.Web.Components.Layout;
 
 namespace JalveTec.RxComponents.Component
 {

@@ -19,9 +19,8 @@ using JalveTec.Common.AppCommon;
 using JalveTec.Common.Services;
 using JalveTec.RsComponent;
 using JalveTec.RxComponents._keenthemes;
-using JalveTec.RxForm.Pages;
+using Elvavo.RxControls.Data.Entity;
 using JalveTec.Services;
-using JalveTec.Shipping;
 
 namespace JalveTec.RxComponents.Component
 {

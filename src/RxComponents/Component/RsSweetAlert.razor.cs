@@ -8,13 +8,9 @@ using Microsoft.AspNetCore.Components.Web;
 using Microsoft.AspNetCore.Http;
 using System.Linq.Dynamic.Core;
 using System.Linq.Expressions;
-using RxMES.Service;
-using RxMES.Service.Control;
-using RxMES.Service.EF.PG;
 using JalveTec.RsComponent;
 using JalveTec.Services;
 using JalveTec.Models;
-using JalveTec.Models.Query;
 
 using Telerik.Blazor.Components;
 using Telerik.DataSource;

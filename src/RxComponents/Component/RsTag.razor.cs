@@ -15,12 +15,10 @@ using Microsoft.JSInterop;
 using JalveTec.RsComponent;
 using JalveTec.Services;
 
-using JalveTec.Models.Connect;
 using JalveTec.Models;
 using BlazorDownloadFile;
 using JalveTec.Common;
 using Toolbelt.Blazor.FileDropZone;
-using JalveTec.Models.Query;
 using Elvavo.RxControls.Data.Entity;
 using JalveTec.Common.Services;
 using JalveTec.RxComponents._keenthemes;

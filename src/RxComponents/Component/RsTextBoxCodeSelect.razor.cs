@@ -16,6 +16,7 @@ using Telerik.Blazor.Components;
 using Elvavo.RxControls.Data.Entity;
 using JalveTec.Common;
 using JalveTec.RsComponent;
+using JalveTec.Common.AppCommon;
 using JalveTec.Services;
 
 namespace JalveTec.RxComponents.Component

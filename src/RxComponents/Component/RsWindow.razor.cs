@@ -4,7 +4,6 @@ using BlazorDownloadFile;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Telerik.Blazor.Components;
-using JalveTec.Common.Enums;
 using JalveTec.Common.Services;
 using JalveTec.RsComponent;
 using JalveTec.RxComponents._keenthemes;

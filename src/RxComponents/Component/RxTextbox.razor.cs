@@ -8,22 +8,17 @@ using Elvavo.RxControls.Data;
 using Elvavo.RxControls.Data.Entity;
 using Telerik.Blazor;
 
-using JalveTec.RxComponents.Common;
 using JalveTec.RxComponents._keenthemes;
 using JalveTec.Common;
-using JalveTec.Common.Model;
 using JalveTec.Services;
 using JalveTec.Common.Services;
-using JalveTec.Common.Constants;
 using RxMES.Core.Model.System;
 
 using System.Globalization;
 using System.Reflection;
 using System.Text.Json;
 using BlazorDownloadFile;
-using JalveTec.RxComponents.Common.Excel;
 using JalveTec.RsComponent;
-using Elvavo.RxControls.Data.Cipher;
 using System.Linq.Expressions;
 
 namespace JalveTec.RxComponents.Component

@@ -12,18 +12,12 @@ using Telerik.Blazor;
 using Telerik.Blazor.Components;
 using Telerik.DataSource;
 using Elvavo.RxControls.Data;
-using Elvavo.RxControls.Data.Cipher;
 using Elvavo.RxControls.Data.Entity;
 using JalveTec.Common;
-using JalveTec.Common.Common;
-using JalveTec.Common.Constants;
-using JalveTec.Common.Model;
 using JalveTec.Common.Services;
 using JalveTec.RxComponents._keenthemes;
-using JalveTec.RxComponents.Common;
-using JalveTec.RxComponents.Common.Excel;
+using JalveTec.Common.AppCommon;
 using JalveTec.Services;
-using static Elvavo.RxControls.Data.Entity.EntityConst;
 
 namespace JalveTec.RxComponents.Component
 {

@@ -15,10 +15,8 @@ using Elvavo.RxControls.Data.Entity;
 using Elvavo.RxControls.Data;
 
 using JalveTec.Services;
-using RxMES.Core.Model.BasicInfo;
 using JalveTec.RsComponent;
 using JalveTec.Common.AppCommon;
-using JalveTec.Common.Utils;
 using JalveTec.RxComponents._keenthemes;
 using RxMES.Core.Model.SD;
 using RxMES.Core.Model.System;

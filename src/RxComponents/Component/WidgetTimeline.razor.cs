@@ -9,7 +9,6 @@ using Microsoft.AspNetCore.Components.Rendering;
 using RxMES.Core.Model.SD;
 using JalveTec.Services;
 using JalveTec.RsComponent;
-using JalveTec.Common.Utils;
 using JalveTec.RxComponents._keenthemes;
 
 namespace JalveTec.RxComponents.Component

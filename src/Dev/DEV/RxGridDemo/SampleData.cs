@@ -1,5 +1,4 @@
 using Elvavo.RxControls.Data.Entity;
-using JalveTec.Common.Interfaces;
 using JalveTec.RxComponents;
 
 namespace JalveTec.Dev.DEV.RxGridDemo

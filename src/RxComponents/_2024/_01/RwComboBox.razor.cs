@@ -4,22 +4,17 @@ using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.JSInterop;
-using RxMES.Core.Model.Service;
 using RxMES.Core.Model.System;
 using System.Linq;
 using System.Threading.Tasks;
 using JalveTec.Common.AppCommon;
 using JalveTec.Common.Services;
-using JalveTec.Components.Component.Chart.Series;
 using JalveTec.RxComponents._keenthemes;
 using JalveTec.RxComponents.C2024._01;
 using JalveTec.RxComponents.C2024_01;
-using JalveTec.RxComponents.Extensions;
 using JalveTec.Services;
 using Elvavo.RxControls.Data;
 using Elvavo.RxControls.Data.Entity;
-using static JalveTec.RxComponents.Extensions.EnumExtensions;
-using Map = JalveTec.RxComponents.Controls.Map;
 
 namespace JalveTec.RxComponents._2024._01
 {
