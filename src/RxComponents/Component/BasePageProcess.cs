@@ -147,10 +147,9 @@ namespace JalveTec.RxComponents.Component
                         is_auth = args.IsAuth;
                     }
 
-                    // When OnBasePageChecking handled the check, AuthDataItemsSources was not
-                    // filled here, so this is null unless set elsewhere and the log and redirect
-                    // below are skipped.
-                    AuthDataItem = AuthDataItemsSources.FirstOrDefault();
+                    // No row (no right, or OnBasePageChecking handled the check) falls back to the
+                    // page's MenuCode, so the log and the redirect below still run.
+                    AuthDataItem = AuthDataItemsSources.FirstOrDefault() ?? new AuthData { MenuCode = MenuCode };
                     
                     if (AuthDataItem != null)
                     {
