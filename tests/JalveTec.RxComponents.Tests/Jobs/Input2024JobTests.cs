@@ -5,6 +5,7 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;
 using RxMES.Core.Model.BS;
 using RxMES.Core.Model.MM;
+using JalveTec.RxComponents._2024._01;
 using Xunit;
 
 namespace JalveTec.RxComponents.Tests.Jobs;
@@ -42,5 +43,146 @@ public class Input2024JobTests
         Assert.Equal("B", item.ItemType);
         Assert.Equal("B", changed.Values);
         Assert.Equal("바나나", cut.Find(".tag-text").TextContent);
+    }
+
+    [Fact]
+    public async Task J23_RwPager_PageButtonsAndPageSizeRaiseTheirEvents()
+    {
+        using var ctx = new RxTestContext();
+        var pages = new List<int>();
+        var sizes = new List<int>();
+        var cut = ctx.Render<RwPager>(p => p
+            .Add(x => x.ItemsCount, 95)
+            .Add(x => x.PageSize, 20)
+            .Add(x => x.PageSelected, EventCallback.Factory.Create<int>(this, pages.Add))
+            .Add(x => x.PageSizeChanged, EventCallback.Factory.Create<int>(this, sizes.Add)));
+
+        // 95 건 / 20 = 5 쪽
+        Assert.Equal(["1", "2", "3", "4", "5"], cut.FindAll(".rw-pager-content button span").Select(b => b.TextContent));
+        await cut.FindAll(".rw-pager-content button span")[2].ParentElement.ClickAsync(new());
+        await cut.FindAll(".rw-pager-content button").Last().ClickAsync(new());
+
+        Assert.Equal([3, 5], pages);
+        Assert.Contains("active", cut.FindAll(".rw-pager-content button")[6].ClassName);
+
+        await cut.Find("input").FocusAsync(new());
+        await cut.FindAll(".option-item").Single(o => o.TextContent == "50").ClickAsync(new());
+
+        Assert.Equal([50], sizes);
+    }
+
+    [Fact]
+    public async Task J24_RwTextBox_JsValueBindsParsedValueAndRaisesValueChanged()
+    {
+        using var ctx = new RxTestContext();
+        ctx.JSInterop.Setup<bool>("rwtext_setvalue", _ => true).SetResult(true);
+        var item = new ItemMaster { ItemSePrice = 1234m };
+        object changed = null;
+        var cut = ctx.Render<RwTextBox>(p => p
+            .Add(x => x.Type, RwTextBoxType.Decimal)
+            .Add(x => x.ItemSource, item)
+            .Add(x => x.Path, "ItemSePrice")
+            .Add(x => x.ValueChanged, EventCallback.Factory.Create<object>(this, v => changed = v)));
+
+        Assert.Single(ctx.JsCalls("rwtext_init"));
+        Assert.Equal("1,234", ctx.JsCalls("rwtext_setvalue").Last()[1]);
+
+        var shown = await cut.InvokeAsync(() => cut.Instance.UI_To_ItemValue("2345.5"));
+
+        Assert.Equal("2,346", shown);
+        Assert.Equal(2345.5m, item.ItemSePrice);
+        Assert.Equal(2345.5m, changed);
+
+        cut.Instance.Focus();
+        Assert.Single(ctx.JsCalls("rwtext_setfocus"));
+    }
+
+    [Fact]
+    public async Task J25_RwComboBox_InitialsFilterThenChoosingBindsAndClearEmpties()
+    {
+        using var ctx = new RxTestContext();
+        var item = new ItemMaster();
+        var events = new List<RxComboBoxEvent>();
+        var cut = ctx.Render<RwComboBox>(p => p
+            .Add(x => x.ItemsSource, Codes("A:사과", "B:바나나", "C:배추"))
+            .Add(x => x.ValueField, "CodeValue")
+            .Add(x => x.DisplayField, "CodeName")
+            .Add(x => x.ItemSource, item)
+            .Add(x => x.Path, "ItemType")
+            .Add(x => x.ValueChanged, EventCallback.Factory.Create<RxComboBoxEvent>(this, events.Add)));
+
+        var input = cut.Find("input");
+        await input.FocusAsync(new());
+        await cut.Find("input").InputAsync(new ChangeEventArgs { Value = "ㅂ" });
+        await cut.Find("input").KeyUpAsync(new KeyboardEventArgs { Key = "ㅂ" });
+
+        // 초성 ㅂ: 바나나, 배추
+        Assert.Equal(["바나나", "배추"], cut.FindAll(".option-item").Select(o => o.TextContent));
+
+        await cut.Find("input").KeyDownAsync(new KeyboardEventArgs { Key = "ArrowDown" });
+        await cut.Find("input").KeyDownAsync(new KeyboardEventArgs { Key = "ArrowDown" });
+        await cut.Find("input").KeyDownAsync(new KeyboardEventArgs { Key = "Enter" });
+
+        Assert.Equal("C", item.ItemType);
+        Assert.Equal(("C", "배추"), (events.Single().Value, events.Single().Display));
+        Assert.Equal("배추", cut.Find("input").GetAttribute("value"));
+
+        await cut.Find(".fa-circle-xmark").ParentElement.ClickAsync(new());
+
+        Assert.Null(item.ItemType);
+        Assert.Equal(2, events.Count);
+        Assert.Null(events[1]);
+    }
+
+    [Fact]
+    public async Task J27_RwOptionList_ChecksItemsWithSelectAllAndReportsSelection()
+    {
+        using var ctx = new RxTestContext();
+        var options = Codes("ALL:전체", "A:사과", "B:바나나").Select(c => new RwListOptionItem { Item = c, IsAllSelect = c.CodeValue == "ALL" }).ToList();
+        var events = new List<RwOptionListEvent>();
+        var cut = ctx.Render<RwOptionList>(p => p
+            .Add(x => x.ItemsSource, options)
+            .Add(x => x.DisplayMember, "CodeName")
+            .Add(x => x.ValueMember, "CodeValue")
+            .Add(x => x.OnEvent, EventCallback.Factory.Create<RwOptionListEvent>(this, events.Add)));
+
+        await cut.FindAll(".rw-option-list > div")[0].ClickAsync(new());
+        Assert.Equal("ALL", cut.Instance.GetSelectedValues());
+
+        // 다른 항목을 고르면 "전체"가 풀린다
+        await cut.FindAll(".rw-option-list > div")[1].ClickAsync(new());
+        await cut.FindAll(".rw-option-list > div")[2].ClickAsync(new());
+
+        Assert.Equal("A,B", cut.Instance.GetSelectedValues());
+        Assert.Equal(["A", "B"], cut.Instance.GetSelectedItems());
+        Assert.Equal(2, cut.FindAll(".fa-square-check").Count);
+        Assert.Equal(3, events.Count);
+        Assert.Same(options[2], events[2].Item);
+
+        // "전체"를 다시 고르면 나머지가 풀린다
+        await cut.FindAll(".rw-option-list > div")[0].ClickAsync(new());
+        Assert.Equal("ALL", cut.Instance.GetSelectedValues());
+    }
+
+    [Fact]
+    public async Task J28_RwCodeEditor_ShowLoadsTheTextAndSaveWritesItBack()
+    {
+        using var ctx = new RxTestContext();
+        ctx.JSInterop.Setup<string>(i => i.Identifier.EndsWith("getValue")).SetResult("@Model.ItemName 수정");
+        var field = new RxMES.Core.Model.System.EntityFieldDetail { DisplayContent = "@Model.ItemName" };
+        var saved = 0;
+        var cut = ctx.Render<RwCodeEditor>(p => p.Add(x => x.OnValueChanged, EventCallback.Factory.Create<string>(this, _ => saved++)));
+
+        await cut.InvokeAsync(() => cut.Instance.Show(field, "DisplayContent"));
+
+        var setValue = ctx.JSInterop.Invocations.Single(i => i.Identifier.EndsWith("setValue"));
+        Assert.Contains("@Model.ItemName", setValue.Arguments);
+        Assert.DoesNotContain("d-none", cut.Find(".rw-window").ClassName);
+
+        await cut.Find("button.btn-dark").ClickAsync(new());
+
+        Assert.Equal("@Model.ItemName 수정", field.DisplayContent);
+        Assert.Equal(1, saved);
+        Assert.Contains("d-none", cut.Find(".rw-window").ClassName);
     }
 }

@@ -1,0 +1,81 @@
+using Bunit;
+using JalveTec.RxComponents._2024._01;
+using JalveTec.RxComponents.C2024._01;
+using JalveTec.RxComponents.C2024_01;
+using JalveTec.RxComponents.Tests.Jobs;
+using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Web;
+using RxMES.Core.Model.MM;
+using Xunit;
+using Mode = JalveTec.RxComponents.C2024_01.RxAutocompleted.SelectionMode;
+
+namespace JalveTec.RxComponents.Tests.Rules;
+
+public class Input2024RuleTests
+{
+    [Theory]
+    [InlineData(Mode.Single, "A", "")]
+    [InlineData(Mode.SingleTagify, "A", "")]
+    [InlineData(Mode.SingleSelector, "A", "")]
+    [InlineData(Mode.Multiple, "B;A", "A")]
+    [InlineData(Mode.MultipleTagify, "B;A", "A")]
+    [InlineData(Mode.MultipleSelector, "B;A", "A")]
+    public async Task RxAutocompleted_EachModeKeepsTheCodeStringOfItsSelection(Mode mode, string afterPick, string afterRemove)
+    {
+        using var ctx = new RxTestContext();
+        // 빈 조각과 목록에 없는 코드(Z)는 버린다
+        var item = new ItemMaster { ItemType = "B;;Z" };
+        var values = new List<string>();
+        var cut = ctx.Render<RxAutocompleted>(p => p
+            .Add(x => x.Mode, mode)
+            .Add(x => x.SetSeparator, ';')
+            .Add(x => x.ItemsSource, Input2024JobTests.Codes("A:사과", "B:바나나", "C:체리"))
+            .Add(x => x.ValueField, "CodeValue")
+            .Add(x => x.DisplayField, "CodeName")
+            .Add(x => x.ItemSource, item)
+            .Add(x => x.Path, "ItemType")
+            .Add(x => x.ValueChanged, EventCallback.Factory.Create<RxAutocompletedEvent>(this, e => values.Add(e.Values))));
+
+        Assert.Equal(["바나나"], cut.FindAll(".tag-text").Select(t => t.TextContent));
+
+        await cut.Find(".input-container").FocusInAsync(new());
+        await cut.Find("input").ClickAsync(new());
+        // 이미 고른 항목은 목록에 없다
+        Assert.Equal(["사과", "체리"], cut.FindAll(".autocomplete-list li").Select(li => li.TextContent));
+
+        await cut.FindAll(".autocomplete-list li")[0].MouseDownAsync(new());
+        Assert.Equal(afterPick, item.ItemType);
+
+        await cut.FindAll(".tag button")[0].ClickAsync(new());
+        Assert.Equal(afterRemove, item.ItemType);
+        Assert.Equal([afterPick, afterRemove], values);
+    }
+
+    [Fact]
+    public async Task RwComboBox_OptionsComeInPagesOfAHundredAndFilteringStartsOver()
+    {
+        using var ctx = new RxTestContext();
+        var codes = Input2024JobTests.Codes(Enumerable.Range(0, 250).Select(i => $"{i}:품목{i:000}").ToArray());
+        var cut = ctx.Render<RwComboBox>(p => p
+            .Add(x => x.ItemsSource, codes)
+            .Add(x => x.ValueField, "CodeValue")
+            .Add(x => x.DisplayField, "CodeName")
+            .Add(x => x.ItemSource, new ItemMaster())
+            .Add(x => x.Path, "ItemType"));
+
+        await cut.Find("input").FocusAsync(new());
+        string[] Shown() => cut.FindAll(".option-item:not(.load-more)").Select(o => o.TextContent).ToArray();
+
+        Assert.Equal(("품목000", "품목099", 100), (Shown()[0], Shown()[^1], Shown().Length));
+        await cut.Find(".load-more").ClickAsync(new());
+        Assert.Equal(("품목100", "품목199", 100), (Shown()[0], Shown()[^1], Shown().Length));
+        await cut.Find(".load-more").ClickAsync(new());
+        Assert.Equal(("품목200", "품목249", 50), (Shown()[0], Shown()[^1], Shown().Length));
+        Assert.Empty(cut.FindAll(".load-more"));
+
+        await cut.Find("input").InputAsync(new ChangeEventArgs { Value = "품목24" });
+        await cut.Find("input").KeyUpAsync(new KeyboardEventArgs { Key = "4" });
+        Assert.Equal(Enumerable.Range(240, 10).Select(i => $"품목{i}"), Shown());
+        Assert.Empty(cut.FindAll(".load-more"));
+    }
+}
