@@ -1347,6 +1347,7 @@ namespace JalveTec.RxComponents.C2024_01
             // filtered, sorted and paged data until DataBind is called.
             if (!EqualityComparer<IEnumerable<object>>.Default.Equals(ItemsSource, _ItemsSource))
             {
+                if (!_isrender) _PageSize = PageSize;
                 _ItemsSource = ItemsSource;
                 await _DataBind();
             }

@@ -1,0 +1,176 @@
+using Bunit;
+using JalveTec.RsComponent;
+using JalveTec.RxComponents.Component;
+using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Web;
+using MiniExcelLibs;
+using RxMES.Core.Model.MM;
+using RxMES.Core.Model.System;
+using Xunit;
+
+namespace JalveTec.RxComponents.Tests.Jobs;
+
+internal static class ColumnExtensions
+{
+    public static EntityFieldDetail With(this EntityFieldDetail column, Action<EntityFieldDetail> set)
+    {
+        set(column);
+        return column;
+    }
+}
+
+public class GridJobTests
+{
+    internal static List<ItemMaster> Items(int count)
+        => Enumerable.Range(1, count).Select(i => new ItemMaster { ItemID = i, ItemCode = $"IM{i:000}", ItemName = $"품목{i:000}", ItemSePrice = i * 100m }).ToList();
+
+    internal static EntityFieldDetail Column(string field, string title, string type, string fieldType)
+        => new() { FieldName = field, ColumnName = title, Gc_Type = type, FieldType = fieldType };
+
+    /// <summary>The rows the grid shows: the text of the given cell of each row.</summary>
+    internal static string[] Cells(IRenderedComponent<IComponent> cut, int cell)
+        => cut.FindAll("tr.k-master-row").Select(r => r.QuerySelectorAll("td")[cell].TextContent.Trim()).ToArray();
+
+    [Fact]
+    public async Task J17_RsGrid_PagesSearchesEditsACellAndExportsExcel()
+    {
+        using var ctx = new RxTestContext();
+        var download = ctx.JSInterop.SetupModule("./_content/Stubs/BlazorDownloadFile.js");
+        download.Mode = JSRuntimeMode.Loose;
+        var items = Items(25);
+        var edits = new List<RsGridEventArgs>();
+        var cut = ctx.Render<RsGrid<ItemMaster>>(p => p
+            .Add(x => x.ItemsSource, items)
+            .Add(x => x.ColumnsSource, [
+                Column("ItemCode", "코드", "Text", "System.String"),
+                Column("ItemName", "품명", "Text", "System.String"),
+                Column("ItemSePrice", "단가", "Decimal", "System.Decimal")])
+            .Add(x => x.PageSize, 10)
+            .Add(x => x.EditMode, true)
+            .Add(x => x.IsShowExportExcel, true)
+            .Add(x => x.OnCellValueChanged, EventCallback.Factory.Create<RsGridEventArgs>(this, edits.Add)));
+        IRenderedComponent<IComponent> grid = cut;
+
+        Assert.Equal(Enumerable.Range(1, 10).Select(i => $"IM{i:000}"), Cells(grid, 0));
+
+        await cut.FindAll(".k-pager button").Single(b => b.TextContent == "2").ClickAsync(new());
+        Assert.Equal(Enumerable.Range(11, 10).Select(i => $"IM{i:000}"), Cells(grid, 0));
+
+        await cut.Find("input[placeholder='Search Data']").InputAsync(new ChangeEventArgs { Value = "품목02" });
+        await cut.Find("input[placeholder='Search Data']").KeyUpAsync(new KeyboardEventArgs { Key = "2" });
+        cut.WaitForAssertion(() => Assert.Equal(["IM020", "IM021", "IM022", "IM023", "IM024", "IM025"], Cells(grid, 0)), TimeSpan.FromSeconds(3));
+
+        await cut.FindAll("tr.k-master-row")[1].QuerySelectorAll("td")[2].QuerySelector("input").ChangeAsync(new ChangeEventArgs { Value = "777" });
+        Assert.Equal(777m, items[20].ItemSePrice);
+        var edit = Assert.Single(edits);
+        Assert.Equal(("ItemSePrice", 777m), (edit.PropertyName, edit.Value));
+        Assert.Same(items[20], edit.RowItem);
+
+        await cut.Find("button.btn-active-success").ClickAsync(new());
+        var call = Assert.Single(download.Invocations["downloadFile"]);
+        Assert.Equal("application/vnd.openxmlformats-officedocument.spreadsheetml.sheet", call.Arguments[2]);
+        var rows = MiniExcel.Query(new MemoryStream((byte[])call.Arguments[1]), useHeaderRow: true).Cast<IDictionary<string, object>>().ToList();
+        Assert.Equal(25, rows.Count);
+        Assert.Equal(["코드", "품명", "단가"], rows[0].Keys);
+        Assert.Equal(("IM021", "품목021", 777d), ((string)rows[20]["코드"], (string)rows[20]["품명"], Convert.ToDouble(rows[20]["단가"])));
+    }
+
+    [Fact]
+    public async Task J18_RsGrid2_ShowsEditsSelectsAndDeletesARow()
+    {
+        using var ctx = new RxTestContext();
+        var items = new System.Collections.ObjectModel.ObservableCollection<ItemMaster>(Items(3));
+        ItemMaster clicked = null;
+        IRenderedComponent<RsGrid2<ItemMaster>> cut = null;
+        cut = ctx.Render<RsGrid2<ItemMaster>>(p => p
+            .Add(x => x.ItemsSource, items)
+            .Add(x => x.ColumnsSource, [
+                Column("ItemCode", "코드", "Text", null).With(c => { c.Gc_Align = "Left"; c.Remark = ""; }),
+                Column("ItemName", "품명", "Text", null).With(c => c.Gc_Align = "Left"),
+                Column("ItemSePrice", "단가", "Decimal", null).With(c => c.Gc_Align = "Right")])
+            .Add(x => x.EditMode, true)
+            .Add(x => x.OnRowClick_Event, i => clicked = i)
+            .Add(x => x.DeleteHander, () => items.Remove(cut.Instance.SelectedItemss.Single())));
+        IRenderedComponent<IComponent> grid = cut;
+
+        Assert.Equal(["IM001", "IM002", "IM003"], Cells(grid, 0));
+        Assert.Equal("200.00", Cells(grid, 2)[1]);
+
+        await cut.FindAll("tr.k-master-row")[1].QuerySelectorAll("td")[1].QuerySelector("input").InputAsync(new ChangeEventArgs { Value = "새 품명" });
+        Assert.Equal("새 품명", items[1].ItemName);
+
+        await cut.FindAll("tr.k-master-row")[1].ClickAsync(new());
+        Assert.Same(items[1], clicked);
+        Assert.Contains("k-selected", cut.FindAll("tr.k-master-row")[1].ClassName);
+
+        await cut.InvokeAsync(cut.Instance.DeleteRow);
+        cut.Render();
+        Assert.Equal(["IM001", "IM003"], Cells(grid, 0));
+    }
+
+    internal static List<ItemMaster> Fruits()
+        => new[] { "사과", "바나나", "배추", "복숭아", "수박", "참외", "포도" }
+            .Select((n, i) => new ItemMaster { ItemID = i + 1, ItemCode = $"IM{i + 1:000}", ItemName = n, ItemSePrice = (i % 3 + 1) * 100m }).ToList();
+
+    [Fact]
+    public async Task J19_RwDataGrid_SearchesByInitialsSortsPagesEditsMovesDragsAndExports()
+    {
+        using var ctx = new RxTestContext();
+        ctx.JSInterop.Setup<bool>("rwtext_setvalue", _ => true).SetResult(true);
+        var download = ctx.JSInterop.SetupModule("./_content/Stubs/BlazorDownloadFile.js");
+        download.Mode = JSRuntimeMode.Loose;
+        var items = Fruits();
+        var selected = new List<C2024._01.CellClickEventArgs>();
+        C2024._01.RowDragedEvent dragged = null;
+        var cut = ctx.Render<C2024_01.RwDataGrid>(p => p
+            .Add(x => x.ItemsSource, items)
+            .Add(x => x.Columns, [
+                Column("ItemCode", "코드", "Text", null),
+                Column("ItemName", "품명", "Text", null),
+                Column("ItemSePrice", "단가", "Decimal", null).With(c => c.OptionData = new() { ["UseSum"] = "Sum" }),
+                Column("ItemID", "번호", "Text", null).With(c => c.Template = row => b => b.AddContent(0, $"#{((ItemMaster)row).ItemID}"))])
+            .Add(x => x.UseOptionToolBar, true).Add(x => x.UseSearchBar, true).Add(x => x.UseExcelDownBar, true)
+            .Add(x => x.UseColumnsort, true).Add(x => x.UsePager, true).Add(x => x.PageSize, 3).Add(x => x.UseRowDragDrop, true)
+            .Add(x => x.EditorMode, C2024._01.RwDataGridEditorMode.LikeExcel).Add(x => x.CursorMode, C2024._01.RwDataGridCursorMode.Cell)
+            .Add(x => x.CellSelected, EventCallback.Factory.Create<C2024._01.CellClickEventArgs>(this, selected.Add))
+            .Add(x => x.RowDraged, EventCallback.Factory.Create<C2024._01.RowDragedEvent>(this, e => dragged = e)));
+        string[] Names() => cut.FindAll(".data-container .rw-data-row").Select(r => r.QuerySelectorAll(".rw-cell")[1].TextContent.Trim()).ToArray();
+
+        Assert.Equal(["사과", "바나나", "배추"], Names());
+        Assert.Equal("#1", cut.Find(".data-container .rw-cell.rw-column-3").TextContent.Trim());
+        Assert.Equal("1300", cut.FindAll(".rw-sum-cell")[2].TextContent.Trim());
+
+        // 검색: 초성 ㅂ → 바나나, 배추, 복숭아, 수박
+        var search = cut.FindComponents<C2024_01.RwTextBox>()[0];
+        await cut.InvokeAsync(() => search.Instance.UI_To_ItemValue("ㅂ"));
+        cut.WaitForAssertion(() => Assert.Equal(["바나나", "배추", "복숭아"], Names()), TimeSpan.FromSeconds(3));
+
+        // 단가 머리글 두 번: 내림차순 (같은 값은 원래 순서)
+        await cut.InvokeAsync(() => cut.FindAll(".rw-column")[2].ClickAsync(new()));
+        await cut.InvokeAsync(() => cut.FindAll(".rw-column")[2].ClickAsync(new()));
+        Assert.Equal(["배추", "바나나", "수박"], Names());
+        await cut.InvokeAsync(() => cut.FindAll(".rw-pager-content button span").Single(b => b.TextContent == "2").ParentElement.ClickAsync(new()));
+        Assert.Equal(["복숭아"], Names());
+
+        // 셀 클릭 → 그 셀에 편집기; 입력은 행에 쓰인다
+        await cut.InvokeAsync(() => cut.FindAll(".data-container .rw-data-row")[0].QuerySelectorAll(".rw-cell")[1].ClickAsync(new()));
+        var editor = cut.FindComponents<C2024_01.RwTextBox>()[1];
+        await cut.InvokeAsync(() => editor.Instance.UI_To_ItemValue("천도복숭아"));
+        Assert.Equal("천도복숭아", items[3].ItemName);
+
+        // 키보드 커서 (JS 가 MoveCursor2 를 부른다)
+        await cut.InvokeAsync(() => cut.Instance.MoveCursor2("0", "2"));
+        Assert.Equal(("ItemSePrice", items[3]), (selected[^1].Column.FieldName, (ItemMaster)selected[^1].Item));
+
+        await cut.InvokeAsync(() => cut.Instance.OnRowDragEnd(4, 0, 2));
+        Assert.Equal((items[4], 0, 2), (dragged.RowData, dragged.OldIndex, dragged.NewIndex));
+
+        // Excel: 검색·정렬된 모든 쪽의 행과 합계 행
+        await cut.InvokeAsync(() => cut.Find(".fa-arrow-down-to-line").ParentElement.ClickAsync(new()));
+        var bytes = (byte[])Assert.Single(download.Invocations["downloadFile"]).Arguments[1];
+        var rows = MiniExcel.Query(new MemoryStream(bytes), useHeaderRow: true).Cast<IDictionary<string, object>>().ToList();
+        Assert.Equal(["코드", "품명", "단가", "번호"], rows[0].Keys);
+        Assert.Equal(["IM003", "IM002", "IM005", "IM004", "합계"], rows.Select(r => (string)r["코드"]));
+        Assert.Equal(800d, Convert.ToDouble(rows[^1]["단가"]));
+    }
+}
