@@ -173,4 +173,46 @@ public class GridJobTests
         Assert.Equal(["IM003", "IM002", "IM005", "IM004", "합계"], rows.Select(r => (string)r["코드"]));
         Assert.Equal(800d, Convert.ToDouble(rows[^1]["단가"]));
     }
+
+    [Fact]
+    public async Task J20_RwDataGridFieldEditor_BuildsEditsSavesAndLoadsBackAFieldSet()
+    {
+        using var ctx = new RxTestContext();
+        ctx.JSInterop.Setup<bool>("rwtext_setvalue", _ => true).SetResult(true);
+        string name = "J20-" + Guid.NewGuid().ToString("N");
+        var dac = JalveTec.Common.AppCommon.AppCommon.CreateBaseDac();
+        var byName = new Dictionary<string, object> { ["@n"] = name };
+        try
+        {
+            var cut = ctx.Render<C2024_01.RwDataGridFieldEditor>(p => p
+                .Add(x => x.FieldItems, [Column("ItemCode", "품번", "Text", null), Column("ItemName", "품명", "Text", null)])
+                .Add(x => x.ModelFullName, "RxMES.Core.Model.MM.ItemMaster"));
+            C2024_01.RwTextBox Box(string path) => cut.FindComponents<C2024_01.RwTextBox>().Select(c => c.Instance).First(t => t.Path == path);
+            cut.WaitForAssertion(() => Assert.Equal(2, cut.FindAll(".rw-cell").Count / 4), TimeSpan.FromSeconds(10));
+            await cut.InvokeAsync(() => Box("Name").UI_To_ItemValue(name));
+
+            // 필드 추가 → 필드 이름을 모델의 속성으로 고치면 형식을 찾는다; 첫 필드는 지운다
+            await cut.InvokeAsync(() => cut.FindAll("button").First(b => b.TextContent.Contains("필드 추가")).ClickAsync(new()));
+            await cut.InvokeAsync(() => Box("FieldName").UI_To_ItemValue("ItemSpec"));
+            Assert.Contains("입력한 Path 정보가 일치합니다.", cut.Markup);
+            await cut.InvokeAsync(() => cut.FindAll(".data-container .rw-data-row")[0].ClickAsync(new()));
+            cut.WaitForAssertion(() => Assert.Equal("ItemCode", cut.Find(".card-header.px-5 .card-title").TextContent.Trim()));
+            await cut.InvokeAsync(() => cut.FindAll("button").First(b => b.TextContent.Contains("필드 삭제")).ClickAsync(new()));
+            await cut.InvokeAsync(() => cut.FindAll("button").First(b => b.TextContent.Contains("저장")).ClickAsync(new()));
+
+            var stored = await dac.ExecuteModels<RxMES.Core.Model.System.EntityFieldDetail>(
+                "SELECT d.* FROM `system`.`EntityFieldDetail` d JOIN `system`.`EntityFieldMaster` m ON m.EmID = d.EmID WHERE m.Name = @n ORDER BY d.FieldIndex", byName);
+            Assert.Equal([("ItemName", 1, null), ("ItemSpec", 2, "System.String")], stored.Select(d => (d.FieldName, d.FieldIndex, d.FieldType)));
+
+            // 이름으로 다시 읽기
+            var again = ctx.Render<C2024_01.RwDataGridFieldEditor>(p => p.Add(x => x.EmName, name));
+            again.WaitForAssertion(() => Assert.Equal(2, again.FindAll(".rw-cell").Count / 4), TimeSpan.FromSeconds(10));
+            Assert.Contains("ItemSpec", again.FindAll(".data-container .rw-data-row")[1].TextContent);
+        }
+        finally
+        {
+            await dac.ExecuteNonQueryAsync("DELETE d FROM `system`.`EntityFieldDetail` d JOIN `system`.`EntityFieldMaster` m ON m.EmID = d.EmID WHERE m.Name = @n", byName);
+            await dac.ExecuteNonQueryAsync("DELETE FROM `system`.`EntityFieldMaster` WHERE Name = @n", byName);
+        }
+    }
 }
