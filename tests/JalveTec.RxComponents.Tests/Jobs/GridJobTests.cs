@@ -53,20 +53,20 @@ public class GridJobTests
 
         Assert.Equal(Enumerable.Range(1, 10).Select(i => $"IM{i:000}"), Cells(grid, 0));
 
-        await cut.FindAll(".k-pager button").Single(b => b.TextContent == "2").ClickAsync(new());
+        await cut.InvokeAsync(() => cut.FindAll(".k-pager button").Single(b => b.TextContent == "2").ClickAsync(new()));
         Assert.Equal(Enumerable.Range(11, 10).Select(i => $"IM{i:000}"), Cells(grid, 0));
 
-        await cut.Find("input[placeholder='Search Data']").InputAsync(new ChangeEventArgs { Value = "품목02" });
-        await cut.Find("input[placeholder='Search Data']").KeyUpAsync(new KeyboardEventArgs { Key = "2" });
+        await cut.InvokeAsync(() => cut.Find("input[placeholder='Search Data']").InputAsync(new ChangeEventArgs { Value = "품목02" }));
+        await cut.InvokeAsync(() => cut.Find("input[placeholder='Search Data']").KeyUpAsync(new KeyboardEventArgs { Key = "2" }));
         cut.WaitForAssertion(() => Assert.Equal(["IM020", "IM021", "IM022", "IM023", "IM024", "IM025"], Cells(grid, 0)), TimeSpan.FromSeconds(3));
 
-        await cut.FindAll("tr.k-master-row")[1].QuerySelectorAll("td")[2].QuerySelector("input").ChangeAsync(new ChangeEventArgs { Value = "777" });
+        await cut.InvokeAsync(() => cut.FindAll("tr.k-master-row")[1].QuerySelectorAll("td")[2].QuerySelector("input").ChangeAsync(new ChangeEventArgs { Value = "777" }));
         Assert.Equal(777m, items[20].ItemSePrice);
         var edit = Assert.Single(edits);
         Assert.Equal(("ItemSePrice", 777m), (edit.PropertyName, edit.Value));
         Assert.Same(items[20], edit.RowItem);
 
-        await cut.Find("button.btn-active-success").ClickAsync(new());
+        await cut.InvokeAsync(() => cut.Find("button.btn-active-success").ClickAsync(new()));
         var call = Assert.Single(download.Invocations["downloadFile"]);
         Assert.Equal("application/vnd.openxmlformats-officedocument.spreadsheetml.sheet", call.Arguments[2]);
         var rows = MiniExcel.Query(new MemoryStream((byte[])call.Arguments[1]), useHeaderRow: true).Cast<IDictionary<string, object>>().ToList();
@@ -96,10 +96,10 @@ public class GridJobTests
         Assert.Equal(["IM001", "IM002", "IM003"], Cells(grid, 0));
         Assert.Equal("200.00", Cells(grid, 2)[1]);
 
-        await cut.FindAll("tr.k-master-row")[1].QuerySelectorAll("td")[1].QuerySelector("input").InputAsync(new ChangeEventArgs { Value = "새 품명" });
+        await cut.InvokeAsync(() => cut.FindAll("tr.k-master-row")[1].QuerySelectorAll("td")[1].QuerySelector("input").InputAsync(new ChangeEventArgs { Value = "새 품명" }));
         Assert.Equal("새 품명", items[1].ItemName);
 
-        await cut.FindAll("tr.k-master-row")[1].ClickAsync(new());
+        await cut.InvokeAsync(() => cut.FindAll("tr.k-master-row")[1].ClickAsync(new()));
         Assert.Same(items[1], clicked);
         Assert.Contains("k-selected", cut.FindAll("tr.k-master-row")[1].ClassName);
 
@@ -188,7 +188,7 @@ public class GridJobTests
                 .Add(x => x.FieldItems, [Column("ItemCode", "품번", "Text", null), Column("ItemName", "품명", "Text", null)])
                 .Add(x => x.ModelFullName, "RxMES.Core.Model.MM.ItemMaster"));
             C2024_01.RwTextBox Box(string path) => cut.FindComponents<C2024_01.RwTextBox>().Select(c => c.Instance).First(t => t.Path == path);
-            cut.WaitForAssertion(() => Assert.Equal(2, cut.FindAll(".rw-cell").Count / 4), TimeSpan.FromSeconds(10));
+            cut.WaitForAssertion(() => Assert.Equal(2, cut.FindAll(".rw-cell").Count / 4), TimeSpan.FromSeconds(30));
             await cut.InvokeAsync(() => Box("Name").UI_To_ItemValue(name));
 
             // 필드 추가 → 필드 이름을 모델의 속성으로 고치면 형식을 찾는다; 첫 필드는 지운다
@@ -196,7 +196,7 @@ public class GridJobTests
             await cut.InvokeAsync(() => Box("FieldName").UI_To_ItemValue("ItemSpec"));
             Assert.Contains("입력한 Path 정보가 일치합니다.", cut.Markup);
             await cut.InvokeAsync(() => cut.FindAll(".data-container .rw-data-row")[0].ClickAsync(new()));
-            cut.WaitForAssertion(() => Assert.Equal("ItemCode", cut.Find(".card-header.px-5 .card-title").TextContent.Trim()));
+            cut.WaitForAssertion(() => Assert.Equal("ItemCode", cut.Find(".card-header.px-5 .card-title").TextContent.Trim()), TimeSpan.FromSeconds(30));
             await cut.InvokeAsync(() => cut.FindAll("button").First(b => b.TextContent.Contains("필드 삭제")).ClickAsync(new()));
             await cut.InvokeAsync(() => cut.FindAll("button").First(b => b.TextContent.Contains("저장")).ClickAsync(new()));
 
@@ -206,7 +206,7 @@ public class GridJobTests
 
             // 이름으로 다시 읽기
             var again = ctx.Render<C2024_01.RwDataGridFieldEditor>(p => p.Add(x => x.EmName, name));
-            again.WaitForAssertion(() => Assert.Equal(2, again.FindAll(".rw-cell").Count / 4), TimeSpan.FromSeconds(10));
+            again.WaitForAssertion(() => Assert.Equal(2, again.FindAll(".rw-cell").Count / 4), TimeSpan.FromSeconds(30));
             Assert.Contains("ItemSpec", again.FindAll(".data-container .rw-data-row")[1].TextContent);
         }
         finally

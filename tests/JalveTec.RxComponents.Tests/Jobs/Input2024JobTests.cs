@@ -30,15 +30,15 @@ public class Input2024JobTests
             .Add(x => x.Path, "ItemType")
             .Add(x => x.ValueChanged, EventCallback.Factory.Create<RxAutocompletedEvent>(this, e => changed = e)));
 
-        await cut.Find(".input-container").FocusInAsync(new());
+        await cut.InvokeAsync(() => cut.Find(".input-container").FocusInAsync(new()));
         foreach (var key in new[] { "ArrowDown", "ArrowDown", "ArrowDown" })
-            await cut.Find("input").KeyDownAsync(new KeyboardEventArgs { Key = key });
+            await cut.InvokeAsync(() => cut.Find("input").KeyDownAsync(new KeyboardEventArgs { Key = key }));
 
         // 첫 ArrowDown 은 목록을 열고, 다음 두 번은 0 → 1 로 옮긴다: 그 행이 id 로 찾아지고 JS 가 그 id 로 스크롤한다
         Assert.Contains("selected", cut.Find("#autocomplete-item-1").ClassName);
         Assert.Equal(["autocomplete-item-0", "autocomplete-item-1"], ctx.JsCalls("scrollIntoViewIfNeeded").Select(a => (string)a[0]));
 
-        await cut.Find("input").KeyDownAsync(new KeyboardEventArgs { Key = "Enter" });
+        await cut.InvokeAsync(() => cut.Find("input").KeyDownAsync(new KeyboardEventArgs { Key = "Enter" }));
 
         Assert.Equal("B", item.ItemType);
         Assert.Equal("B", changed.Values);
@@ -59,14 +59,14 @@ public class Input2024JobTests
 
         // 95 건 / 20 = 5 쪽
         Assert.Equal(["1", "2", "3", "4", "5"], cut.FindAll(".rw-pager-content button span").Select(b => b.TextContent));
-        await cut.FindAll(".rw-pager-content button span")[2].ParentElement.ClickAsync(new());
-        await cut.FindAll(".rw-pager-content button").Last().ClickAsync(new());
+        await cut.InvokeAsync(() => cut.FindAll(".rw-pager-content button span")[2].ParentElement.ClickAsync(new()));
+        await cut.InvokeAsync(() => cut.FindAll(".rw-pager-content button").Last().ClickAsync(new()));
 
         Assert.Equal([3, 5], pages);
         Assert.Contains("active", cut.FindAll(".rw-pager-content button")[6].ClassName);
 
-        await cut.Find("input").FocusAsync(new());
-        await cut.FindAll(".option-item").Single(o => o.TextContent == "50").ClickAsync(new());
+        await cut.InvokeAsync(() => cut.Find("input").FocusAsync(new()));
+        await cut.InvokeAsync(() => cut.FindAll(".option-item").Single(o => o.TextContent == "50").ClickAsync(new()));
 
         Assert.Equal([50], sizes);
     }
@@ -111,23 +111,22 @@ public class Input2024JobTests
             .Add(x => x.Path, "ItemType")
             .Add(x => x.ValueChanged, EventCallback.Factory.Create<RxComboBoxEvent>(this, events.Add)));
 
-        var input = cut.Find("input");
-        await input.FocusAsync(new());
-        await cut.Find("input").InputAsync(new ChangeEventArgs { Value = "ㅂ" });
-        await cut.Find("input").KeyUpAsync(new KeyboardEventArgs { Key = "ㅂ" });
+        await cut.InvokeAsync(() => cut.Find("input").FocusAsync(new()));
+        await cut.InvokeAsync(() => cut.Find("input").InputAsync(new ChangeEventArgs { Value = "ㅂ" }));
+        await cut.InvokeAsync(() => cut.Find("input").KeyUpAsync(new KeyboardEventArgs { Key = "ㅂ" }));
 
         // 초성 ㅂ: 바나나, 배추
         Assert.Equal(["바나나", "배추"], cut.FindAll(".option-item").Select(o => o.TextContent));
 
-        await cut.Find("input").KeyDownAsync(new KeyboardEventArgs { Key = "ArrowDown" });
-        await cut.Find("input").KeyDownAsync(new KeyboardEventArgs { Key = "ArrowDown" });
-        await cut.Find("input").KeyDownAsync(new KeyboardEventArgs { Key = "Enter" });
+        await cut.InvokeAsync(() => cut.Find("input").KeyDownAsync(new KeyboardEventArgs { Key = "ArrowDown" }));
+        await cut.InvokeAsync(() => cut.Find("input").KeyDownAsync(new KeyboardEventArgs { Key = "ArrowDown" }));
+        await cut.InvokeAsync(() => cut.Find("input").KeyDownAsync(new KeyboardEventArgs { Key = "Enter" }));
 
         Assert.Equal("C", item.ItemType);
         Assert.Equal(("C", "배추"), (events.Single().Value, events.Single().Display));
         Assert.Equal("배추", cut.Find("input").GetAttribute("value"));
 
-        await cut.Find(".fa-circle-xmark").ParentElement.ClickAsync(new());
+        await cut.InvokeAsync(() => cut.Find(".fa-circle-xmark").ParentElement.ClickAsync(new()));
 
         Assert.Null(item.ItemType);
         Assert.Equal(2, events.Count);
@@ -146,12 +145,12 @@ public class Input2024JobTests
             .Add(x => x.ValueMember, "CodeValue")
             .Add(x => x.OnEvent, EventCallback.Factory.Create<RwOptionListEvent>(this, events.Add)));
 
-        await cut.FindAll(".rw-option-list > div")[0].ClickAsync(new());
+        await cut.InvokeAsync(() => cut.FindAll(".rw-option-list > div")[0].ClickAsync(new()));
         Assert.Equal("ALL", cut.Instance.GetSelectedValues());
 
         // 다른 항목을 고르면 "전체"가 풀린다
-        await cut.FindAll(".rw-option-list > div")[1].ClickAsync(new());
-        await cut.FindAll(".rw-option-list > div")[2].ClickAsync(new());
+        await cut.InvokeAsync(() => cut.FindAll(".rw-option-list > div")[1].ClickAsync(new()));
+        await cut.InvokeAsync(() => cut.FindAll(".rw-option-list > div")[2].ClickAsync(new()));
 
         Assert.Equal("A,B", cut.Instance.GetSelectedValues());
         Assert.Equal(["A", "B"], cut.Instance.GetSelectedItems());
@@ -160,7 +159,7 @@ public class Input2024JobTests
         Assert.Same(options[2], events[2].Item);
 
         // "전체"를 다시 고르면 나머지가 풀린다
-        await cut.FindAll(".rw-option-list > div")[0].ClickAsync(new());
+        await cut.InvokeAsync(() => cut.FindAll(".rw-option-list > div")[0].ClickAsync(new()));
         Assert.Equal("ALL", cut.Instance.GetSelectedValues());
     }
 
@@ -179,7 +178,7 @@ public class Input2024JobTests
         Assert.Contains("@Model.ItemName", setValue.Arguments);
         Assert.DoesNotContain("d-none", cut.Find(".rw-window").ClassName);
 
-        await cut.Find("button.btn-dark").ClickAsync(new());
+        await cut.InvokeAsync(() => cut.Find("button.btn-dark").ClickAsync(new()));
 
         Assert.Equal("@Model.ItemName 수정", field.DisplayContent);
         Assert.Equal(1, saved);

@@ -38,15 +38,15 @@ public class Input2024RuleTests
 
         Assert.Equal(["바나나"], cut.FindAll(".tag-text").Select(t => t.TextContent));
 
-        await cut.Find(".input-container").FocusInAsync(new());
-        await cut.Find("input").ClickAsync(new());
+        await cut.InvokeAsync(() => cut.Find(".input-container").FocusInAsync(new()));
+        await cut.InvokeAsync(() => cut.Find("input").ClickAsync(new()));
         // 이미 고른 항목은 목록에 없다
         Assert.Equal(["사과", "체리"], cut.FindAll(".autocomplete-list li").Select(li => li.TextContent));
 
-        await cut.FindAll(".autocomplete-list li")[0].MouseDownAsync(new());
+        await cut.InvokeAsync(() => cut.FindAll(".autocomplete-list li")[0].MouseDownAsync(new()));
         Assert.Equal(afterPick, item.ItemType);
 
-        await cut.FindAll(".tag button")[0].ClickAsync(new());
+        await cut.InvokeAsync(() => cut.FindAll(".tag button")[0].ClickAsync(new()));
         Assert.Equal(afterRemove, item.ItemType);
         Assert.Equal([afterPick, afterRemove], values);
     }
@@ -63,18 +63,18 @@ public class Input2024RuleTests
             .Add(x => x.ItemSource, new ItemMaster())
             .Add(x => x.Path, "ItemType"));
 
-        await cut.Find("input").FocusAsync(new());
+        await cut.InvokeAsync(() => cut.Find("input").FocusAsync(new()));
         string[] Shown() => cut.FindAll(".option-item:not(.load-more)").Select(o => o.TextContent).ToArray();
 
         Assert.Equal(("품목000", "품목099", 100), (Shown()[0], Shown()[^1], Shown().Length));
-        await cut.Find(".load-more").ClickAsync(new());
+        await cut.InvokeAsync(() => cut.Find(".load-more").ClickAsync(new()));
         Assert.Equal(("품목100", "품목199", 100), (Shown()[0], Shown()[^1], Shown().Length));
-        await cut.Find(".load-more").ClickAsync(new());
+        await cut.InvokeAsync(() => cut.Find(".load-more").ClickAsync(new()));
         Assert.Equal(("품목200", "품목249", 50), (Shown()[0], Shown()[^1], Shown().Length));
         Assert.Empty(cut.FindAll(".load-more"));
 
-        await cut.Find("input").InputAsync(new ChangeEventArgs { Value = "품목24" });
-        await cut.Find("input").KeyUpAsync(new KeyboardEventArgs { Key = "4" });
+        await cut.InvokeAsync(() => cut.Find("input").InputAsync(new ChangeEventArgs { Value = "품목24" }));
+        await cut.InvokeAsync(() => cut.Find("input").KeyUpAsync(new KeyboardEventArgs { Key = "4" }));
         Assert.Equal(Enumerable.Range(240, 10).Select(i => $"품목{i}"), Shown());
         Assert.Empty(cut.FindAll(".load-more"));
     }
