@@ -215,4 +215,48 @@ public class GridJobTests
             await dac.ExecuteNonQueryAsync("DELETE FROM `system`.`EntityFieldMaster` WHERE Name = @n", byName);
         }
     }
+
+    internal static List<ItemMaster> Typed(params string[] types)
+        => types.Select((t, i) => new ItemMaster { ItemID = i + 1, ItemType = t, ItemCode = $"{t}{i + 1:00}", ItemName = $"품목{i + 1}", ItemSePrice = (i + 1) * 100m }).ToList();
+
+    [Fact]
+    public async Task J21_RxDataGrid_GroupsSearchesPagesEditsAndExports()
+    {
+        using var ctx = new RxTestContext();
+        var download = ctx.JSInterop.SetupModule("./_content/Stubs/BlazorDownloadFile.js");
+        download.Mode = JSRuntimeMode.Loose;
+        var items = Typed("RM", "RM", "FG", "FG", "FG");
+        var changes = new List<CellEventArgs>();
+        var cut = ctx.Render<RxDataGrid>(p => p
+            .Add(x => x.ItemsSource, items)
+            .Add(x => x.ColumnsSource, [
+                Column("ItemType", "구분", "Text", "System.String").With(c => { c.IsGroupColumn = true; c.Gc_ReadOnly = true; }),
+                Column("ItemCode", "품번", "Text", "System.String").With(c => c.Gc_ReadOnly = true),
+                Column("ItemName", "품명", "Text", "System.String")])
+            .Add(x => x.PageSize, 2)
+            .Add(x => x.Editable, true)
+            .Add(x => x.IsShowSearchToolbar, true)
+            .Add(x => x.IsShowExportExcel, true)
+            .Add(x => x.CellValueChanged, changes.Add));
+        string[] Rows() => cut.FindAll("tbody tr").Select(r => r.ClassList.Contains("rx-row-group") ? "[" + r.TextContent.Trim() + "]" : r.QuerySelectorAll("td")[1].TextContent.Trim()).ToArray();
+
+        Assert.Equal(["[RM]", "RM01", "RM02"], Rows());
+        await cut.InvokeAsync(() => cut.FindAll(".k-pager button").Single(b => b.TextContent == "2").ClickAsync(new()));
+        Assert.Equal(["[FG]", "FG03", "FG04"], Rows());
+
+        await cut.InvokeAsync(() => cut.FindAll("tbody tr.rx-row")[1].QuerySelectorAll("td")[2].QuerySelector("input").ChangeAsync(new ChangeEventArgs { Value = "새 품명" }));
+        Assert.Equal("새 품명", items[3].ItemName);
+        Assert.Equal(("품목4", "새 품명"), (changes.Single().CellValueState.OldValue, changes.Single().CellValueState.NewValue));
+
+        await cut.InvokeAsync(() => cut.FindAll(".k-pager button").Single(b => b.TextContent == "1").ClickAsync(new()));
+        await cut.InvokeAsync(() => cut.Find("input[placeholder='Search Data']").InputAsync(new ChangeEventArgs { Value = "새" }));
+        await cut.InvokeAsync(() => cut.Find("input[placeholder='Search Data']").KeyUpAsync(new KeyboardEventArgs { Key = "새" }));
+        cut.WaitForAssertion(() => Assert.Equal(["[FG]", "FG04"], Rows()), TimeSpan.FromSeconds(3));
+
+        await cut.InvokeAsync(() => cut.Find("button.btn-active-success").ClickAsync(new()));
+        var bytes = (byte[])Assert.Single(download.Invocations["downloadFile"]).Arguments[1];
+        var rows = MiniExcel.Query(new MemoryStream(bytes), useHeaderRow: true).Cast<IDictionary<string, object>>().ToList();
+        Assert.Equal(["구분", "품번", "품명"], rows[0].Keys);
+        Assert.Equal(["품목1", "품목2", "품목3", "새 품명", "품목5"], rows.Select(r => (string)r["품명"]));
+    }
 }
