@@ -259,4 +259,49 @@ public class GridJobTests
         Assert.Equal(["구분", "품번", "품명"], rows[0].Keys);
         Assert.Equal(["품목1", "품목2", "품목3", "새 품명", "품목5"], rows.Select(r => (string)r["품명"]));
     }
+
+    [Fact]
+    public async Task J22_RxDataGridPopup_SearchesItemMastersAndHandsTheChoiceToTheCallback()
+    {
+        using var ctx = new RxTestContext();
+        var cut = ctx.Render<RxDataGridPopup>();
+        RxGridPopupState state = null;
+        await cut.InvokeAsync(() =>
+        {
+            cut.Instance.SetPopupType(RxGridPopupType.ItemMasters);
+            cut.Instance.SetFitlerString("", null);
+            cut.Instance.ShowDialog([], 30, s => state = s);
+        });
+        string[] Codes() => cut.FindAll("tbody tr.rx-row").Select(r => r.QuerySelectorAll("td")[1].TextContent.Trim()).ToArray();
+        cut.WaitForAssertion(() => Assert.Equal(6, Codes().Length), TimeSpan.FromSeconds(5));
+
+        await cut.InvokeAsync(() => cut.Find("input[placeholder='Search Data']").InputAsync(new ChangeEventArgs { Value = "볼트" }));
+        Assert.Equal(["FG-1001", "FG-1002"], Codes());
+        await cut.InvokeAsync(() => cut.FindAll("tbody tr.rx-row")[1].ClickAsync(new()));
+        await cut.InvokeAsync(() => cut.FindAll("tbody tr.rx-row")[1].QuerySelector("button").ClickAsync(new()));
+
+        cut.WaitForAssertion(() => Assert.Equal(RxGridPopupResult.Confirmed, state?.Result), TimeSpan.FromSeconds(5));
+        Assert.Equal("FG-1002", ((ItemMaster)state.Item).ItemCode);
+
+        // 여러 행: 체크한 행에 표시가 남고, 결과는 걸러진 목록 전체
+        cut.Render(p => p.Add(x => x.IsMultiSelectMode, true));
+        state = null;
+        await cut.InvokeAsync(() => cut.Instance.ShowDialog([], 30, s => state = s));
+        cut.WaitForAssertion(() => Assert.Equal(6, Codes().Length), TimeSpan.FromSeconds(5));
+        await cut.InvokeAsync(() => cut.Find("input[placeholder='Search Data']").InputAsync(new ChangeEventArgs { Value = "RM" }));
+        var picked = JalveTec.Common.AppCommon.AppCommon.AppMD.ItemMasters.Single(i => i.ItemCode == "RM-3002");
+        try
+        {
+            await cut.InvokeAsync(() => cut.FindAll("tbody tr.rx-row")[1].QuerySelector("input[type=checkbox]").ChangeAsync(new ChangeEventArgs { Value = true }));
+            await cut.InvokeAsync(() => cut.FindAll("button .indicator-label").Single(b => b.TextContent == "선택").ParentElement.ClickAsync(new()));
+
+            cut.WaitForAssertion(() => Assert.Equal(RxGridPopupResult.Confirmed, state?.Result), TimeSpan.FromSeconds(5));
+            Assert.Equal(["RM-3001", "RM-3002", "RM-3003"], state.Items.Cast<ItemMaster>().Select(i => i.ItemCode));
+            Assert.Equal([picked], state.Items.Cast<ItemMaster>().Where(i => i.IsSelectedItem));
+        }
+        finally
+        {
+            picked.IsSelectedItem = false;
+        }
+    }
 }
