@@ -1,3 +1,4 @@
+using System.Reflection;
 using Bunit;
 using JalveTec.Common.AppCommon;
 using JalveTec.RsComponent;
@@ -5,6 +6,7 @@ using JalveTec.RxComponents.Component;
 using Microsoft.AspNetCore.Components;
 using RxMES.Core.Model.BS;
 using RxMES.Core.Model.MM;
+using RxMES.Core.Model.PM;
 using Xunit;
 
 namespace JalveTec.RxComponents.Tests.Jobs;
@@ -142,5 +144,160 @@ public class InputJobTests
         Assert.Equal(1500m, item.ItemSePrice);
         Assert.Equal(1500m, args.Value);
         Assert.Same(item, args.ItemSource);
+    }
+
+    [Fact]
+    public async Task J07_RsSelect_ChoosingBindsValueFieldRefreshAndClearWork()
+    {
+        using var ctx = new RxTestContext();
+        var item = new ItemMaster { ItemUnit = "EA" };
+        RsSelectArgs args = null;
+        var cut = ctx.Render<RsSelect<GroupCodeItem>>(p => p
+            .Add(x => x.ItemsSource, AppCommon.GetCodeItems("UNIT")).Add(x => x.TextField, "CodeName").Add(x => x.ValueField, "CodeValue")
+            .Add(x => x.ItemSource, item).Add(x => x.Path, "ItemUnit").Add(x => x.Value, "EA")
+            .Add(x => x.OnChagned, EventCallback.Factory.Create<RsSelectArgs>(this, a => args = a)));
+        Assert.Equal("개", cut.Find("input").GetAttribute("value"));
+
+        await cut.Find("input").ClickAsync(new());
+        await cut.FindAll("li").Single(li => li.TextContent == "킬로그램").MouseDownAsync(new());
+
+        Assert.Equal("KG", item.ItemUnit);
+        Assert.Equal("KG", args.Value);
+        Assert.Same(item, args.Context);
+        Assert.Equal("킬로그램", cut.Find("input").GetAttribute("value"));
+
+        await cut.Find("input").ClickAsync(new());
+        await cut.InvokeAsync(cut.Instance.Refresh);
+        Assert.Empty(cut.FindAll("li"));
+        await cut.Instance.Clear();
+        await cut.Find("input").ClickAsync(new());
+        Assert.Equal("No data", cut.Find("li").TextContent);
+    }
+
+    [Fact]
+    public async Task J07_RsSelect_AnErrorInTheChangeReachesTheCallerAsItIs()
+    {
+        using var ctx = new RxTestContext();
+        var cut = ctx.Render<RsSelect<GroupCodeItem>>(p => p
+            .Add(x => x.ItemsSource, AppCommon.GetCodeItems("UNIT")).Add(x => x.TextField, "CodeName").Add(x => x.ValueField, "CodeValue")
+            .Add(x => x.OnChagned, EventCallback.Factory.Create<RsSelectArgs>(this, _ => throw new InvalidOperationException("저장 실패"))));
+
+        // async void 의 예외는 디스패처로 가고, 회로(circuit)는 그것을 받아 기록한다
+        var error = new TaskCompletionSource<object>();
+        typeof(Dispatcher).GetEvent("UnhandledException", BindingFlags.NonPublic | BindingFlags.Instance).GetAddMethod(true)
+            .Invoke(ctx.Renderer.Dispatcher, [new UnhandledExceptionEventHandler((_, e) => error.TrySetResult(e.ExceptionObject))]);
+
+        await cut.Find("input").ClickAsync(new());
+        await cut.FindAll("li")[0].MouseDownAsync(new());
+
+        var thrown = await error.Task.WaitAsync(TimeSpan.FromSeconds(5));
+        Assert.Equal("저장 실패", Assert.IsType<InvalidOperationException>(thrown).Message);
+    }
+
+    [Fact]
+    public async Task J08_RsSelect2_ScriptChoiceBindsRefreshClearReload()
+    {
+        using var ctx = new RxTestContext();
+        var item = new ItemMaster { ItemUnit = "EA" };
+        var texts = new List<string>();
+        var cut = ctx.Render<RsSelect2<GroupCodeItem>>(p => p
+            .Add(x => x.ID, "sel2").Add(x => x.ItemsSource, AppCommon.GetCodeItems("UNIT")).Add(x => x.TextField, "CodeName")
+            .Add(x => x.ValueField, "CodeValue").Add(x => x.ItemSource, item).Add(x => x.Path, "ItemUnit")
+            .Add(x => x.OnChagned, EventCallback.Factory.Create<RsSelect2Args>(this, a => texts.Add(a.Text))));
+        Assert.Equal(["", "EA", "KG", "BOX"], cut.FindAll("option").Select(o => o.GetAttribute("value")));
+
+        // 첫 렌더 0.5초 뒤 스크립트를 붙이고 기록의 값을 보낸다
+        for (var i = 0; i < 50 && ctx.JsCalls("RsSelect2.refresh").Count == 0; i++) await Task.Delay(100);
+        Assert.Equal(["sel2", "EA"], Assert.Single(ctx.JsCalls("RsSelect2.refresh")));
+        Assert.Equal(["sel2", RsTextBoxTypes.Textbox, "Change_Value"], ctx.JsCalls("RsSelect2.init").Single().Where((_, i) => i != 2));
+        await cut.InvokeAsync(() => cut.Instance.JS_Change_Value("BOX"));
+        Assert.Equal("BOX", item.ItemUnit);
+        Assert.Equal("BOX", cut.Find("option[selected]").GetAttribute("value"));
+
+        await cut.InvokeAsync(cut.Instance.Clear);
+        Assert.Null(item.ItemUnit);
+        Assert.Equal(["sel2"], ctx.JsCalls("RsSelect2.clear").Single());
+        await cut.InvokeAsync(cut.Instance.Reload);
+        Assert.Equal(2, ctx.JsCalls("RsSelect2.init").Count);
+        Assert.Equal(["BOX", null], texts);
+    }
+
+    [Fact]
+    public async Task J09_RsMultiSelect_ChoosingSeveralBindsTheList()
+    {
+        using var ctx = new RxTestContext();
+        var row = new Dictionary<string, object>();
+        var changes = 0;
+        var cut = ctx.Render<RsMultiSelect<GroupCodeItem>>(p => p
+            .Add(x => x.ItemsSource, AppCommon.GetCodeItems("UNIT")).Add(x => x.TextField, "CodeName").Add(x => x.ValueField, "CodeValue")
+            .Add(x => x.Enabled, true).Add(x => x.ItemSource, row).Add(x => x.Path, "Units")
+            .Add(x => x.OnChagned, EventCallback.Factory.Create<RsTextBoxArgs>(this, () => changes++)));
+
+        foreach (var name in new[] { "개", "박스" })
+        {
+            await cut.Find("input").FocusAsync(new());
+            await cut.FindAll("li").Single(li => li.TextContent == name).MouseDownAsync(new());
+        }
+
+        Assert.Equal(["EA", "BOX"], (List<object>)row["Units"]);
+        Assert.Equal(2, changes);
+    }
+
+    [Fact]
+    public async Task J10_RsComboBoxIM_TypingFiltersByCodeOrNameChoosingBinds()
+    {
+        using var ctx = new RxTestContext();
+        var todo = new Dictionary<string, object>();
+        RsSelectArgs args = null;
+        var cut = ctx.Render<RsComboBoxIM>(p => p
+            .Add(x => x.ItemsSource, AppCommon.AppMD.GetItemMaster()).Add(x => x.TextField, "ItemName").Add(x => x.ValueField, "ItemCode")
+            .Add(x => x.ItemSource, todo).Add(x => x.Path, "ItemCode")
+            .Add(x => x.OnChagned, EventCallback.Factory.Create<RsSelectArgs>(this, a => args = a)));
+
+        await cut.Find("input").InputAsync(new ChangeEventArgs { Value = "rm-" });
+        Assert.Equal(["철판 2T", "포장 박스"], cut.FindAll("li").Select(li => li.TextContent));
+        await cut.Find("input").InputAsync(new ChangeEventArgs { Value = "볼트" });
+        Assert.Equal(["볼트 M6", "볼트 M8"], cut.FindAll("li").Select(li => li.TextContent));
+        await cut.FindAll("li")[1].MouseDownAsync(new());
+
+        Assert.Equal("FG-1002", todo["ItemCode"]);
+        Assert.Equal("FG-1002", args.Value);
+        Assert.Equal("볼트 M8", cut.Find("input").GetAttribute("value"));
+    }
+
+    [Fact]
+    public async Task J11_AutoCompletes_TypingSuggestsOnTheirFieldChoosingBinds()
+    {
+        using var ctx = new RxTestContext();
+        var items = AppCommon.AppMD.GetItemMaster();
+        var row = new Dictionary<string, object>();
+        async Task<List<string>> TypeAndPick<T>(string path, string word, object source) where T : IComponent
+        {
+            string text = null;
+            var cut = ctx.Render(b =>
+            {
+                b.OpenComponent<T>(0);
+                b.AddComponentParameter(1, "ItemsSource", source);
+                b.AddComponentParameter(2, "ItemSource", row);
+                b.AddComponentParameter(3, "Path", path);
+                b.AddComponentParameter(4, "OnChagned", EventCallback.Factory.Create<RsTextBoxArgs>(this, a => text = a.Text));
+                b.CloseComponent();
+            });
+            await cut.Find("input").InputAsync(new ChangeEventArgs { Value = word });
+            var shown = cut.FindAll("li").Select(li => li.TextContent.Replace("\n", " ")).ToList();
+            await cut.FindAll("li")[0].MouseDownAsync(new());
+            Assert.Equal(row[path], text);
+            return shown;
+        }
+
+        Assert.Equal(["[RM-3001] 철판 2T", "[RM-3002] 포장 박스"], await TypeAndPick<RsItemMasterAutoComplete>("Code", "rm-", items));
+        Assert.Equal("RM-3001", row["Code"]);
+        Assert.Equal(["[M6x20] 볼트 M6 Bolt M6", "[M8x25] 볼트 M8 Bolt M8"], await TypeAndPick<RsItemMasterEngNameAutoComplete>("Eng", "bolt", items));
+        Assert.Equal("Bolt M6", row["Eng"]);
+        Assert.Single(await TypeAndPick<RsItemMasterSpecAutoComplete>("Spec", "x25", items));
+        Assert.Equal("M8x25", row["Spec"]);
+        Assert.Equal(["2호 프레스"], await TypeAndPick<RsEquipmentAutoComplete>("Equip", "프레스",
+            new List<Equipment> { new() { EquipName = "1호 절단기" }, new() { EquipName = "2호 프레스" } }));
+        Assert.Equal("2호 프레스", row["Equip"]);
     }
 }
