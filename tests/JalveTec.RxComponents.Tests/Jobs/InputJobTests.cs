@@ -4,9 +4,11 @@ using JalveTec.Common.AppCommon;
 using JalveTec.RsComponent;
 using JalveTec.RxComponents.Component;
 using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Web;
 using RxMES.Core.Model.BS;
 using RxMES.Core.Model.MM;
 using RxMES.Core.Model.PM;
+using RxMES.Core.Model.SD;
 using Xunit;
 
 namespace JalveTec.RxComponents.Tests.Jobs;
@@ -299,5 +301,109 @@ public class InputJobTests
         Assert.Equal(["2호 프레스"], await TypeAndPick<RsEquipmentAutoComplete>("Equip", "프레스",
             new List<Equipment> { new() { EquipName = "1호 절단기" }, new() { EquipName = "2호 프레스" } }));
         Assert.Equal("2호 프레스", row["Equip"]);
+    }
+
+    [Fact]
+    public async Task J12_RsDatePicker_PickedRangeBindsFrPathAndToPath()
+    {
+        using var ctx = new RxTestContext();
+        var todo = new ProjectTodo();
+        RsDatePickerArgs args = null;
+        var cut = ctx.Render<RsDatePicker>(p => p
+            .Add(x => x.ID, "dp1").Add(x => x.Type, RsDatePickerTypes.Range).Add(x => x.IsDisableSunday, true).Add(x => x.IsDisableSaturday, true)
+            .Add(x => x.FrDateTime, new DateTime(2024, 3, 1)).Add(x => x.ToDateTime, new DateTime(2024, 3, 5))
+            .Add(x => x.ItemSource, todo).Add(x => x.FrPath, "FrDate").Add(x => x.ToPath, "ToDate")
+            .Add(x => x.OnChagned, EventCallback.Factory.Create<RsDatePickerArgs>(this, a => args = a)));
+        var init = ctx.JsCalls("RsDatePicker.init").Single();
+        Assert.Equal(["dp1", RsDatePickerTypes.Range], init.Take(2));
+        Assert.Equal(["Change_Value", new[] { 0, 6 }, new DateTime(2024, 3, 1), new DateTime(2024, 3, 5), null], init.Skip(3));
+
+        // 스크립트는 고른 날짜를 ISO(UTC) 문자열로 보낸다
+        var fr = new DateTime(2024, 4, 8, 0, 0, 0, DateTimeKind.Local);
+        await cut.InvokeAsync(() => cut.Instance.JS_Change_Value(fr.ToUniversalTime(), fr.AddDays(4).ToUniversalTime()));
+
+        Assert.Equal((fr, fr.AddDays(4)), (todo.FrDate, todo.ToDate));
+        Assert.Equal((fr, fr.AddDays(4)), (args.FrDate.Value, args.ToDate.Value));
+        Assert.Equal([fr, fr.AddDays(4)], ctx.JsCalls("RsDatePicker.update").Last().Skip(3).Take(2));
+        await cut.InvokeAsync(cut.Instance.ReInit);
+        await cut.InvokeAsync(cut.Instance.Refresh);
+        Assert.Equal(fr, ctx.JsCalls("RsDatePicker.init").Last()[5]);
+        Assert.Equal(fr.AddDays(4), ctx.JsCalls("RsDatePicker.update").Last()[4]);
+    }
+
+    [Fact]
+    public async Task J13_RsTag_EnteredTagsBindTheTagString()
+    {
+        using var ctx = new RxTestContext();
+        var todo = new ProjectTodo { Tags = "긴급" };
+        string text = null;
+        var cut = ctx.Render<RsTag>(p => p.Add(x => x.ID, "tag1").Add(x => x.ItemSource, todo).Add(x => x.Path, "Tags")
+            .Add(x => x.OnChagned, EventCallback.Factory.Create<RsTextBoxArgs>(this, a => text = a.Text)));
+        Assert.Equal("tag1", ctx.JsCalls("RsTag.init").Single()[0]);
+        Assert.Equal("긴급", cut.Find("input").GetAttribute("value"));
+
+        await cut.InvokeAsync(() => cut.Instance.JS_Change_Value("긴급,검토"));
+
+        Assert.Equal("긴급,검토", todo.Tags);
+        Assert.Equal("긴급,검토", text);
+    }
+
+    [Fact]
+    public async Task J14_RsTextBoxCodeSelect_EnterFiltersRowClickRaisesOnSavedSearchFillsFromItemMasters()
+    {
+        using var ctx = new RxTestContext();
+        var item = new ItemMaster();
+        var saved = new List<RsTextBoxCodeSelect.CodeViewModel>();
+        var cut = ctx.Render<RsTextBoxCodeSelect>(p => p.Add(x => x.ItemSource, item).Add(x => x.Path, "ItemType")
+            .Add(x => x.OnSaved, EventCallback.Factory.Create<RsTextBoxCodeSelect.CodeViewModel>(this, saved.Add)));
+        string[] Rows() => cut.FindAll("tbody tr.k-master-row").Select(r => r.QuerySelector("td").TextContent).ToArray();
+        await cut.InvokeAsync(() => cut.Instance.DataBind(AppCommon.GetCodeItems("ITEM_TYPE")
+            .Select(c => new RsTextBoxCodeSelect.CodeViewModel { CodeValue = c.CodeValue, CodeName = c.CodeName }).ToList()));
+        cut.Render(); // DataBind(items) 는 다시 그리지 않는다: 부르는 쪽이 다시 그릴 때 보인다
+        Assert.Equal(["FG", "SM", "RM"], Rows());
+
+        await cut.Find("span input").InputAsync(new ChangeEventArgs { Value = "제품" });
+        await cut.Find("span").KeyDownAsync(new KeyboardEventArgs { Key = "Enter" });
+        Assert.Equal("제품", item.ItemType);
+        Assert.Equal(["FG", "SM"], Rows());
+        await cut.FindAll("tbody tr.k-master-row")[1].ClickAsync(new());
+        Assert.Equal("SM", Assert.Single(saved).CodeValue);
+
+        await cut.InvokeAsync(() => cut.Instance.Search("M8"));
+        Assert.Equal(["FG-1002"], Rows());
+    }
+
+    [Fact]
+    public async Task J15_RsWithScaner_ScannedTextRaisesOnScanned()
+    {
+        using var ctx = new RxTestContext();
+        var scanned = new List<string>();
+        var cut = ctx.Render<RsWithScaner>(p => p.Add(x => x.ID, "scan1").Add(x => x.TriggerKey, "Tab").Add(x => x.TriggerKeyCode, 9)
+            .Add(x => x.OnScanned, EventCallback.Factory.Create<RsTextBoxArgs>(this, a => scanned.Add(a.Text))));
+
+        await cut.InvokeAsync(cut.Instance.Start);
+        Assert.Equal(["Tab", 9], ctx.JsCalls("AppCommon.scanerSupportInit").Single());
+        var support = ctx.JsCalls("AppCommon.scanerSupport").Single();
+        Assert.Equal(("scan1", "Change_Value"), (support[0], support[2]));
+        await cut.InvokeAsync(() => cut.Instance.Change_Value("LOT-2024-001"));
+        await ctx.Renderer.DisposeComponents();
+
+        Assert.Equal(["LOT-2024-001"], scanned);
+        Assert.Single(ctx.JsCalls("AppCommon.stopScanerSupport"));
+    }
+
+    [Fact]
+    public async Task J16_RsValidation_ValidationSaysWhetherRequiredFieldsAreFilled()
+    {
+        using var ctx = new RxTestContext();
+        var answer = ctx.JSInterop.Setup<bool>("RsValidation.validation", _ => true);
+        var cut = ctx.Render<RsValidation>(p => p.Add(x => x.ID, "form1")
+            .AddChildContent<RsTextbox>(t => t.Add(x => x.IsRequired, true).Add(x => x.Title, "품명")));
+        await Task.Delay(1100);
+        Assert.Equal("form1", ctx.JsCalls("RsValidation.init").Single()[1]);
+
+        answer.SetResult(false);
+        Assert.False(await cut.InvokeAsync(() => cut.Instance.Validation()));
+        Assert.Equal(["form1", true], ctx.JsCalls("RsValidation.validation").Single().Skip(1));
     }
 }
