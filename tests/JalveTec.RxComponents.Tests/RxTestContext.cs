@@ -46,4 +46,14 @@ public class RxTestContext : BunitContext
     /// <summary>The arguments of every JS call made to <paramref name="identifier"/>, in order.</summary>
     public IReadOnlyList<IReadOnlyList<object>> JsCalls(string identifier)
         => JSInterop.Invocations[identifier].Select(i => (IReadOnlyList<object>)i.Arguments).ToList();
+
+    /// <summary>
+    /// Waits (up to 5 s) until <paramref name="identifier"/> has been called <paramref name="count"/> times, for the
+    /// calls that components make after a delay or from Task.Run, then returns the calls.
+    /// </summary>
+    public async Task<IReadOnlyList<IReadOnlyList<object>>> WaitForJsCalls(string identifier, int count = 1)
+    {
+        for (var i = 0; i < 100 && JSInterop.Invocations[identifier].Count < count; i++) await Task.Delay(50);
+        return JsCalls(identifier);
+    }
 }

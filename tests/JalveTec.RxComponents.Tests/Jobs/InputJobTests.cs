@@ -209,8 +209,7 @@ public class InputJobTests
         Assert.Equal(["", "EA", "KG", "BOX"], cut.FindAll("option").Select(o => o.GetAttribute("value")));
 
         // 첫 렌더 0.5초 뒤 스크립트를 붙이고 기록의 값을 보낸다
-        for (var i = 0; i < 50 && ctx.JsCalls("RsSelect2.refresh").Count == 0; i++) await Task.Delay(100);
-        Assert.Equal(["sel2", "EA"], Assert.Single(ctx.JsCalls("RsSelect2.refresh")));
+        Assert.Equal(["sel2", "EA"], Assert.Single(await ctx.WaitForJsCalls("RsSelect2.refresh")));
         Assert.Equal(["sel2", RsTextBoxTypes.Textbox, "Change_Value"], ctx.JsCalls("RsSelect2.init").Single().Where((_, i) => i != 2));
         await cut.InvokeAsync(() => cut.Instance.JS_Change_Value("BOX"));
         Assert.Equal("BOX", item.ItemUnit);
@@ -399,8 +398,7 @@ public class InputJobTests
         var answer = ctx.JSInterop.Setup<bool>("RsValidation.validation", _ => true);
         var cut = ctx.Render<RsValidation>(p => p.Add(x => x.ID, "form1")
             .AddChildContent<RsTextbox>(t => t.Add(x => x.IsRequired, true).Add(x => x.Title, "품명")));
-        await Task.Delay(1100);
-        Assert.Equal("form1", ctx.JsCalls("RsValidation.init").Single()[1]);
+        Assert.Equal("form1", (await ctx.WaitForJsCalls("RsValidation.init")).Single()[1]);
 
         answer.SetResult(false);
         Assert.False(await cut.InvokeAsync(() => cut.Instance.Validation()));

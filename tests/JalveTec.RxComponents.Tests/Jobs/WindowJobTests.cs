@@ -1,0 +1,152 @@
+using Bunit;
+using JalveTec.RsComponent;
+using JalveTec.RxComponents.C2024_01;
+using JalveTec.RxComponents.Component;
+using Microsoft.AspNetCore.Components;
+using Xunit;
+
+namespace JalveTec.RxComponents.Tests.Jobs;
+
+public class WindowJobTests
+{
+    [Fact]
+    public async Task J29_RsModal_ShowHideSaveCancelAndScan()
+    {
+        using var ctx = new RxTestContext();
+        var events = new List<string>();
+        var cut = ctx.Render<RsModal>(p => p
+            .Add(x => x.ID, "md1").Add(x => x.Title, "품목 등록").Add(x => x.IsShowFooter, true).Add(x => x.IsScannerMode, true)
+            .Add(x => x.OnSubmit, EventCallback.Factory.Create<bool>(this, () => events.Add("submit")))
+            .Add(x => x.OnClose, EventCallback.Factory.Create(this, () => events.Add("close")))
+            .Add(x => x.OnBarcodeScan, EventCallback.Factory.Create<string>(this, s => events.Add("scan " + s)))
+            .AddChildContent("<p>내용</p>"));
+        Assert.Equal("md1", ctx.JsCalls("AppCommon.modalnit").Single()[0]);
+        Assert.Equal(["md1", "onscan"], ctx.JsCalls("AppCommon.scanboxInit").Single().Where((_, i) => i != 1));
+        Assert.Equal("품목 등록", cut.Find("h5.modal-title").TextContent);
+
+        await cut.InvokeAsync(cut.Instance.ShowModal);
+        await cut.Find(".modal-footer:not(.d-none) button.btn-primary").ClickAsync(new());
+        await cut.Find(".modal-footer:not(.d-none) button.btn-light").ClickAsync(new());
+        await cut.Instance.JS_ClientOnScan("LOT-7");
+        await cut.Instance.JS_ClientOnScan("");
+
+        Assert.Equal(["submit", "close", "scan LOT-7"], events);
+        Assert.Equal([["md1", "show"], ["md1", "hide"]], ctx.JsCalls("AppCommon.showModal"));
+    }
+
+    [Fact]
+    public async Task J30_RsDrawer_ShowHideToggleAndTheXRaisesUserClose()
+    {
+        using var ctx = new RxTestContext();
+        string closed = null;
+        var cut = ctx.Render<RsDrawer>(p => p.Add(x => x.ID, "dr1").Add(x => x.Title, "상세")
+            .Add(x => x.OnClose, EventCallback.Factory.Create<string>(this, s => closed = s)));
+
+        await cut.InvokeAsync(cut.Instance.Show);
+        await cut.InvokeAsync(cut.Instance.Toggle);
+        await cut.Find(".card-toolbar .btn").ClickAsync(new());
+
+        Assert.Equal("USER-CLOSE", closed);
+        Assert.Equal(["dr1", "show"], ctx.JsCalls("AppCommon.showDrawer").Single());
+        Assert.Equal(["dr1", "toggle"], ctx.JsCalls("AppCommon.toggleDrawer").Single());
+        Assert.Equal(["dr1", "hide"], ctx.JsCalls("AppCommon.hideDrawer").Single());
+        Assert.Equal("dr1", (await ctx.WaitForJsCalls("AppCommon.drawerInit")).Single()[0]);
+    }
+
+    [Fact]
+    public async Task J32_RwWindow_OpensCentredClosesOnEscAndResizes()
+    {
+        using var ctx = new RxTestContext();
+        var events = new List<string>();
+        var cut = ctx.Render<RwWindow>(p => p.Add(x => x.Title, "창").Add(x => x.Width, 400).Add(x => x.Height, 300)
+            .Add(x => x.OnOpen, EventCallback.Factory.Create<string>(this, id => events.Add("open " + id)))
+            .Add(x => x.OnClose, EventCallback.Factory.Create<string>(this, id => events.Add("close " + id)))
+            .AddChildContent("<p>본문</p>"));
+        var id = cut.Find(".rw-window").Id;
+        Assert.Equal(id, ctx.JsCalls("centerElementById").Single()[0]);
+        Assert.Contains("d-none", cut.Find(".rw-window").ClassList);
+
+        await cut.InvokeAsync(cut.Instance.Open);
+        Assert.DoesNotContain("d-none", cut.Find(".rw-window").ClassList);
+        Assert.Equal([id, 400, 300], ctx.JsCalls("rwwindowResize").Single());
+        await cut.InvokeAsync(cut.Instance.HandleEscKey);
+        Assert.Contains("d-none", cut.Find(".rw-window").ClassList);
+        await cut.InvokeAsync(() => cut.Instance.WindowResize(640, 480));
+
+        Assert.Equal(["open " + id, "close " + id], events);
+        Assert.Equal([id, 640, 480], ctx.JsCalls("rwwindowResize").Last());
+    }
+
+    [Fact]
+    public async Task J33_RxDrawer_OpensAndClosesTheSidePanel()
+    {
+        using var ctx = new RxTestContext();
+        var states = new List<bool>();
+        var cut = ctx.Render<RxDrawer>(p => p.Add(x => x.Position, "Left")
+            .Bind(x => x.IsOpen, false, states.Add).AddChildContent("메뉴"));
+
+        // @bind-IsOpen: 부모가 바뀐 값을 다시 넘겨 그린다
+        await cut.InvokeAsync(cut.Instance.OpenDrawer);
+        cut.Render(p => p.Add(x => x.IsOpen, states.Last()));
+        Assert.Equal(["rx-drawer", "open", "left"], cut.Find("div").ClassList);
+        await cut.InvokeAsync(cut.Instance.CloseDrawer);
+        cut.Render(p => p.Add(x => x.IsOpen, states.Last()));
+
+        Assert.DoesNotContain("open", cut.Find("div").ClassList);
+        Assert.Equal([true, false], states);
+    }
+
+    [Fact]
+    public async Task J34_RxPopOver_TitleClickTogglesShowAndHide()
+    {
+        using var ctx = new RxTestContext();
+        var cut = ctx.Render<RxPopOver>(p => p.Add(x => x.TitleContent, "열기").Add(x => x.ChildContent, "<b>내용</b>"));
+        Assert.Single(ctx.JsCalls("rxpopover_init"));
+
+        await cut.Find(".rx-popover-parent").ClickAsync(new());
+        await cut.InvokeAsync(cut.Instance.Show);
+        await cut.InvokeAsync(cut.Instance.Hide);
+
+        var calls = ctx.JsCalls("rxpopover");
+        Assert.Equal([2, 3, 3], calls.Select(c => c.Count));
+        Assert.Equal(["show", "hide"], calls.Skip(1).Select(c => c[2]));
+        Assert.Equal("내용", cut.Find(".rx-popover-content").TextContent);
+    }
+
+    [Fact]
+    public async Task J35_RsToast_ShowsAToast()
+    {
+        using var ctx = new RxTestContext();
+        var cut = ctx.Render<RsToast>();
+        Assert.Single(cut.FindAll("#rs_docs_toast_stack_container"));
+
+        await cut.InvokeAsync(() => cut.Instance.ShowToastMessage("저장", "저장되었습니다", RsToastType.Success, "방금"));
+        await cut.InvokeAsync(() => cut.Instance.ShowToastMessage2("경고", "재고 부족", RsToastType.Warning, "1분 전", "data-x"));
+
+        Assert.Equal(["저장", "저장되었습니다", RsToastType.Success, "방금", ""], ctx.JsCalls("AppCommon.showToast").Single());
+        Assert.Equal(["경고", "재고 부족", RsToastType.Warning, "1분 전", "data-x"], ctx.JsCalls("AppCommon.showToast2").Single());
+    }
+
+    [Fact]
+    public async Task J36_RsSweetAlert_ShowAndDialogHandTheChoiceToTheCallback()
+    {
+        using var ctx = new RxTestContext();
+        var changed = new List<SweetAlertResult>();
+        var cut = ctx.Render<RsSweetAlert>(p => p.Add(x => x.ID, "swal1")
+            .Add(x => x.OnChagned, EventCallback.Factory.Create<RsSweetAlertArgs>(this, a => changed.Add(a.Result))));
+
+        await cut.InvokeAsync(() => cut.Instance.Show("완료되었습니다", SweetAlertIcons.Success));
+        var shown = (await ctx.WaitForJsCalls("AppCommon.showSwal")).Single();
+        Assert.Equal(("OnClose", "완료되었습니다", "success"), (shown[1], ((RsSweetAlertOption)shown[3]).Contents, ((RsSweetAlertOption)shown[3]).IconName));
+
+        var chosen = new TaskCompletionSource<SweetAlertResult>();
+        await cut.InvokeAsync(() => cut.Instance.ShowDialog(new RsSweetAlertOption { Contents = "삭제할까요?", IsShowCancelButton = true }, 5, chosen.SetResult));
+        var taskId = (string)ctx.JsCalls("AppCommon.showSwal")[1][2];
+        await cut.InvokeAsync(() => cut.Instance.Js_OnClosed(SweetAlertResult.Confirmed, taskId));
+
+        Assert.Equal(SweetAlertResult.Confirmed, await chosen.Task.WaitAsync(TimeSpan.FromSeconds(3)));
+        Assert.Equal([SweetAlertResult.Confirmed], changed);
+        await cut.InvokeAsync(cut.Instance.Hide);
+        Assert.Equal(["swal1", "hide"], ctx.JsCalls("AppCommon.hideModal").Single());
+    }
+}
