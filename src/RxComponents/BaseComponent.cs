@@ -128,6 +128,8 @@ public class BaseComponent : Microsoft.AspNetCore.Components.ComponentBase, IAsy
         // The async hook runs before the sync one; derived classes rely on this order.
         await OnBaseDisposeAsync();
         OnBaseDispose();
+        // Blazor calls only DisposeAsync on a component that has it, so a derived IDisposable's Dispose runs here.
+        (this as IDisposable)?.Dispose();
     }
 
     /// <summary>
