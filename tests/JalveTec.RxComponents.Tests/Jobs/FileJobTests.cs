@@ -22,6 +22,58 @@ public sealed class FileJobTests : IDisposable
     string[] Stored() => Directory.GetFiles(dir).Select(Path.GetFileName).Order().ToArray();
 
     [Fact]
+    public async Task J37_RsFileUpload_PickedAndCapturedFilesAreWrittenListedRemovedAndSaved()
+    {
+        using var ctx = new RxTestContext();
+        ctx.JSInterop.Setup<bool>("startVideo", "videoFeed", 0).SetResult(true);
+        var cut = ctx.Render<RsFileUpload>(p => p.Add(x => x.UploadPath, dir).Add(x => x.UseVideoCapture, true));
+        string[] Listed() => cut.FindAll("[data-dz-name]").Select(s => s.TextContent).ToArray();
+
+        // 카메라: 캡쳐하면 스크립트가 프레임을 ProcessImage 로 돌려준다
+        await cut.Find("button.btn-primary").ClickAsync(new());
+        Assert.Equal(["videoFeed", "currentFrame"], ctx.JsCalls("getFrame").Single().Take(2));
+        await cut.InvokeAsync(() => cut.Instance.ProcessImage("data:image/png;base64," + Convert.ToBase64String(Png)));
+        cut.FindComponent<InputFile>().UploadFiles(InputFileContent.CreateFromText("도면 A", "a.txt"), InputFileContent.CreateFromText("도면 B", "b.txt"));
+        Assert.Equal(3, Stored().Length);
+        Assert.Equal(Png, File.ReadAllBytes(Path.Combine(dir, cut.Instance.FileList[0].ServerFileName)));
+        Assert.Equal(["a.txt", "b.txt"], Listed().Skip(1));
+
+        await cut.FindAll(".dropzone-delete")[2].ClickAsync(new());
+        Assert.Equal(2, Listed().Length);
+        cut.Instance.Save();
+        cut.FindComponent<InputFile>().UploadFiles(InputFileContent.CreateFromText("임시", "c.txt"));
+        Assert.Equal(3, Stored().Length);
+        var kept = cut.Instance.FileList.Take(2).Select(f => f.ServerFileName).Order().ToArray();
+        await ctx.Renderer.DisposeComponents();
+
+        Assert.Equal(kept, Stored());
+        Assert.Equal(["videoFeed"], (await ctx.WaitForJsCalls("stopVideo")).Single());
+    }
+
+    [Fact]
+    public async Task J38_RsFileDownload_ListsDownloadsAndDeletesInEditMode()
+    {
+        using var ctx = new RxTestContext();
+        var module = ctx.JSInterop.SetupModule("./_content/Stubs/BlazorDownloadFile.js");
+        File.WriteAllText(Path.Combine(dir, "srv1.txt"), "검사 성적서");
+        File.WriteAllText(Path.Combine(dir, "srv2.txt"), "x");
+        var cut = ctx.Render<RsFileDownload>(p => p.Add(x => x.IsEditMode, true));
+        await cut.InvokeAsync(() => cut.Instance.DataBind([
+            new RsFileInfo { Name = "성적서.txt", ServerFileName = "srv1.txt", ContentType = "text/plain", Size = 2048 },
+            new RsFileInfo { Name = "메모.txt", ServerFileName = "srv2.txt", ContentType = "text/plain", Size = 1 }]));
+        Assert.Equal(["성적서.txt", "메모.txt"], cut.FindAll("tbody .text-gray-800").Select(d => d.TextContent));
+        Assert.Equal("2 KB", cut.FindAll("tbody tr")[0].Children[1].TextContent);
+
+        await cut.FindAll("button.w-100px")[0].ClickAsync(new());
+        var args = module.Invocations["downloadFile"].Single().Arguments;
+        Assert.Equal(("성적서.txt", "검사 성적서"), (args[0], System.Text.Encoding.UTF8.GetString((byte[])args[1])));
+        await cut.Find("button:has(.fa-trash-can)").ClickAsync(new());
+
+        Assert.Equal(["srv2.txt"], Stored());
+        Assert.Equal(["메모.txt"], cut.FindAll("tbody .text-gray-800").Select(d => d.TextContent));
+    }
+
+    [Fact]
     public async Task J39_RwFileUpload_WritesListsPreviewsRemovesDownloadsAndSaves()
     {
         using var ctx = new RxTestContext();
@@ -63,5 +115,27 @@ public sealed class FileJobTests : IDisposable
         Assert.Equal(2, Stored().Length);
         await ctx.Renderer.DisposeComponents();
         Assert.Equal([saved], Stored());
+    }
+
+    [Fact]
+    public async Task J40_RwImageUpload_WritesPreviewsKeepsTheLimitAndRemoves()
+    {
+        using var ctx = new RxTestContext();
+        var removed = 0;
+        var cut = ctx.Render<RwImageUpload>(p => p.Add(x => x.UploadPath, dir).Add(x => x.MaxFiles, 1)
+            .Add(x => x.OnRemoved, EventCallback.Factory.Create(this, () => removed++)));
+        Assert.Single(cut.FindAll("span:contains('이미지업로드')"));
+
+        cut.FindComponent<InputFile>().UploadFiles(InputFileContent.CreateFromBinary(Png, "불량.png", contentType: "image/png"));
+        Assert.Equal("data:image;base64," + Convert.ToBase64String(Png), cut.Find("img").GetAttribute("src"));
+        Assert.Empty(cut.FindAll("span:contains('이미지업로드')"));
+        await cut.InvokeAsync(cut.Instance.TriggerFileUpload);
+        Assert.Empty(ctx.JsCalls("triggerFileInputClick"));
+        Assert.Single(Stored());
+
+        await cut.Find(".fa-xmark").ParentElement.ParentElement.ClickAsync(new());
+        Assert.Equal(1, removed);
+        Assert.Empty(Stored());
+        Assert.Empty(cut.FindAll("img"));
     }
 }
