@@ -138,4 +138,37 @@ public sealed class FileJobTests : IDisposable
         Assert.Empty(Stored());
         Assert.Empty(cut.FindAll("img"));
     }
+
+    [Fact]
+    public async Task Uploads_KeepTheCountAndSizeLimits()
+    {
+        using var ctx = new RxTestContext();
+        RwImageUpload.FileInfo Pasted(byte[] data) => new() { Name = "붙여넣기.png", ContentType = "image/png", Size = data.Length, Data = Convert.ToBase64String(data) };
+        var images = ctx.Render<RwImageUpload>(p => p.Add(x => x.UploadPath, dir).Add(x => x.MaxFiles, 2));
+        var files = ctx.Render<RwFileUpload>(p => p.Add(x => x.UploadPath, dir).Add(x => x.MaxFiles, 1));
+
+        // 붙여넣기는 MaxFiles 까지만 받는다
+        await images.InvokeAsync(() => images.Instance.HandleClipboardFiles([Pasted(Png), Pasted(Png), Pasted(Png)]));
+        await files.InvokeAsync(() => files.Instance.HandleClipboardFiles([
+            new() { Name = "a.txt", ContentType = "text/plain", Size = 1, Data = "YQ==" }, new() { Name = "b.txt", Data = "Yg==" }]));
+        Assert.Equal((2, 1), (images.Instance.RemoveFileList.Count, files.Instance.RemoveFileList.Count));
+        Assert.Equal(3, Stored().Length);
+
+        // 이미지는 512000 바이트를 넘으면 받지 않고 오류 로그에 남긴다
+        var big = new byte[512001];
+        var dac = AppCommon.CreateDac();
+        var lastLog = await dac.ExecuteScalarAsync("SELECT COALESCE(MAX(`ErrorLogID`), 0) FROM `BASE_ErrorLog`", null);
+        images.Instance.RemoveFileList.Clear(); // 자리를 비워 크기 검사까지 가게 한다
+        await images.InvokeAsync(() => images.Instance.HandleClipboardFiles([Pasted(big)]));
+        Assert.Empty(images.Instance.RemoveFileList);
+        Assert.ThrowsAny<Exception>(() => images.FindComponent<InputFile>().UploadFiles(InputFileContent.CreateFromBinary(big, "큰.png")));
+        await ctx.Renderer.DisposeComponents();
+        Assert.Equal(3, Stored().Length);
+        // 붙여넣기는 안쪽과 바깥쪽 catch 가 한 번씩, 고른 파일은 한 번 남긴다 (로그는 기다리지 않고 쓴다)
+        object logged = null;
+        for (var i = 0; i < 50 && !Equals(logged, 3L); i++, await Task.Delay(100))
+            logged = await dac.ExecuteScalarAsync("SELECT COUNT(*) FROM `BASE_ErrorLog` WHERE `ErrorLogID` > @id AND `UserID` = 1 "
+                + "AND `Message` LIKE '%512001 bytes exceeds the maximum of 512000%'", new Dictionary<string, object> { ["@id"] = lastLog });
+        Assert.Equal(3L, logged);
+    }
 }
