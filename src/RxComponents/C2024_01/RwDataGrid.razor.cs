@@ -816,9 +816,9 @@ namespace JalveTec.RxComponents.C2024_01
 
                 if (RowSelected.HasDelegate)
                 {
-                    // RowSelected runs on the thread pool and is not awaited, so the click returns
-                    // right after the redraw.
-                    Task.Run(async () => await RowSelected.InvokeAsync(rowData));
+                    // RowSelected is not awaited, so the click returns right after the redraw; it is
+                    // dispatched back to the renderer so the receiver can redraw.
+                    Task.Run(async () => await InvokeAsync(() => RowSelected.InvokeAsync(rowData)));
                 }
 
                 await Task.CompletedTask;
