@@ -46,4 +46,13 @@ public class RxTestContext : BunitContext
     /// <summary>The arguments of every JS call made to <paramref name="identifier"/>, in order.</summary>
     public IReadOnlyList<IReadOnlyList<object>> JsCalls(string identifier)
         => JSInterop.Invocations[identifier].Select(i => (IReadOnlyList<object>)i.Arguments).ToList();
+
+    /// <summary>Waits up to 5 s until <paramref name="done"/> holds: for work that ends without a render
+    /// (a JS call after a delay, a log row written in the background).</summary>
+    public static async Task Until(Func<Task<bool>> done)
+    {
+        for (var i = 0; i < 100 && !await done(); i++) await Task.Delay(50);
+    }
+
+    public static Task Until(Func<bool> done) => Until(() => Task.FromResult(done()));
 }
