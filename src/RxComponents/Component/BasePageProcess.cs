@@ -162,6 +162,8 @@ namespace JalveTec.RxComponents.Component
                         var programParentMenuItem = await
                             MesCoreDB.DB_BASE_ProgramMenu.SetFilter2(x => x.MenuCode, FilterTypes.Equal,
                                 programMenuItem.MenuParentCode, Dac).FirstOrDefaultAsync(Dac);
+                        // 행이 없어 MenuCode만 채운 경우 로그에 쓸 메뉴 이름은 메뉴 표에서
+                        AuthDataItem.MenuName ??= programMenuItem.MenuName;
                         
                         if (!is_auth)
                         {

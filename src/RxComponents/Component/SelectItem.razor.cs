@@ -144,6 +144,8 @@ namespace JalveTec.RxComponents.Component
 				// Only items whose IsRemove is false are offered; on failure the message is
 				// written to the console and the list stays null.
 				ItemMasterList = await dbItemMaster.SetFilter(x => x.IsRemove, FilterTypes.Equal, false).SelectListAsync();
+				// 첫 렌더 뒤에 읽혀도 콤보가 목록을 받도록 다시 그림
+				StateHasChanged();
 			}
 			catch (Exception ex)
 			{

@@ -1,0 +1,92 @@
+using Bunit;
+using JalveTec.Common.AppCommon;
+using JalveTec.RxComponents.Component;
+using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Web;
+using Microsoft.Extensions.DependencyInjection;
+using RxMES.Core.Model.Base;
+using RxMES.Core.Model.BS;
+using RxMES.Core.Model.MM;
+using Xunit;
+
+namespace JalveTec.RxComponents.Tests.Jobs;
+
+public class PageJobTests
+{
+    [Fact]
+    public async Task J58_CustomerSearch_EnterLoadsCustomersAndARowClickHandsOneToSetItem()
+    {
+        using var ctx = new RxTestContext();
+        object chosen = null;
+        var cut = ctx.Render<CustomerSearch>(p => p.Add(x => x.SetItem, c => chosen = c));
+        Assert.Empty(cut.FindAll("tbody tr.k-master-row"));
+
+        await cut.Find("div.mb-3 > span:nth-of-type(2)").KeyDownAsync(new KeyboardEventArgs { Key = "Enter", Code = "Enter" });
+
+        await RxTestContext.Until(() => cut.FindAll("tbody tr.k-master-row").Any(r => r.TextContent.Contains("대성정밀")));
+        var rows = cut.FindAll("tbody tr.k-master-row");
+        Assert.True(rows.Count >= 5);
+        await rows.First(r => r.TextContent.Contains("대성정밀")).ClickAsync(new());
+        cut.WaitForAssertion(() => Assert.Equal("C0002", Assert.IsType<Customer>(chosen).CustCode));
+    }
+
+    [Fact]
+    public async Task J59_SearchPopup_ShowsMatchingItemsAndARowClickHandsOneToSetItemAndCloses()
+    {
+        using var ctx = new RxTestContext();
+        object chosen = null;
+        var cut = ctx.Render<SearchPopup>(p => p.Add(x => x.SetItem, i => chosen = i));
+
+        await cut.InvokeAsync(cut.Instance.Show);
+        await cut.InvokeAsync(() => cut.Instance.DataBinding("볼트"));
+
+        Assert.Contains("품목 선택", cut.Find("[role=dialog]").TextContent);
+        var rows = cut.FindAll("tbody tr.k-master-row");
+        Assert.Equal(["FG-1001", "FG-1002"], rows.Select(r => r.Children[0].TextContent.Trim()));
+        await rows[1].ClickAsync(new());
+        cut.WaitForAssertion(() => Assert.Empty(cut.FindAll("[role=dialog]")));
+        Assert.Equal("볼트 M8", Assert.IsType<ItemMaster>(chosen).ItemName);
+    }
+
+    [Fact]
+    public async Task J60_SelectItem_OffersItemsFromTheDatabaseAndBindsTheAmountBoxes()
+    {
+        using var ctx = new RxTestContext();
+        var cut = ctx.Render<SelectItem>();
+
+        await Task.Delay(1000); // 사용자가 목록을 열기 전에 품목을 읽을 시간
+        await cut.FindAll("span.searchCombo2 button").Single(b => b.TextContent == "▾").MouseDownAsync(new());
+        Assert.Contains("볼트 M8", cut.FindAll("span.searchCombo2 li").Select(li => li.TextContent));
+        Assert.DoesNotContain("구형 철판", cut.FindAll("span.searchCombo2 li").Select(li => li.TextContent));
+        await cut.FindAll("span.searchCombo2 li").First(li => li.TextContent == "볼트 M8").MouseDownAsync(new());
+        Assert.Equal("볼트 M8", cut.Find("span.searchCombo2 input").GetAttribute("value"));
+
+        var boxes = cut.FindAll("input[inputmode=decimal]");
+        await boxes[0].ChangeAsync(new() { Value = "3" });
+        await cut.FindAll("input[inputmode=decimal]")[1].ChangeAsync(new() { Value = "150" });
+        await cut.FindAll("input[inputmode=decimal]")[2].ChangeAsync(new() { Value = "450" });
+
+        Assert.Equal((3m, 150m, 450m), (cut.Instance.ItemsSource.Qty, cut.Instance.ItemsSource.UnitPrice, cut.Instance.ItemsSource.Price));
+    }
+
+    [Fact]
+    public async Task J61_BasePageProcess_SendsAUserWithoutTheMenuRightTo403AndLogsIt()
+    {
+        using var ctx = new RxTestContext();
+        ctx.AppData.LoginInfo = new UsersV2 { UserID = 2, LoginID = "guest", UserName = "손님" };
+        var before = await FailLogs(2);
+
+        ctx.Render<BasePageProcess>(p => p.Add(x => x.MenuCode, "BS010"));
+
+        var nav = ctx.Services.GetRequiredService<NavigationManager>();
+        await RxTestContext.Until(() => nav.Uri.EndsWith("/403"));
+        Assert.Equal("http://localhost/403", nav.Uri);
+        await RxTestContext.Until(async () => await FailLogs(2) > before);
+        Assert.Equal(before + 1, await FailLogs(2));
+    }
+
+    /// <summary>The user's access-failure rows for the menu 기준정보 > 거래처 조회 in the event log.</summary>
+    internal static async Task<long> FailLogs(int userId) => Convert.ToInt64(await AppCommon.CreateDac().ExecuteScalarAsync(
+        "SELECT COUNT(*) FROM `BASE_EventLog` WHERE `UserID` = @UserID AND `EventType` = 'Fail' AND `Message` LIKE '기준정보 > 거래처 조회 %'",
+        new Dictionary<string, object> { ["@UserID"] = userId }));
+}
