@@ -1,8 +1,12 @@
+using System.ComponentModel;
 using Blazor.Diagrams;
 using Blazor.Diagrams.Core.Anchors;
 using Blazor.Diagrams.Core.Models;
+using Bunit;
+using JalveTec.Dev.DEV.RxGridDemo;
 using JalveTec.RxComponents.C2024._01;
 using JalveTec.RxComponents.C2024._02;
+using RxMES.Core.Model.BS;
 using Xunit;
 
 namespace JalveTec.RxComponents.Tests;
@@ -49,5 +53,53 @@ public class HelperJobTests
         await Task.WhenAll(first, second);
 
         Assert.Equal([2], runs);
+    }
+
+    [Fact]
+    public void J64_RxEntityTemplateParser_FillsATemplateFromTheModel()
+    {
+        var customer = new Customer { CustID = 2, CustCode = "C0002", CustCodeName = "대성정밀" };
+
+        var parsed = RxEntityTemplateParser.Parse("<div class=\"d-flex justify-content-between\"><b>{model:CustCodeName}</b> ({CustCode})</div>", customer, false);
+        var razor = RxEntityTemplateParser.RenderWithRazorEngine(
+            "<b>@Model.CustCodeName</b>@if (Model.CustID > 1) {<i>@GetPropValue(Model, \"CustCode\")</i>} @Item1 @AppCommon.DataBaseType", customer, false, "수량 3");
+
+        Assert.Equal("<div class=\"d-flex justify-content-between\"><b>대성정밀</b> (C0002)</div>", parsed);
+        Assert.Equal("<b>대성정밀</b><i>C0002</i> 수량 3 MySQL", razor);
+    }
+
+    [Fact]
+    public void J66_HangulHelper_ExtractsTheInitialConsonants()
+    {
+        Assert.Equal("ㅎㄱ MES-2024", HangulHelper.ExtractInitials("한국 MES-2024"));
+        Assert.Equal("ㄱㄲㅎ", HangulHelper.ExtractInitials("가까힣"));
+        Assert.Equal("", HangulHelper.ExtractInitials(null));
+    }
+
+    [Fact]
+    public async Task J67_ExampleJsInterop_PromptReturnsWhatTheBrowserPromptReturns()
+    {
+        using var ctx = new RxTestContext();
+        var module = ctx.JSInterop.SetupModule("./_content/JalveTec.RxComponents/exampleJsInterop.js");
+        module.Setup<string>("showPrompt", "이름?").SetResult("홍길동");
+        await using var interop = new ExampleJsInterop(ctx.JSInterop.JSRuntime);
+
+        Assert.Equal("홍길동", await interop.Prompt("이름?"));
+    }
+
+    [Fact]
+    public void J68_SampleData_RaisesOneNotificationAChangeAndNoneForTheSameValue()
+    {
+        var row = new SampleData { ItemCode = "A" };
+        var raised = new List<string>();
+        row.PropertyChanged += (_, e) => raised.Add(e.PropertyName);
+
+        row.ItemCode = "B";
+        row.ItemCode = "B";
+        row.Total = 1.5m;
+        row.Total = 1.5m;
+        row.FrDate = null;
+
+        Assert.Equal(["ItemCode", "Total"], raised);
     }
 }

@@ -1,5 +1,6 @@
 using Bunit;
 using JalveTec.Common.AppCommon;
+using JalveTec.RxComponents.C2024_01;
 using JalveTec.RxComponents.Component;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;
@@ -83,6 +84,20 @@ public class PageJobTests
         Assert.Equal("http://localhost/403", nav.Uri);
         await RxTestContext.Until(async () => await FailLogs(2) > before);
         Assert.Equal(before + 1, await FailLogs(2));
+    }
+
+    [Fact]
+    public void J69_FixedMarkupComponents_RenderTheirMarkup()
+    {
+        using var ctx = new RxTestContext();
+
+        var one = ctx.Render<Component1>();
+        Assert.Contains("This component is defined in the", one.Find("div.my-component").TextContent);
+        Assert.Equal(["t1", "t2", "t3", "t4", "t5"], one.FindAll("th").Select(th => th.TextContent));
+        Assert.Equal(6, one.FindAll("td").Count);
+        ctx.Render<RsRadio>().MarkupMatches("<h3>RsRadio</h3>");
+        ctx.Render<RwTinyMce>().MarkupMatches("<h3>RwTinyMce</h3>");
+        Assert.Equal("", ctx.Render<RwDataGridTest>().Markup.Trim());
     }
 
     /// <summary>The user's access-failure rows for the menu 기준정보 > 거래처 조회 in the event log.</summary>

@@ -99,7 +99,7 @@ namespace JalveTec.RxComponents.C2024._01
                     result.Append(content);
                     position = newPosition;
                 }
-                else if (position + 2 < template.Length && template.Substring(position, 2) == "if")
+                else if (position + 2 < template.Length && template.Substring(position, 3) == "if(") // "justify" 같은 낱말 속 if는 블록이 아님
                 {
                     var (ifContent, newPosition) = ParseIfBlock(template, position, model);
                     DebugLog($"If block found: {ifContent} (position moved from {position} to {newPosition})");
