@@ -47,13 +47,12 @@ public class RxTestContext : BunitContext
     public IReadOnlyList<IReadOnlyList<object>> JsCalls(string identifier)
         => JSInterop.Invocations[identifier].Select(i => (IReadOnlyList<object>)i.Arguments).ToList();
 
-    /// <summary>
-    /// Waits (up to 5 s) until <paramref name="identifier"/> has been called <paramref name="count"/> times, for the
-    /// calls that components make after a delay or from Task.Run, then returns the calls.
-    /// </summary>
-    public async Task<IReadOnlyList<IReadOnlyList<object>>> WaitForJsCalls(string identifier, int count = 1)
+    /// <summary>Waits up to 5 s until <paramref name="done"/> holds: for work that ends without a render
+    /// (a JS call after a delay, a log row written in the background).</summary>
+    public static async Task Until(Func<Task<bool>> done)
     {
-        for (var i = 0; i < 100 && JSInterop.Invocations[identifier].Count < count; i++) await Task.Delay(50);
-        return JsCalls(identifier);
+        for (var i = 0; i < 100 && !await done(); i++) await Task.Delay(50);
     }
+
+    public static Task Until(Func<bool> done) => Until(() => Task.FromResult(done()));
 }

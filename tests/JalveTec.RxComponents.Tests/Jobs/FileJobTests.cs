@@ -47,7 +47,8 @@ public sealed class FileJobTests : IDisposable
         await ctx.Renderer.DisposeComponents();
 
         Assert.Equal(kept, Stored());
-        Assert.Equal(["videoFeed"], (await ctx.WaitForJsCalls("stopVideo")).Single());
+        await RxTestContext.Until(() => ctx.JsCalls("stopVideo").Count > 0);
+        Assert.Equal(["videoFeed"], ctx.JsCalls("stopVideo").Single());
     }
 
     [Fact]
@@ -165,10 +166,9 @@ public sealed class FileJobTests : IDisposable
         await ctx.Renderer.DisposeComponents();
         Assert.Equal(3, Stored().Length);
         // 붙여넣기는 안쪽과 바깥쪽 catch 가 한 번씩, 고른 파일은 한 번 남긴다 (로그는 기다리지 않고 쓴다)
-        object logged = null;
-        for (var i = 0; i < 50 && !Equals(logged, 3L); i++, await Task.Delay(100))
-            logged = await dac.ExecuteScalarAsync("SELECT COUNT(*) FROM `BASE_ErrorLog` WHERE `ErrorLogID` > @id AND `UserID` = 1 "
-                + "AND `Message` LIKE '%512001 bytes exceeds the maximum of 512000%'", new Dictionary<string, object> { ["@id"] = lastLog });
-        Assert.Equal(3L, logged);
+        Task<object> Logged() => dac.ExecuteScalarAsync("SELECT COUNT(*) FROM `BASE_ErrorLog` WHERE `ErrorLogID` > @id AND `UserID` = 1 "
+            + "AND `Message` LIKE '%512001 bytes exceeds the maximum of 512000%'", new Dictionary<string, object> { ["@id"] = lastLog });
+        await RxTestContext.Until(async () => Equals(await Logged(), 3L));
+        Assert.Equal(3L, await Logged());
     }
 }

@@ -50,7 +50,8 @@ public class WindowJobTests
         Assert.Equal(["dr1", "show"], ctx.JsCalls("AppCommon.showDrawer").Single());
         Assert.Equal(["dr1", "toggle"], ctx.JsCalls("AppCommon.toggleDrawer").Single());
         Assert.Equal(["dr1", "hide"], ctx.JsCalls("AppCommon.hideDrawer").Single());
-        Assert.Equal("dr1", (await ctx.WaitForJsCalls("AppCommon.drawerInit")).Single()[0]);
+        await RxTestContext.Until(() => ctx.JsCalls("AppCommon.drawerInit").Count > 0);
+        Assert.Equal("dr1", ctx.JsCalls("AppCommon.drawerInit").Single()[0]);
     }
 
     [Fact]
@@ -136,7 +137,8 @@ public class WindowJobTests
             .Add(x => x.OnChagned, EventCallback.Factory.Create<RsSweetAlertArgs>(this, a => changed.Add(a.Result))));
 
         await cut.InvokeAsync(() => cut.Instance.Show("완료되었습니다", SweetAlertIcons.Success));
-        var shown = (await ctx.WaitForJsCalls("AppCommon.showSwal")).Single();
+        await RxTestContext.Until(() => ctx.JsCalls("AppCommon.showSwal").Count > 0);
+        var shown = ctx.JsCalls("AppCommon.showSwal").Single();
         Assert.Equal(("OnClose", "완료되었습니다", "success"), (shown[1], ((RsSweetAlertOption)shown[3]).Contents, ((RsSweetAlertOption)shown[3]).IconName));
 
         var chosen = new TaskCompletionSource<SweetAlertResult>();
