@@ -4,6 +4,8 @@ using JalveTec.RxComponents.C2024_01;
 using JalveTec.RxComponents.Component;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Forms;
+using JalveTec.RsComponent;
+using JalveTec.RxControls.Components.Layout;
 using Xunit;
 
 namespace JalveTec.RxComponents.Tests.Jobs;
@@ -170,5 +172,34 @@ public sealed class FileJobTests : IDisposable
             + "AND `Message` LIKE '%512001 bytes exceeds the maximum of 512000%'", new Dictionary<string, object> { ["@id"] = lastLog });
         await RxTestContext.Until(async () => Equals(await Logged(), 3L));
         Assert.Equal(3L, await Logged());
+    }
+
+    [Fact]
+    public async Task FileErrors_ReachTheUserThroughTheLayout()
+    {
+        using var ctx = new RxTestContext();
+        RsFileDownload download = null;
+        var layout = ctx.Render<MainLayout>(p => p.Add(x => x.Body, b =>
+        {
+            b.OpenComponent<RsFileUpload>(0);
+            b.AddComponentParameter(1, "UploadPath", dir);
+            b.AddComponentParameter(2, "UseVideoCapture", true);
+            b.CloseComponent();
+            b.OpenComponent<RsFileDownload>(3);
+            b.AddComponentReferenceCapture(4, r => download = (RsFileDownload)r);
+            b.CloseComponent();
+        }));
+
+        // 카메라가 없으면 (startVideo 가 false) 알림을 띄우고 캡쳐 단추를 숨긴다
+        await RxTestContext.Until(() => ctx.JsCalls("AppCommon.showSwal").Count > 0);
+        Assert.Equal("카메라가 없거나 권한이 없습니다.", ((RsSweetAlertOption)ctx.JsCalls("AppCommon.showSwal").Single()[3]).Contents);
+        Assert.Contains("d-none", layout.Find("button.min-w-300px").ParentElement.ClassList);
+
+        // 없는 파일을 내려받으면 토스트로 알린다
+        await layout.InvokeAsync(() => download.DataBind([new RsFileInfo { Name = "없음.txt", ServerFileName = "missing.txt" }]));
+        await layout.Find("button.w-100px").ClickAsync(new());
+        var toast = ctx.JsCalls("AppCommon.showToast").Single();
+        Assert.Equal("jalvetec", toast[0]);
+        Assert.Contains("missing.txt", (string)toast[1]);
     }
 }

@@ -3,6 +3,7 @@ using JalveTec.RsComponent;
 using JalveTec.RxComponents.C2024_01;
 using JalveTec.RxComponents.Component;
 using Microsoft.AspNetCore.Components;
+using JalveTec.RxControls.Components.Layout;
 using Xunit;
 
 namespace JalveTec.RxComponents.Tests.Jobs;
@@ -150,5 +151,54 @@ public class WindowJobTests
         Assert.Equal([SweetAlertResult.Confirmed], changed);
         await cut.InvokeAsync(cut.Instance.Hide);
         Assert.Equal(["swal1", "hide"], ctx.JsCalls("AppCommon.hideModal").Single());
+    }
+
+    [Fact]
+    public async Task J31_RsWindow_ShowsWithButtonsZIndexAndAsksTheLayoutBeforeClosing()
+    {
+        using var ctx = new RxTestContext();
+        var events = new List<string>();
+        var layout = ctx.Render<MainLayout>(p => p.Add(x => x.Body, b =>
+        {
+            b.OpenComponent<RsWindow>(0);
+            b.AddComponentParameter(1, "Title", "출하 등록");
+            b.AddComponentParameter(2, "UseClosingCheck", true);
+            b.AddComponentParameter(3, "ZIndex", 20000);
+            b.AddComponentParameter(4, "IsShowThirdBtn", true);
+            b.AddComponentParameter(5, "OnThirdTitle", "삭제");
+            b.AddComponentParameter(6, "OnSave", EventCallback.Factory.Create(this, () => events.Add("save")));
+            b.AddComponentParameter(7, "OnThirdBtn", EventCallback.Factory.Create(this, () => events.Add("third")));
+            b.AddComponentParameter(8, "OnShow", EventCallback.Factory.Create(this, () => events.Add("show")));
+            b.AddComponentParameter(9, "ChildContent", (RenderFragment)(c => c.AddMarkupContent(0, "<p id=\"body1\">본문</p>")));
+            b.CloseComponent();
+        }));
+        var window = layout.FindComponent<RsWindow>();
+        Assert.Empty(layout.FindAll("#body1"));
+
+        await window.InvokeAsync(window.Instance.Show);
+        Assert.Equal("본문", layout.Find("#body1").TextContent);
+        Assert.Contains("출하 등록", layout.Find("[role=dialog]").TextContent);
+        await layout.FindAll("[role=dialog] button").Single(x => x.QuerySelector(".indicator-label")?.TextContent == "저장").ClickAsync(new());
+        await layout.FindAll("[role=dialog] button").Single(x => x.QuerySelector(".indicator-label")?.TextContent == "삭제").ClickAsync(new());
+        await RxTestContext.Until(() => events.Count == 3 && ctx.JsCalls("AppCommon.rswndZindex").Count > 0);
+        Assert.Equal(["save", "show", "third"], events.Order());
+        Assert.Equal([window.Instance.UID, 20000], ctx.JsCalls("AppCommon.rswndZindex").Single());
+
+        // X: 레이아웃의 Confirm 이 묻고, 고른 답대로 닫거나 둔다
+        async Task CloseAnswering(SweetAlertResult answer)
+        {
+            var asked = ctx.JsCalls("AppCommon.showSwal").Count;
+            var close = layout.Find("[role=dialog] button[title=Close]").ClickAsync(new());
+            await RxTestContext.Until(() => ctx.JsCalls("AppCommon.showSwal").Count > asked);
+            var call = ctx.JsCalls("AppCommon.showSwal").Last();
+            Assert.Equal("창을 닫으시겠습니까?", ((RsSweetAlertOption)call[3]).Contents);
+            var alert = layout.FindComponent<RsSweetAlert>();
+            await alert.InvokeAsync(() => alert.Instance.Js_OnClosed(answer, (string)call[2]));
+            await close;
+        }
+        await CloseAnswering(SweetAlertResult.Dismissed);
+        Assert.Single(layout.FindAll("[role=dialog]"));
+        await CloseAnswering(SweetAlertResult.Confirmed);
+        Assert.Empty(layout.FindAll("[role=dialog]"));
     }
 }
