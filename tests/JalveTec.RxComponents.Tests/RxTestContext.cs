@@ -40,6 +40,7 @@ public class RxTestContext : BunitContext
         Services.AddBlazorDownloadFile();
         Services.AddHttpContextAccessor();
         Services.AddHttpClient();
+        Services.AddScoped(sp => sp.GetRequiredService<IHttpClientFactory>().CreateClient());
         AddAuthorization();
     }
 

@@ -6,11 +6,19 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Forms;
 using JalveTec.RsComponent;
 using JalveTec.RxControls.Components.Layout;
+using JalveTec.RxComponents.Tests.Rules;
+using JalveTec.Services;
+using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
 namespace JalveTec.RxComponents.Tests.Jobs;
 
-/// <summary>업로드는 테스트마다 새 임시 폴더(UploadPath, AppCommon.UploadImgPath)에 쓰고, 끝나면 지운다.</summary>
+/// <summary>
+/// 업로드는 테스트마다 새 임시 폴더(UploadPath, AppCommon.UploadImgPath)에 쓰고, 끝나면 지운다. AppCommon 의 폴더를 바꾸므로
+/// (호스트를 띄우는 J41 도) 다른 테스트와 따로 돈다.
+/// </summary>
+[Collection(nameof(AppCommonStatics))]
 public sealed class FileJobTests : IDisposable
 {
     readonly string dir = Directory.CreateTempSubdirectory("rx-upload-").FullName;
@@ -201,5 +209,42 @@ public sealed class FileJobTests : IDisposable
         var toast = ctx.JsCalls("AppCommon.showToast").Single();
         Assert.Equal("jalvetec", toast[0]);
         Assert.Contains("missing.txt", (string)toast[1]);
+    }
+
+    [Fact]
+    public async Task J41_RwReportViewer_ShowsPrintsAndDownloadsTheReportFromTheHost()
+    {
+        using var host = new WebApplicationFactory<Program>();
+        using var ctx = new RxTestContext();
+        ctx.Services.AddSingleton<IHttpClientFactory>(new HostClients(host));
+        var cut = ctx.Render<RwReportViewer>(p => p.Add(x => x.Title, "출하").Add(x => x.ItemSource, new JalveTecReportModel { ReportName = "출하명세서" }));
+        string Text(object base64) => System.Text.Encoding.Latin1.GetString(Convert.FromBase64String((string)base64));
+
+        await cut.InvokeAsync(() => cut.Instance.Show());
+        await RxTestContext.Until(() => ctx.JsCalls("rwReportViewer_show").Count > 0);
+        var shown = ctx.JsCalls("rwReportViewer_show").Single();
+        Assert.Equal((cut.Find("iframe").Id, false), (shown[0], shown[2]));
+        Assert.StartsWith("%PDF-", Text(shown[1]));
+        Assert.Empty(cut.FindAll(".loading-container"));
+
+        Assert.True(await cut.InvokeAsync(cut.Instance.Print));
+        Assert.Equal(true, ctx.JsCalls("rwReportViewer_show").Last()[2]);
+        await cut.Find(".btn-min").ClickAsync(new());
+        var xlsx = ctx.JsCalls("rwReportViewer_download").Single();
+        Assert.Equal("출하.xlsx", xlsx[0]);
+        var rows = MiniExcelLibs.MiniExcel.Query(new MemoryStream(Convert.FromBase64String((string)xlsx[1])), useHeaderRow: true).ToList();
+        Assert.Contains(rows, r => r.Field == "reportName" && r.Value == "출하명세서");
+        Assert.True(await cut.InvokeAsync(() => cut.Instance.Download()));
+        Assert.Equal("출하.pdf", ctx.JsCalls("rwReportViewer_download").Last()[0]);
+
+        // 보고서 이름이 없으면 요청하지 않고 알린다
+        cut.Render(p => p.Add(x => x.ItemSource, new JalveTecReportModel()));
+        Assert.False(await cut.InvokeAsync(cut.Instance.Print));
+        Assert.Equal("Report name is required.", ctx.JsCalls("alert").Single()[0]);
+    }
+
+    sealed class HostClients(WebApplicationFactory<Program> host) : IHttpClientFactory
+    {
+        public HttpClient CreateClient(string name) => host.CreateClient();
     }
 }
