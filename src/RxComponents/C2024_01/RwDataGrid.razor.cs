@@ -816,9 +816,9 @@ namespace JalveTec.RxComponents.C2024_01
 
                 if (RowSelected.HasDelegate)
                 {
-                    // RowSelected is not awaited, so the click returns right after the redraw. It
-                    // runs on the dispatcher: the handler's own re-render may not run on the pool.
-                    _ = InvokeAsync(() => RowSelected.InvokeAsync(rowData));
+                    // RowSelected is not awaited, so the click returns right after the redraw; it is
+                    // dispatched back to the renderer so the receiver can redraw.
+                    Task.Run(async () => await InvokeAsync(() => RowSelected.InvokeAsync(rowData)));
                 }
 
                 await Task.CompletedTask;
