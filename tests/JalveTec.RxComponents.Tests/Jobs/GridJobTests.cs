@@ -6,6 +6,7 @@ using Microsoft.AspNetCore.Components.Web;
 using MiniExcelLibs;
 using RxMES.Core.Model.MM;
 using RxMES.Core.Model.System;
+using JalveTec.RxControls.Components.Layout;
 using Xunit;
 
 namespace JalveTec.RxComponents.Tests.Jobs;
@@ -303,5 +304,84 @@ public class GridJobTests
         {
             picked.IsSelectedItem = false;
         }
+    }
+
+    [Fact]
+    public async Task J17_RsGrid_CtrlF12OpensTheGridSettingsThroughTheLayout()
+    {
+        using var ctx = new RxTestContext();
+        var layout = ctx.Render<MainLayout>(p => p.Add(x => x.Body, b =>
+        {
+            b.OpenComponent<RsGrid<ItemMaster>>(0);
+            b.AddComponentParameter(1, "ItemsSource", (IList<ItemMaster>)Items(3));
+            b.AddComponentParameter(2, "ColumnsSource", new List<EntityFieldDetail> { Column("ItemCode", "품번", "Text", "System.String").With(c => c.EmID = 1) });
+            b.AddComponentParameter(3, "GridName", "item-grid");
+            b.CloseComponent();
+        }));
+
+        await layout.InvokeAsync(() => layout.Find(".card").KeyUpAsync(new KeyboardEventArgs { CtrlKey = true, Code = "F12" }));
+
+        // 레이아웃의 설정 창이 열리고, 편집기가 열의 EmID(1) 필드셋을 DB 에서 읽는다
+        Assert.DoesNotContain("d-none", layout.Find(".rw-window").ClassName);
+        layout.WaitForAssertion(() => Assert.Equal(3, layout.FindAll(".rw-window .rw-cell").Count / 4), TimeSpan.FromSeconds(30));
+        Assert.Contains("(ItemMaster.Search)", layout.Find(".rw-window .card-title").TextContent);
+    }
+
+    public class OrderLine
+    {
+        public string ItemCode { get; set; }
+        public ItemMaster Item { get; set; }
+    }
+
+    [Fact]
+    public async Task J21_RxDataGrid_ItemLookupCellFindsByCodeOrPicksThroughTheLayoutPopup()
+    {
+        using var ctx = new RxTestContext();
+        var lines = new List<OrderLine> { new(), new() };
+        var changes = new List<CellEventArgs>();
+        var layout = ctx.Render<MainLayout>(p => p.Add(x => x.Body, b =>
+        {
+            b.OpenComponent<RxDataGrid>(0);
+            b.AddComponentParameter(1, "ItemsSource", lines);
+            b.AddComponentParameter(2, "ColumnsSource", new List<EntityFieldDetail> { Column("ItemCode", "품목", "SearchItem", null).With(c =>
+                { c.SearchPopupType = "ItemMaster"; c.TargetModelField = "Item"; c.TargetValueField = "ItemCode"; c.TargetDisplayField = "Item.ItemName"; }) });
+            b.AddComponentParameter(3, "Editable", true);
+            b.AddComponentParameter(4, "CellValueChanged", (Action<CellEventArgs>)changes.Add);
+            b.CloseComponent();
+        }));
+        var grid = layout.FindComponent<RxDataGrid>();
+
+        // 코드가 정확히 맞으면 창 없이 고른다
+        Assert.Equal(RxGridPopupResult.Confirmed, await grid.InvokeAsync(() => grid.Instance.ShowSearchItemPopup(0, 0, ["FG-1002"])));
+        Assert.Equal(("FG-1002", "볼트 M8"), (lines[0].ItemCode, lines[0].Item.ItemName));
+
+        // "볼트" 는 두 품목: 레이아웃의 품목 창이 열리고, 고른 품목이 행에 들어간다
+        var asked = grid.InvokeAsync(() => grid.Instance.ShowSearchItemPopup(1, 0, ["볼트"]));
+        var popup = layout.FindComponent<RxDataGridPopup>();
+        popup.WaitForAssertion(() => Assert.Equal(2, popup.FindAll("tbody tr.rx-row").Count), TimeSpan.FromSeconds(5));
+        await popup.InvokeAsync(() => popup.FindAll("tbody tr.rx-row")[0].ClickAsync(new()));
+        await popup.InvokeAsync(() => popup.FindAll("tbody tr.rx-row")[0].QuerySelector("button").ClickAsync(new()));
+
+        Assert.Equal(RxGridPopupResult.Confirmed, await asked.WaitAsync(TimeSpan.FromSeconds(5)));
+        Assert.Equal(("FG-1001", "볼트 M6"), (lines[1].ItemCode, lines[1].Item.ItemName));
+        Assert.Equal(["FG-1002", "FG-1001"], changes.Select(c => (string)c.CellValueState.NewValue));
+        Assert.Equal("볼트 M6", grid.FindAll("tbody tr.rx-row")[1].QuerySelector("span.text-truncate").TextContent);
+    }
+
+    [Fact]
+    public async Task J19_RwDataGrid_FieldEditorWindowLoadsTheColumnsFieldSet()
+    {
+        using var ctx = new RxTestContext();
+        var cut = ctx.Render<C2024_01.RwDataGrid>(p => p
+            .Add(x => x.ItemsSource, Fruits())
+            .Add(x => x.Columns, [Column("ItemCode", "품번", "Text", null).With(c => c.EmID = 1)]));
+        Assert.Empty(cut.FindComponents<C2024_01.RwDataGridFieldEditor>());
+
+        // 그리드 스크립트가 부르는 ShowFieldEditor: 창을 열고, 편집기는 열의 EmID 로 필드셋을 읽는다
+        await cut.InvokeAsync(cut.Instance.ShowFieldEditor);
+
+        Assert.DoesNotContain("d-none", cut.Find(".rw-window").ClassName);
+        cut.WaitForAssertion(() => Assert.Equal(["ItemCode", "ItemName", "ItemSpec"],
+            cut.FindAll(".rw-window .rw-cell.rw-column-1").Select(c => c.QuerySelector(".text-gray-800").FirstChild.TextContent.Trim())), TimeSpan.FromSeconds(30));
     }
 }
