@@ -277,7 +277,7 @@ public class GridJobTests
         cut.WaitForAssertion(() => Assert.Equal(6, Codes().Length), TimeSpan.FromSeconds(5));
 
         await cut.InvokeAsync(() => cut.Find("input[placeholder='Search Data']").InputAsync(new ChangeEventArgs { Value = "볼트" }));
-        Assert.Equal(["FG-1001", "FG-1002"], Codes());
+        cut.WaitForAssertion(() => Assert.Equal(["FG-1001", "FG-1002"], Codes()));
         await cut.InvokeAsync(() => cut.FindAll("tbody tr.rx-row")[1].ClickAsync(new()));
         await cut.InvokeAsync(() => cut.FindAll("tbody tr.rx-row")[1].QuerySelector("button").ClickAsync(new()));
 
@@ -290,6 +290,7 @@ public class GridJobTests
         await cut.InvokeAsync(() => cut.Instance.ShowDialog([], 30, s => state = s));
         cut.WaitForAssertion(() => Assert.Equal(6, Codes().Length), TimeSpan.FromSeconds(5));
         await cut.InvokeAsync(() => cut.Find("input[placeholder='Search Data']").InputAsync(new ChangeEventArgs { Value = "RM" }));
+        cut.WaitForAssertion(() => Assert.Equal(["RM-3001", "RM-3002", "RM-3003"], Codes()));
         var picked = JalveTec.Common.AppCommon.AppCommon.AppMD.ItemMasters.Single(i => i.ItemCode == "RM-3002");
         try
         {

@@ -184,4 +184,42 @@ public class Input2024JobTests
         Assert.Equal(1, saved);
         Assert.Contains("d-none", cut.Find(".rw-window").ClassName);
     }
+
+    [Fact]
+    public async Task J25_RwComboBox_F3FilterWindowSearchesTheGridAndEnterBindsTheRow()
+    {
+        using var ctx = new RxTestContext();
+        ctx.JSInterop.Setup<bool>("rwtext_setvalue", _ => true).SetResult(true);
+        var line = new ItemMaster();
+        object chosen = null;
+        var cut = ctx.Render<RwComboBox>(p => p
+            .Add(x => x.ItemsSource, JalveTec.Common.AppCommon.AppCommon.AppMD.GetItemMaster())
+            .Add(x => x.ValueField, "ItemCode")
+            .Add(x => x.DisplayField, "ItemName")
+            .Add(x => x.ItemSource, line)
+            .Add(x => x.Path, "ItemCode")
+            .Add(x => x.UseFilterWindow, true)
+            .Add(x => x.FilterFieldName, "ItemMaster.Search")
+            .Add(x => x.ValueChanged, EventCallback.Factory.Create<RxComboBoxEvent>(this, e => chosen = e.Value)));
+        // 필터 창 그리드의 열은 필드셋 "ItemMaster.Search" 에서 온다
+        cut.WaitForAssertion(() => Assert.Equal(["품번", "품명", "규격"], cut.FindAll(".rw-window .rw-column").Take(3).Select(c => c.TextContent.Trim())));
+
+        await cut.InvokeAsync(() => cut.Find("input.rw-textbox-input").KeyDownAsync(new KeyboardEventArgs { Key = "F3" }));
+        Assert.DoesNotContain("d-none", cut.Find(".rw-window").ClassName);
+
+        var search = cut.FindComponents<RwTextBox>().Single(t => t.Instance.Path == "Search");
+        await cut.InvokeAsync(() => search.Instance.UI_To_ItemValue("철판"));
+        cut.WaitForAssertion(() => Assert.Equal(["RM-3001"], cut.FindAll(".rw-window .rw-data-row").Select(r => r.QuerySelector(".rw-cell").TextContent.Trim()).Distinct()));
+
+        // 화살표로 행을 고르고, Enter 는 아래 목록에 올리고, 한 번 더 Enter 하면 닫고 바인딩한다
+        await cut.InvokeAsync(() => search.Find("input").KeyDownAsync(new KeyboardEventArgs { Key = "ArrowDown" }));
+        await cut.InvokeAsync(() => search.Find("input").KeyUpAsync(new KeyboardEventArgs { Key = "Enter" }));
+        cut.WaitForAssertion(() => Assert.Equal(2, cut.FindAll(".rw-window .rw-data-row").Count));
+        await cut.InvokeAsync(() => search.Find("input").KeyUpAsync(new KeyboardEventArgs { Key = "Enter" }));
+
+        cut.WaitForAssertion(() => Assert.Equal("RM-3001", line.ItemCode));
+        Assert.Equal("RM-3001", chosen);
+        Assert.Contains("d-none", cut.Find(".rw-window").ClassName);
+        Assert.Equal("철판 2T", cut.Find("input.rw-textbox-input").GetAttribute("value"));
+    }
 }

@@ -78,4 +78,34 @@ public class Input2024RuleTests
         Assert.Equal(Enumerable.Range(240, 10).Select(i => $"품목{i}"), Shown());
         Assert.Empty(cut.FindAll(".load-more"));
     }
+
+    [Fact]
+    public async Task RxAutocompleted_TypedTextBecomesACustomCodeOnlyWhenNoItemShowsIt()
+    {
+        using var ctx = new RxTestContext();
+        var item = new ItemMaster { ItemType = "" };
+        var cut = ctx.Render<RxAutocompleted>(p => p
+            .Add(x => x.Mode, Mode.Multiple)
+            .Add(x => x.AllowCustomInput, true)
+            .Add(x => x.ItemsSource, Input2024JobTests.Codes("A:사과", "B:바나나"))
+            .Add(x => x.ValueField, "CodeValue")
+            .Add(x => x.DisplayField, "CodeName")
+            .Add(x => x.ItemSource, item)
+            .Add(x => x.Path, "ItemType"));
+        await cut.InvokeAsync(() => cut.Find(".input-container").FocusInAsync(new()));
+
+        async Task TypeAndEnter(string text, string[] listed)
+        {
+            await cut.InvokeAsync(() => cut.Find("input").InputAsync(new ChangeEventArgs { Value = text }));
+            await cut.InvokeAsync(() => cut.Find("input").KeyDownAsync(new KeyboardEventArgs { Key = text[^1..] }));
+            cut.WaitForAssertion(() => Assert.Equal(listed, cut.FindAll(".autocomplete-list li").Select(li => li.TextContent)), TimeSpan.FromSeconds(3));
+            await cut.InvokeAsync(() => cut.Find("input").KeyDownAsync(new KeyboardEventArgs { Key = "Enter" }));
+        }
+
+        await TypeAndEnter("두리안", ["두리안"]);
+        Assert.Equal("두리안", item.ItemType);
+        // 목록에 있는 이름은 새 코드를 만들지 않고 그 항목을 고른다
+        await TypeAndEnter("사과", ["사과"]);
+        Assert.Equal("두리안,A", item.ItemType);
+    }
 }
