@@ -5,6 +5,7 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;
 using RxMES.Core.Model.System;
 using Xunit;
+using RwComboBox = JalveTec.RxComponents._2024._01.RwComboBox;
 
 namespace JalveTec.RxComponents.Tests.Rules;
 
@@ -86,5 +87,42 @@ public class GridRuleTests
         Assert.DoesNotContain(Rows(), r => r.StartsWith("합계"));
         await cut.InvokeAsync(() => cut.FindAll(".k-pager button").Single(b => b.TextContent == "3").ClickAsync(new()));
         Assert.Equal(["[FG]", "FG05", "소계 1,200", "합계 1,500"], Rows());
+    }
+
+    [Fact]
+    public async Task RwDataGrid_InCellEditorsWriteTheRowAndTheComboRaisesCellValueChanged()
+    {
+        using var ctx = new RxTestContext();
+        ctx.JSInterop.Setup<bool>("rwtext_setvalue", _ => true).SetResult(true);
+        var rows = GridJobTests.Typed("RM", "FG");
+        var changed = new List<C2024._01.CellClickEventArgs>();
+        var cut = ctx.Render<RwDataGrid>(p => p
+            .Add(x => x.ItemsSource, rows)
+            .Add(x => x.Columns, [
+                GridJobTests.Column("ItemName", "품명", "Text", null),
+                GridJobTests.Column("ItemType", "구분", "Text", null).With(c =>
+                {
+                    c.FieldControlType = "ComboBox";
+                    c.OptionData = new() { ["Editor-GroupCode"] = "ITEM_TYPE", ["Editor-DisplayField"] = "CodeName", ["Editor-ValueField"] = "CodeValue" };
+                })])
+            .Add(x => x.EditorMode, C2024._01.RwDataGridEditorMode.InCell)
+            .Add(x => x.CellValueChanged, EventCallback.Factory.Create<C2024._01.CellClickEventArgs>(this, changed.Add)));
+
+        var text = cut.FindComponents<RwTextBox>()[0];
+        await cut.InvokeAsync(() => text.Instance.UI_To_ItemValue("새 품명"));
+        Assert.Equal("새 품명", rows[0].ItemName);
+
+        // 셀 콤보: 글자를 치면 목록이 열리고, 고른 코드가 행에 쓰인다
+        var combo = cut.FindComponents<RwComboBox>()[1];
+        await combo.InvokeAsync(() => combo.Find("input").FocusAsync(new()));
+        await combo.InvokeAsync(() => combo.Find("input").InputAsync(new ChangeEventArgs { Value = "반" }));
+        await combo.InvokeAsync(() => combo.Find("input").KeyUpAsync(new KeyboardEventArgs { Key = "반" }));
+        Assert.Equal(["반제품"], combo.FindAll(".option-item").Select(o => o.TextContent));
+        await combo.InvokeAsync(() => combo.Find("input").KeyDownAsync(new KeyboardEventArgs { Key = "ArrowDown" }));
+        await combo.InvokeAsync(() => combo.Find("input").KeyDownAsync(new KeyboardEventArgs { Key = "Enter" }));
+
+        Assert.Equal("SM", rows[1].ItemType);
+        var e = Assert.Single(changed);
+        Assert.Equal(("ItemType", rows[1]), (e.Column.FieldName, (RxMES.Core.Model.MM.ItemMaster)e.Item));
     }
 }
