@@ -97,8 +97,10 @@ public class InputRuleTests
 
         // 스크립트가 실패해도 기록의 값은 보이고 오류 로그에 사용자와 함께 남는다
         Assert.Equal("볼트", box.Find("input").GetAttribute("value"));
-        var rows = await AppCommon.CreateDac().ExecuteModels<ErrorRow>("SELECT `UserID`, `Message` FROM `BASE_ErrorLog` WHERE `Message` LIKE @m ORDER BY `ErrorLogID`",
-            new Dictionary<string, object> { ["@m"] = "%" + mark });
+        List<ErrorRow> rows = null;
+        await RxTestContext.Until(async () => (rows = await AppCommon.CreateDac().ExecuteModels<ErrorRow>(
+            "SELECT `UserID`, `Message` FROM `BASE_ErrorLog` WHERE `Message` LIKE @m ORDER BY `UserID` DESC",
+            new Dictionary<string, object> { ["@m"] = "%" + mark })).Count == 2);
         Assert.Equal([(1, "init " + mark), (-1, "validation " + mark)], rows.Select(r => (r.UserID, r.Message)));
     }
 
