@@ -122,6 +122,7 @@ public class GridJobTests
         download.Mode = JSRuntimeMode.Loose;
         var items = Fruits();
         var selected = new List<C2024._01.CellClickEventArgs>();
+        var changed = new List<C2024._01.CellClickEventArgs>();
         C2024._01.RowDragedEvent dragged = null;
         var cut = ctx.Render<C2024_01.RwDataGrid>(p => p
             .Add(x => x.ItemsSource, items)
@@ -134,6 +135,7 @@ public class GridJobTests
             .Add(x => x.UseColumnsort, true).Add(x => x.UsePager, true).Add(x => x.PageSize, 3).Add(x => x.UseRowDragDrop, true)
             .Add(x => x.EditorMode, C2024._01.RwDataGridEditorMode.LikeExcel).Add(x => x.CursorMode, C2024._01.RwDataGridCursorMode.Cell)
             .Add(x => x.CellSelected, EventCallback.Factory.Create<C2024._01.CellClickEventArgs>(this, selected.Add))
+            .Add(x => x.CellValueChanged, EventCallback.Factory.Create<C2024._01.CellClickEventArgs>(this, changed.Add))
             .Add(x => x.RowDraged, EventCallback.Factory.Create<C2024._01.RowDragedEvent>(this, e => dragged = e)));
         string[] Names() => cut.FindAll(".data-container .rw-data-row").Select(r => r.QuerySelectorAll(".rw-cell")[1].TextContent.Trim()).ToArray();
 
@@ -158,6 +160,7 @@ public class GridJobTests
         var editor = cut.FindComponents<C2024_01.RwTextBox>()[1];
         await cut.InvokeAsync(() => editor.Instance.UI_To_ItemValue("천도복숭아"));
         Assert.Equal("천도복숭아", items[3].ItemName);
+        Assert.Equal(("ItemName", items[3]), (changed.Single().Column.FieldName, (ItemMaster)changed.Single().Item));
 
         // 키보드 커서 (JS 가 MoveCursor2 를 부른다)
         await cut.InvokeAsync(() => cut.Instance.MoveCursor2("0", "2"));
