@@ -79,8 +79,8 @@ namespace JalveTec.RxComponents.C2024_01
             // checked here.
             if (draggedItem != targetItem)
             {
-                // 기존 부모에서 제거
-                draggedItem.Parent?.Children.Remove(draggedItem);
+                // 기존 부모에서 제거 (부모가 없으면 최상위 목록에서)
+                (draggedItem.Parent?.Children ?? Items).Remove(draggedItem);
 
                 // 새로운 부모에 추가
                 targetItem.Children.Add(draggedItem);

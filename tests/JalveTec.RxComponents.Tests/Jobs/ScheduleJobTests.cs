@@ -132,7 +132,8 @@ public class ScheduleJobTests
         root.Children.AddRange([a, b]);
         a.Children.Add(bolt);
         RxTreeItemData clicked = null;
-        var cut = ctx.Render<RxTreeView>(p => p.Add(x => x.Items, [root]).Add(x => x.OnItemClick, (RxTreeItemData i) => clicked = i));
+        var spare = new RxTreeItemData { Id = "4", Name = "예비품" };
+        var cut = ctx.Render<RxTreeView>(p => p.Add(x => x.Items, [root, spare]).Add(x => x.OnItemClick, (RxTreeItemData i) => clicked = i));
         AngleSharp.Dom.IElement Node(string name) => cut.FindAll(".rx-tree-view-item").Single(e => e.QuerySelector(".item-name").TextContent == name);
 
         await Node("부품B").ClickAsync(new());
@@ -146,7 +147,13 @@ public class ScheduleJobTests
         Assert.Empty(a.Children);
         Assert.Equal([bolt], b.Children);
         Assert.Same(b, bolt.Parent);
-        Assert.Equal(["완제품", "부품A", "부품B", "볼트"], cut.FindAll(".item-name").Select(e => e.TextContent));
+        Assert.Equal(["완제품", "부품A", "부품B", "볼트", "예비품"], cut.FindAll(".item-name").Select(e => e.TextContent));
         Assert.Contains("has-children", Node("부품B").ClassName);
+
+        // 최상위 노드를 옮기면 최상위 목록에서 빠진다
+        await Node("예비품").DragStartAsync(new());
+        await Node("부품A").DropAsync(new());
+        Assert.Equal([root], cut.Instance.Items);
+        Assert.Equal(["완제품", "부품A", "예비품", "부품B", "볼트"], cut.FindAll(".item-name").Select(e => e.TextContent));
     }
 }
