@@ -111,9 +111,13 @@
         el.__rwText = ref;
         const type = el.getAttribute('data-rw-type');
         // The answer is the formatted text; it replaces the input only if nothing was typed meanwhile.
-        const send = value => ref.invokeMethodAsync('UI_To_ItemValue', value).then(formatted => {
-            if (formatted != null && isText(el) && el.value === value && formatted !== value) el.value = formatted;
-        });
+        const send = value => {
+            // a range picker sends its value once both ends are picked
+            if (el._flatpickr && el._flatpickr.config.mode === 'range' && el._flatpickr.selectedDates.length === 1) return;
+            return ref.invokeMethodAsync('UI_To_ItemValue', value).then(formatted => {
+                if (formatted != null && isText(el) && el.value === value && formatted !== value) window.rwtext_setvalue(el, formatted);
+            });
+        };
         if (type === 'CheckBox' || type === 'Switch') {
             el.addEventListener('change', () => send(el.checked ? 'True' : 'False'));
         } else if (type === 'RadioGroup') {
