@@ -24,6 +24,8 @@ const files = {
   'viewerjs/dist/viewer.min.css': 'viewerjs/viewer.min.css',
   '@fortawesome/fontawesome-free/css/all.min.css': 'fontawesome/css/all.min.css',
   '@fortawesome/fontawesome-free/webfonts': 'fontawesome/webfonts',
+  'bootstrap-icons/font/bootstrap-icons.min.css': 'bootstrap-icons/bootstrap-icons.min.css',
+  'bootstrap-icons/font/fonts': 'bootstrap-icons/fonts',
 };
 
 const root = join(dirname(new URL(import.meta.url).pathname), '..');
