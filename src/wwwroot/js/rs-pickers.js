@@ -82,7 +82,14 @@ var RsTag = {
         var tagify = new Tagify(el, {
             originalInputValueFormat: function (values) { return values.map(function (v) { return v.value; }).join(','); }
         });
+        // 값을 C#이 넣을 때(DataBind)도 change가 나므로, 사용자가 태그 입력란을 누르거나 키를 친 뒤의 change만 보낸다
+        var byUser = false;
+        var mark = function () { byUser = true; };
+        tagify.DOM.scope.addEventListener('pointerdown', mark, true);
+        tagify.DOM.scope.addEventListener('keydown', mark, true);
         tagify.on('change', function (e) {
+            if (!byUser) return;
+            byUser = false;
             dotNet.invokeMethodAsync(method, e.detail.value);
         });
     }
