@@ -194,14 +194,21 @@
                 if (root && !root.contains(e.target) && root.querySelector('.options-container')) ref.invokeMethodAsync('CloseOptions');
             };
             const resize = () => ref.invokeMethodAsync('OnWindowResize');
+            // a press inside the open list ("Load more...", an option) keeps the focus in the input, so its blur does not close the list
+            const down = e => {
+                const list = e.target.closest && e.target.closest('.options-container');
+                if (list && list.closest('#' + CSS.escape(id))) e.preventDefault();
+            };
             document.addEventListener('click', click);
+            document.addEventListener('mousedown', down);
             window.addEventListener('resize', resize);
-            combos[id] = { click, resize };
+            combos[id] = { click, down, resize };
         },
         cleanupComboBox(id) {
             const c = combos[id];
             if (!c) return;
             document.removeEventListener('click', c.click);
+            document.removeEventListener('mousedown', c.down);
             window.removeEventListener('resize', c.resize);
             delete combos[id];
         },
