@@ -111,9 +111,13 @@
         el.__rwText = ref;
         const type = el.getAttribute('data-rw-type');
         // The answer is the formatted text; it replaces the input only if nothing was typed meanwhile.
-        const send = value => ref.invokeMethodAsync('UI_To_ItemValue', value).then(formatted => {
-            if (formatted != null && isText(el) && el.value === value && formatted !== value) el.value = formatted;
-        });
+        const send = value => {
+            // a range picker sends its value once both ends are picked
+            if (el._flatpickr && el._flatpickr.config.mode === 'range' && el._flatpickr.selectedDates.length === 1) return;
+            return ref.invokeMethodAsync('UI_To_ItemValue', value).then(formatted => {
+                if (formatted != null && isText(el) && el.value === value && formatted !== value) window.rwtext_setvalue(el, formatted);
+            });
+        };
         if (type === 'CheckBox' || type === 'Switch') {
             el.addEventListener('change', () => send(el.checked ? 'True' : 'False'));
         } else if (type === 'RadioGroup') {
@@ -190,14 +194,21 @@
                 if (root && !root.contains(e.target) && root.querySelector('.options-container')) ref.invokeMethodAsync('CloseOptions');
             };
             const resize = () => ref.invokeMethodAsync('OnWindowResize');
+            // a press inside the open list ("Load more...", an option) keeps the focus in the input, so its blur does not close the list
+            const down = e => {
+                const list = e.target.closest && e.target.closest('.options-container');
+                if (list && list.closest('#' + CSS.escape(id))) e.preventDefault();
+            };
             document.addEventListener('click', click);
+            document.addEventListener('mousedown', down);
             window.addEventListener('resize', resize);
-            combos[id] = { click, resize };
+            combos[id] = { click, down, resize };
         },
         cleanupComboBox(id) {
             const c = combos[id];
             if (!c) return;
             document.removeEventListener('click', c.click);
+            document.removeEventListener('mousedown', c.down);
             window.removeEventListener('resize', c.resize);
             delete combos[id];
         },
