@@ -90,7 +90,7 @@ public class GridRuleTests
     }
 
     [Fact]
-    public async Task RwDataGrid_InCellEditorsWriteTheRowAndTheComboRaisesCellValueChanged()
+    public async Task RwDataGrid_InCellEditorsWriteTheRowAndRaiseCellValueChanged()
     {
         using var ctx = new RxTestContext();
         ctx.JSInterop.Setup<bool>("rwtext_setvalue", _ => true).SetResult(true);
@@ -122,7 +122,7 @@ public class GridRuleTests
         await combo.InvokeAsync(() => combo.Find("input").KeyDownAsync(new KeyboardEventArgs { Key = "Enter" }));
 
         Assert.Equal("SM", rows[1].ItemType);
-        var e = Assert.Single(changed);
-        Assert.Equal(("ItemType", rows[1]), (e.Column.FieldName, (RxMES.Core.Model.MM.ItemMaster)e.Item));
+        Assert.Equal([("ItemName", rows[0]), ("ItemType", rows[1])],
+            changed.Select(e => (e.Column.FieldName, (RxMES.Core.Model.MM.ItemMaster)e.Item)));
     }
 }
