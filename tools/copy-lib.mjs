@@ -22,11 +22,15 @@ const files = {
   'fullcalendar/index.global.min.js': 'fullcalendar/6.1.15/index.global.min.js',
   'viewerjs/dist/viewer.min.js': 'viewerjs/viewer.min.js',
   'viewerjs/dist/viewer.min.css': 'viewerjs/viewer.min.css',
+  '@fortawesome/fontawesome-free/css/all.min.css': 'fontawesome/css/all.min.css',
+  '@fortawesome/fontawesome-free/webfonts': 'fontawesome/webfonts',
+  'bootstrap-icons/font/bootstrap-icons.min.css': 'bootstrap-icons/bootstrap-icons.min.css',
+  'bootstrap-icons/font/fonts': 'bootstrap-icons/fonts',
 };
 
 const root = join(dirname(new URL(import.meta.url).pathname), '..');
 for (const [from, to] of Object.entries(files)) {
   const target = join(root, 'src/wwwroot/lib', to);
   mkdirSync(dirname(target), { recursive: true });
-  cpSync(join(root, 'node_modules', from), target);
+  cpSync(join(root, 'node_modules', from), target, { recursive: true });
 }
