@@ -1342,6 +1342,9 @@ namespace JalveTec.RxComponents.C2024_01
 
         protected override async Task OnBaseParametersSetAsync()
         {
+            // The first bind runs before the first render, so it already pages by PageSize.
+            if (!_isrender) _PageSize = PageSize;
+
             // ItemsSource is compared by reference, so only a new collection instance triggers a
             // rebind. Adding to or removing from the same list leaves the grid on its old
             // filtered, sorted and paged data until DataBind is called.

@@ -287,15 +287,15 @@
         Object.assign(box.style, { position: 'fixed', left: r.left + 'px', top: r.bottom + 'px', minWidth: r.width + 'px', maxHeight: '200px', zIndex: 10500 });
         document.body.appendChild(box);
         rxList = { box, td, input, items: [], index: -1 };
-        rxFilterCodes(g);
+        rxFilterCodes(g, true); // all codes until the user types
         box.addEventListener('mousedown', e => {
             const item = e.target.closest('[data-code-index]');
             if (item) { e.preventDefault(); rxPickCode(g, rxList.items[+item.dataset.codeIndex]); }
         });
     }
-    function rxFilterCodes(g) {
+    function rxFilterCodes(g, all) {
         if (!rxList) return;
-        const word = rxList.input.value.trim().toLowerCase();
+        const word = all ? '' : rxList.input.value.trim().toLowerCase();
         const pick = c => (c.codeName ?? '') + '';
         rxList.items = g.codes[colItem(rxList.td)].filter(c => !word || pick(c).toLowerCase().includes(word) || String(c.codeValue ?? '').toLowerCase().includes(word));
         rxList.index = rxList.items.length ? 0 : -1;
@@ -457,6 +457,12 @@
             });
             grid.addEventListener('keydown', e => {
                 if (e.key === 'Enter' && grid.querySelector('tr.rx-row-selected')) { e.preventDefault(); ref.invokeMethodAsync('setSelectedItem'); }
+            });
+            // A row's own select button applies that row: the row is selected on mousedown, before the button's click.
+            grid.addEventListener('mousedown', e => {
+                const td = e.target.closest('button') && e.target.closest('tr.rx-row td[data-cell-index]');
+                const g = rxGrids[gridId];
+                if (td && g) g.ref.invokeMethodAsync('setSelectedRow', rowItem(td));
             });
         },
     };

@@ -115,7 +115,7 @@
             if (formatted != null && isText(el) && el.value === value && formatted !== value) el.value = formatted;
         });
         if (type === 'CheckBox' || type === 'Switch') {
-            el.addEventListener('change', () => send(el.checked ? 'True' : 'False'));
+            el.addEventListener('change', () => send(String(el.checked))); // "true" / "false", as the option check boxes of the field editor read them back
         } else if (type === 'RadioGroup') {
             el.addEventListener('change', e => { if (e.target.type === 'radio') send(e.target.value); });
         } else if (type === 'Quill') {
@@ -142,7 +142,11 @@
         if (type === 'CheckBox' || type === 'Switch') el.checked = value.toLowerCase() === 'true';
         else if (type === 'RadioGroup') el.querySelectorAll('input[type=radio]').forEach(r => { r.checked = r.value === value; });
         else if (type === 'Quill') el.innerHTML = value;
-        else if (el._flatpickr) el._flatpickr.setDate(value, false);
+        else if (el._flatpickr) {
+            // C# may send a DateTime in its culture's text ("05/01/2024 00:00:00"): flatpickr gets it as a Date
+            const date = value && !/^\d{4}-\d\d-\d\d/.test(value) ? new Date(value) : null;
+            el._flatpickr.setDate(date && !isNaN(date) ? date : value, false);
+        }
         else if (el.type === 'datetime-local') el.value = value.replace(' ', 'T').slice(0, 16);
         else el.value = value;
         return true;
