@@ -67,7 +67,7 @@ namespace Telerik.Blazor.Components
         protected override void OnParametersSet() { if (Gantt != null) Gantt.Tooltip = ChildContent; }
     }
 
-    /// <summary>The task under the mouse: Title and DataAttributes "startDate", "endDate" (sortable date text) and "percent".</summary>
+    /// <summary>The task under the mouse: Title and DataAttributes "startDate", "endDate" (sortable date text) and "percent" (0 to 100).</summary>
     public class GanttTooltipTemplateContext
     {
         public string Title { get; set; }
