@@ -291,7 +291,8 @@ namespace JalveTec.RxComponents.C2024_01
         protected override async Task OnInitializedAsync()
         {
             // Register a JS event listener to close the context menu if clicked outside
-            await JSRuntime.InvokeVoidAsync("window.addEventListener", "click", DotNetObjectReference.Create(this), nameof(CloseContextMenu));
+            // (Try: while prerendering there is no JS, and the call must not fail the page)
+            await JSRuntime.TryInvokeVoidAsync("window.addEventListener", "click", DotNetObjectReference.Create(this), nameof(CloseContextMenu));
         }
 
         /// <summary>

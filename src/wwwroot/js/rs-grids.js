@@ -1,5 +1,6 @@
 // Browser side of the grids: RsGrid (RsGrid.*, rsGrid_init), RwDataGrid (rwgridManager.*, rwgridScrollToFocusedCell),
-// RxDataGrid (rxgrid.*), RxDataGridPopup (rxgridpopup.*) and RxPopOver (rxpopover*). Plain script, global names.
+// RxDataGrid (rxgrid.*), RxDataGridPopup (rxgridpopup.*), RxPopOver (rxpopover*) and RxTreeView's drop targets.
+// Plain script, global names.
 (function () {
     'use strict';
 
@@ -487,6 +488,11 @@
         if (!container || !container.classList) return;
         popShow(container, mode === 'show' || (mode !== 'hide' && container.classList.contains('d-none')));
     };
+    // ======== RxTreeView: a node is a drop target (the browser fires drop only where dragover is prevented)
+    document.addEventListener('dragover', e => {
+        if (e.target.closest && e.target.closest('.rx-tree-view-item')) e.preventDefault();
+    });
+
     window.rxpopover_hide = function (id) {
         document.querySelectorAll('.' + CSS.escape(id) + ' .rx-popover-content').forEach(c => popShow(c, false));
     };
