@@ -1,5 +1,6 @@
 // Browser side of the grids: RsGrid (RsGrid.*, rsGrid_init), RwDataGrid (rwgridManager.*, rwgridScrollToFocusedCell),
-// RxDataGrid (rxgrid.*), RxDataGridPopup (rxgridpopup.*) and RxPopOver (rxpopover*). Plain script, global names.
+// RxDataGrid (rxgrid.*), RxDataGridPopup (rxgridpopup.*), RxPopOver (rxpopover*) and RxTreeView's drop targets.
+// Plain script, global names.
 (function () {
     'use strict';
 
@@ -287,15 +288,15 @@
         Object.assign(box.style, { position: 'fixed', left: r.left + 'px', top: r.bottom + 'px', minWidth: r.width + 'px', maxHeight: '200px', zIndex: 10500 });
         document.body.appendChild(box);
         rxList = { box, td, input, items: [], index: -1 };
-        rxFilterCodes(g);
+        rxFilterCodes(g, true); // all codes until the user types
         box.addEventListener('mousedown', e => {
             const item = e.target.closest('[data-code-index]');
             if (item) { e.preventDefault(); rxPickCode(g, rxList.items[+item.dataset.codeIndex]); }
         });
     }
-    function rxFilterCodes(g) {
+    function rxFilterCodes(g, all) {
         if (!rxList) return;
-        const word = rxList.input.value.trim().toLowerCase();
+        const word = all ? '' : rxList.input.value.trim().toLowerCase();
         const pick = c => (c.codeName ?? '') + '';
         rxList.items = g.codes[colItem(rxList.td)].filter(c => !word || pick(c).toLowerCase().includes(word) || String(c.codeValue ?? '').toLowerCase().includes(word));
         rxList.index = rxList.items.length ? 0 : -1;
@@ -458,6 +459,12 @@
             grid.addEventListener('keydown', e => {
                 if (e.key === 'Enter' && grid.querySelector('tr.rx-row-selected')) { e.preventDefault(); ref.invokeMethodAsync('setSelectedItem'); }
             });
+            // A row's own select button applies that row: the row is selected on mousedown, before the button's click.
+            grid.addEventListener('mousedown', e => {
+                const td = e.target.closest('button') && e.target.closest('tr.rx-row td[data-cell-index]');
+                const g = rxGrids[gridId];
+                if (td && g) g.ref.invokeMethodAsync('setSelectedRow', rowItem(td));
+            });
         },
     };
 
@@ -481,6 +488,11 @@
         if (!container || !container.classList) return;
         popShow(container, mode === 'show' || (mode !== 'hide' && container.classList.contains('d-none')));
     };
+    // ======== RxTreeView: a node is a drop target (the browser fires drop only where dragover is prevented)
+    document.addEventListener('dragover', e => {
+        if (e.target.closest && e.target.closest('.rx-tree-view-item')) e.preventDefault();
+    });
+
     window.rxpopover_hide = function (id) {
         document.querySelectorAll('.' + CSS.escape(id) + ' .rx-popover-content').forEach(c => popShow(c, false));
     };
