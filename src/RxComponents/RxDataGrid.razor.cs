@@ -2091,11 +2091,12 @@ public class RxDataGrid : ComponentBase
             JS.TryInvokeVoidAsync(AppDataSvc.LoginInfo, "RsGrid.controlInit");
             HeaderReisze();
 
-            // After filtering, a page index past the last visible row index sends the pager back
-            // to page 1.
-            if (PageIndex > PageEndIndex)
+            // After filtering, a page that starts past the last matching row goes back to page 1
+            // and is drawn again (the search runs off the renderer).
+            if (PageStartIndex > PageEndIndex)
             {
-                Pager.Page = 1;
+                PageIndex = 1;
+                InvokeAsync(StateHasChanged);
             }
 
         }

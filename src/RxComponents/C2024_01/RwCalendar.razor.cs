@@ -255,10 +255,8 @@ namespace JalveTec.RxComponents.C2024_01
         {
             await Task.Delay(0);
             DateTime.TryParse(date, out DateTime selectedDate);
-            // The parsed date is moved forward one day before it is stored, so a click on
-            // 2025-03-09 is stored as "2025-03-10". If parsing fails, selectedDate stays
-            // DateTime.MinValue and the stored text is "0001-01-02".
-            SelectedDate = selectedDate.AddDays(1).ToString("yyyy-MM-dd");
+            // If parsing fails, selectedDate stays DateTime.MinValue and the stored text is "0001-01-01".
+            SelectedDate = selectedDate.ToString("yyyy-MM-dd");
             Console.WriteLine($"선택된 날짜: {date}");
 
             StateHasChanged();
@@ -270,8 +268,7 @@ namespace JalveTec.RxComponents.C2024_01
         /// </summary>
         private async void DropdownMenuClicked(DropdownMenu menu)
         {
-            // Stamps the menu item with the last selected date, which is one day later than the
-            // date clicked, before it goes to the host.
+            // Stamps the menu item with the last selected date before it goes to the host.
             menu.DateStr = SelectedDate;
             Console.WriteLine($"{SelectedDate} - {menu.MenuName}");
 

@@ -136,9 +136,8 @@ namespace JalveTec.RxComponents.Component
         {
             await Task.Delay(0);
             Customer model = args.Item as Customer;
-            // SetItem must be supplied by the parent; if it is null, the click throws. A row that
-            // is not a Customer is passed on as null.
-            SetItem(model);
+            // A row that is not a Customer is passed on as null.
+            SetItem?.Invoke(model);
             SearchWord = "";
         }
         private void Save()

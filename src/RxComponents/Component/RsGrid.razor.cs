@@ -2537,7 +2537,7 @@ namespace JalveTec.RxComponents.Component
                             val = Convert.ToDateTime(propValue);
                         __builder.OpenElement(0, "span");
                         __builder.OpenComponent<Telerik.Blazor.Components.TelerikDateInput<DateTime>>(1);
-                        __builder.AddAttribute(2, "ValueChanged", EventCallback.Factory.Create<DateTime>(this, (DateTime val) => _DateTimeValueChangedHandler(propertyInfo, context, val)));
+                        __builder.AddAttribute(2, "ValueChanged", EventCallback.Factory.Create<DateTime>(this, (DateTime val) => _DateTimeValueChangedHandler(propertyInfo, context, val, path)));
                         __builder.AddAttribute(3, "Value", val);
 
                         __builder.AddAttribute(4, "Format", Gc_DataFormat);
@@ -2572,7 +2572,7 @@ namespace JalveTec.RxComponents.Component
                     {
                         __builder.OpenElement(0, "span");
                         __builder.OpenComponent<Telerik.Blazor.Components.TelerikDateInput<DateTime>>(1);
-                        __builder.AddAttribute(2, "ValueChanged", EventCallback.Factory.Create<DateTime>(this, (DateTime val) => _DateTimeValueChangedHandler(propertyInfo, context, val)));
+                        __builder.AddAttribute(2, "ValueChanged", EventCallback.Factory.Create<DateTime>(this, (DateTime val) => _DateTimeValueChangedHandler(propertyInfo, context, val, path)));
                         __builder.AddAttribute(3, "Value", val);
                         __builder.AddAttribute(4, "Format", Gc_DataFormat);
                         __builder.AddAttribute(5, "Class", $"rxEditCell rxNoKeyup");
@@ -2692,7 +2692,7 @@ namespace JalveTec.RxComponents.Component
                         // Convert.ToInt32 rounds any fractional value before display. Null becomes
                         // 0.
                         __builder.AddAttribute(2, "Value", Convert.ToDecimal(Convert.ToInt32(propValue)));
-                        __builder.AddAttribute(3, "ValueChanged", EventCallback.Factory.Create<decimal>(this, (decimal val) => _IntValueChangedHandler(propertyInfo, context, val)));
+                        __builder.AddAttribute(3, "ValueChanged", EventCallback.Factory.Create<decimal>(this, (decimal val) => _IntValueChangedHandler(propertyInfo, context, val, path)));
                         __builder.AddAttribute(4, "EnableMouseWheel", false);
                         __builder.AddAttribute(5, "Enabled", enabled);
                         __builder.AddAttribute(6, "Decimals", 0);

@@ -185,9 +185,11 @@ namespace JalveTec.RxComponents.Component
             {
                 if (ItemSource == null) return;
 
-                // The property is read as text and goes through the setter's non-DateTime branch,
-                // so it lands in _Value and not in _DtValue.
-                Value = Convert.ToString(ItemSource.GetPropValue(Path));
+                // A DateTime also reaches _DtValue, which the time pickers show and write back; the
+                // text kinds read the property as text in _Value.
+                var bound = ItemSource.GetPropValue(Path);
+                if (bound is DateTime) Value = bound;
+                Value = Convert.ToString(bound);
                 StateHasChanged();
             }
             catch (Exception)

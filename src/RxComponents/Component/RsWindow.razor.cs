@@ -432,11 +432,11 @@ public class RsWindow : RsComponentBase
     public void SetZIndex(int index)
     {
         // The 500 ms delay gives the window element, found by its UID class, time to render before
-        // script sets its z-index. The index argument is ignored, and this.ZIndex is what is sent.
+        // script sets its z-index.
         Task.Run(async () =>
         {
             await Task.Delay(500);
-            await JS.TryInvokeVoidAsync(AppDataSvc.LoginInfo, "AppCommon.rswndZindex", this.UID, this.ZIndex);
+            await JS.TryInvokeVoidAsync(AppDataSvc.LoginInfo, "AppCommon.rswndZindex", this.UID, index);
         });
     }
     #endregion

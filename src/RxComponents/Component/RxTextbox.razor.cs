@@ -416,9 +416,11 @@ namespace JalveTec.RxComponents.Component
             {
                 // With no source there is nothing to load, and the current text is left as it is.
                 if (ItemSource == null) return;
-                // The property value goes through Value as a string, so it lands in _Value unless
-                // the conversion yields a DateTime.
-                Value = Convert.ToString(ItemSource.GetPropValue(Path));
+                // A DateTime also reaches _DtValue, which the time pickers show and write back; the
+                // text kinds read the property as text in _Value.
+                var bound = ItemSource.GetPropValue(Path);
+                if (bound is DateTime) Value = bound;
+                Value = Convert.ToString(bound);
                 StateHasChanged();
 
             }

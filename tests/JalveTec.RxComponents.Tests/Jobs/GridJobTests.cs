@@ -45,7 +45,8 @@ public class GridJobTests
             .Add(x => x.ColumnsSource, [
                 Column("ItemCode", "코드", "Text", "System.String"),
                 Column("ItemName", "품명", "Text", "System.String"),
-                Column("ItemSePrice", "단가", "Decimal", "System.Decimal")])
+                Column("ItemSePrice", "단가", "Decimal", "System.Decimal"),
+                Column("ItemID", "번호", "Int", "System.Int32")])
             .Add(x => x.PageSize, 10)
             .Add(x => x.EditMode, true)
             .Add(x => x.IsShowExportExcel, true)
@@ -66,13 +67,15 @@ public class GridJobTests
         var edit = Assert.Single(edits);
         Assert.Equal(("ItemSePrice", 777m), (edit.PropertyName, edit.Value));
         Assert.Same(items[20], edit.RowItem);
+        await cut.InvokeAsync(() => cut.FindAll("tr.k-master-row")[1].QuerySelectorAll("td")[3].QuerySelector("input").ChangeAsync(new ChangeEventArgs { Value = "42" }));
+        Assert.Equal((42, "ItemID", 42), (items[20].ItemID, edits[^1].PropertyName, edits[^1].Value));
 
         await cut.InvokeAsync(() => cut.Find("button.btn-active-success").ClickAsync(new()));
         var call = Assert.Single(download.Invocations["downloadFile"]);
         Assert.Equal("application/vnd.openxmlformats-officedocument.spreadsheetml.sheet", call.Arguments[2]);
         var rows = MiniExcel.Query(new MemoryStream((byte[])call.Arguments[1]), useHeaderRow: true).Cast<IDictionary<string, object>>().ToList();
         Assert.Equal(25, rows.Count);
-        Assert.Equal(["코드", "품명", "단가"], rows[0].Keys);
+        Assert.Equal(["코드", "품명", "단가", "번호"], rows[0].Keys);
         Assert.Equal(("IM021", "품목021", 777d), ((string)rows[20]["코드"], (string)rows[20]["품명"], Convert.ToDouble(rows[20]["단가"])));
     }
 
@@ -124,6 +127,7 @@ public class GridJobTests
         var selected = new List<C2024._01.CellClickEventArgs>();
         var changed = new List<C2024._01.CellClickEventArgs>();
         C2024._01.RowDragedEvent dragged = null;
+        object doubled = null;
         var cut = ctx.Render<C2024_01.RwDataGrid>(p => p
             .Add(x => x.ItemsSource, items)
             .Add(x => x.Columns, [
@@ -136,7 +140,8 @@ public class GridJobTests
             .Add(x => x.EditorMode, C2024._01.RwDataGridEditorMode.LikeExcel).Add(x => x.CursorMode, C2024._01.RwDataGridCursorMode.Cell)
             .Add(x => x.CellSelected, EventCallback.Factory.Create<C2024._01.CellClickEventArgs>(this, selected.Add))
             .Add(x => x.CellValueChanged, EventCallback.Factory.Create<C2024._01.CellClickEventArgs>(this, changed.Add))
-            .Add(x => x.RowDraged, EventCallback.Factory.Create<C2024._01.RowDragedEvent>(this, e => dragged = e)));
+            .Add(x => x.RowDraged, EventCallback.Factory.Create<C2024._01.RowDragedEvent>(this, e => dragged = e))
+            .Add(x => x.RowDoubleClicked, EventCallback.Factory.Create<object>(this, r => doubled = r)));
         string[] Names() => cut.FindAll(".data-container .rw-data-row").Select(r => r.QuerySelectorAll(".rw-cell")[1].TextContent.Trim()).ToArray();
 
         Assert.Equal(["사과", "바나나", "배추"], Names());
@@ -154,6 +159,8 @@ public class GridJobTests
         Assert.Equal(["배추", "바나나", "수박"], Names());
         await cut.InvokeAsync(() => cut.FindAll(".rw-pager-content button span").Single(b => b.TextContent == "2").ParentElement.ClickAsync(new()));
         Assert.Equal(["복숭아"], Names());
+        await cut.InvokeAsync(() => cut.Find(".data-container .rw-data-row").DoubleClickAsync(new()));
+        cut.WaitForAssertion(() => Assert.Same(items[3], doubled));
 
         // 셀 클릭 → 그 셀에 편집기; 입력은 행에 쓰인다
         await cut.InvokeAsync(() => cut.FindAll(".data-container .rw-data-row")[0].QuerySelectorAll(".rw-cell")[1].ClickAsync(new()));
@@ -252,7 +259,7 @@ public class GridJobTests
         Assert.Equal("새 품명", items[3].ItemName);
         Assert.Equal(("품목4", "새 품명"), (changes.Single().CellValueState.OldValue, changes.Single().CellValueState.NewValue));
 
-        await cut.InvokeAsync(() => cut.FindAll(".k-pager button").Single(b => b.TextContent == "1").ClickAsync(new()));
+        // 2쪽에서 검색: 찾은 한 행은 1쪽에 그려진다
         await cut.InvokeAsync(() => cut.Find("input[placeholder='Search Data']").InputAsync(new ChangeEventArgs { Value = "새" }));
         await cut.InvokeAsync(() => cut.Find("input[placeholder='Search Data']").KeyUpAsync(new KeyboardEventArgs { Key = "새" }));
         cut.WaitForAssertion(() => Assert.Equal(["[FG]", "FG04"], Rows()), TimeSpan.FromSeconds(3));

@@ -108,6 +108,12 @@ public class InputJobTests
         Assert.Equal(["Enter", "13"], keys);
         await cut.InvokeAsync(() => cut.Instance.OnCancel());
         cut.WaitForAssertion(() => Assert.Equal(["너트", "esc"], changed));
+
+        var todo = new ProjectTodo { FrDate = new DateTime(2024, 3, 1, 9, 15, 0) };
+        var time = ctx.Render<RsTextbox>(p => p.Add(x => x.Type, RsTextBoxTypes.TimePicker).Add(x => x.ItemSource, todo).Add(x => x.Path, "FrDate"));
+        time.WaitForAssertion(() => Assert.Equal("09:15", time.Find("input[type=time]").GetAttribute("value")));
+        await time.Find("input[type=time]").ChangeAsync(new ChangeEventArgs { Value = "14:05" });
+        time.WaitForAssertion(() => Assert.Equal(new DateTime(2024, 3, 1, 14, 5, 0), todo.FrDate));
     }
 
     [Fact]
@@ -129,6 +135,12 @@ public class InputJobTests
         Assert.Equal("ESC", item.ItemSpec);
         Assert.Equal(["M8x25", "ESC"], changed);
         Assert.Equal(["rx1", "Textbox"], ctx.JsCalls("RsTextbox.init").Single().Take(2));
+
+        var todo = new ProjectTodo { ToDate = new DateTime(2024, 3, 1, 9, 15, 30) };
+        var time = ctx.Render<RxTextbox>(p => p.Add(x => x.Type, RsTextBoxTypes.LongTimePicker).Add(x => x.ItemSource, todo).Add(x => x.Path, "ToDate"));
+        time.WaitForAssertion(() => Assert.Equal("09:15:30", time.Find("input[type=time]").GetAttribute("value")));
+        await time.Find("input[type=time]").ChangeAsync(new ChangeEventArgs { Value = "14:05:09" });
+        time.WaitForAssertion(() => Assert.Equal(new DateTime(2024, 3, 1, 14, 5, 9), todo.ToDate));
     }
 
     [Fact]

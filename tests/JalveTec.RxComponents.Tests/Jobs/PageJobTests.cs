@@ -29,6 +29,13 @@ public class PageJobTests
         Assert.True(rows.Count >= 5);
         await rows.First(r => r.TextContent.Contains("대성정밀")).ClickAsync(new());
         cut.WaitForAssertion(() => Assert.Equal("C0002", Assert.IsType<Customer>(chosen).CustCode));
+
+        // 경로로 열린 페이지에는 SetItem 이 없다: 행 클릭은 검색어만 비운다
+        var page = ctx.Render<CustomerSearch>(p => p.Add(x => x.SearchWord, "대성"));
+        await page.Find("div.mb-3 > span:nth-of-type(2)").KeyDownAsync(new KeyboardEventArgs { Key = "Enter", Code = "Enter" });
+        await RxTestContext.Until(() => page.FindAll("tbody tr.k-master-row").Any(r => r.TextContent.Contains("대성정밀")));
+        await page.FindAll("tbody tr.k-master-row").First(r => r.TextContent.Contains("대성정밀")).ClickAsync(new());
+        page.WaitForAssertion(() => Assert.Equal("", page.Instance.SearchWord));
     }
 
     [Fact]
@@ -84,6 +91,12 @@ public class PageJobTests
         Assert.Equal("http://localhost/403", nav.Uri);
         await RxTestContext.Until(async () => await FailLogs(2) > before);
         Assert.Equal(before + 1, await FailLogs(2));
+
+        // 호스트의 /403 페이지
+        using var host = new Microsoft.AspNetCore.Mvc.Testing.WebApplicationFactory<Program>();
+        var page = await host.CreateClient().GetAsync("/403");
+        Assert.Equal(System.Net.HttpStatusCode.OK, page.StatusCode);
+        Assert.Contains("이 페이지를 볼 권한이 없습니다.", System.Net.WebUtility.HtmlDecode(await page.Content.ReadAsStringAsync()));
     }
 
     [Fact]

@@ -117,6 +117,7 @@ public class ScheduleJobTests
         Assert.Same(dropped, moved);
         Assert.Equal(("7", "2025-03-11", "2025-03-13"), (resized.Id, resized.Start, resized.End));
         cut.WaitForAssertion(() => Assert.Same(menu, menuClicked));
+        Assert.Equal("2025-03-09", menuClicked.DateStr);
         Assert.Equal([id], ctx.JsCalls("fullCalendarInterop.hideDropdown").Single());
         Assert.DoesNotContain("d-none", cut.Find("#dropdownMenu").ClassName);
     }

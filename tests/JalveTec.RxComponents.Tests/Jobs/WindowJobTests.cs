@@ -183,6 +183,9 @@ public class WindowJobTests
         await RxTestContext.Until(() => events.Count == 3 && ctx.JsCalls("AppCommon.rswndZindex").Count > 0);
         Assert.Equal(["save", "show", "third"], events.Order());
         Assert.Equal([window.Instance.UID, 20000], ctx.JsCalls("AppCommon.rswndZindex").Single());
+        window.Instance.SetZIndex(21000);
+        await RxTestContext.Until(() => ctx.JsCalls("AppCommon.rswndZindex").Count == 2);
+        Assert.Equal([window.Instance.UID, 21000], ctx.JsCalls("AppCommon.rswndZindex")[1]);
 
         // X: 레이아웃의 Confirm 이 묻고, 고른 답대로 닫거나 둔다
         async Task CloseAnswering(SweetAlertResult answer)
