@@ -416,10 +416,10 @@ namespace JalveTec.RxComponents.Component
             {
                 // With no source there is nothing to load, and the current text is left as it is.
                 if (ItemSource == null) return;
-                // A DateTime also reaches _DtValue, which the time pickers show and write back; the
+                // A DateTime also goes to _DtValue, which the time pickers show and write back; the
                 // text kinds read the property as text in _Value.
                 var bound = ItemSource.GetPropValue(Path);
-                if (bound is DateTime) Value = bound;
+                if (bound is DateTime dt) _DtValue = dt;
                 Value = Convert.ToString(bound);
                 StateHasChanged();
 
