@@ -85,10 +85,13 @@ namespace JalveTec.RxComponents.Component
         private _keenthemes.IKTTheme KTTheme { get; set; } = null!;
         /// <summary>
         /// Runs only when LoginInfo is set and UserID is above -1; otherwise nothing is checked,
-        /// logged or redirected. Any exception is written to the console and swallowed.
+        /// logged or redirected. An exception is written to the console, and a user not yet let in
+        /// is sent to /403.
         /// </summary>
         public async void AccessEvent()
         {
+            bool is_auth = false;
+
             try
             {
                 
@@ -98,8 +101,6 @@ namespace JalveTec.RxComponents.Component
 
                 if (userinfo != null && userinfo.UserID > -1)
                 {
-                    bool is_auth = false;
-
                     // With no OnBasePageChecking handler the database decides access; with one,
                     // the handler's IsAuth decides and the stored procedure is not called.
                     if (!OnBasePageChecking.HasDelegate)
@@ -153,22 +154,22 @@ namespace JalveTec.RxComponents.Component
                     
                     if (AuthDataItem != null)
                     {
-                        // Both lookups must succeed: a missing menu or parent menu row throws here
-                        // and ends in the catch, so neither a log entry nor a redirect happens.
+                        // A missing menu or parent menu row (a top-level menu has no parent) leaves
+                        // its name empty in the log; the log and the redirect still happen.
                         var programMenuItem = await
                             MesCoreDB.DB_BASE_ProgramMenu.SetFilter2(x => x.MenuCode, FilterTypes.Equal,
                                 AuthDataItem.MenuCode, Dac).FirstOrDefaultAsync(Dac);
                         
                         var programParentMenuItem = await
                             MesCoreDB.DB_BASE_ProgramMenu.SetFilter2(x => x.MenuCode, FilterTypes.Equal,
-                                programMenuItem.MenuParentCode, Dac).FirstOrDefaultAsync(Dac);
+                                programMenuItem?.MenuParentCode, Dac).FirstOrDefaultAsync(Dac);
                         // 행이 없어 MenuCode만 채운 경우 로그에 쓸 메뉴 이름은 메뉴 표에서
-                        AuthDataItem.MenuName ??= programMenuItem.MenuName;
+                        AuthDataItem.MenuName ??= programMenuItem?.MenuName;
                         
                         if (!is_auth)
                         {
                             // 접근 로그
-                            AppCommon.AddEventLog(ProgramEventType.Fail, "Fail", programParentMenuItem.MenuName + " > "+AuthDataItem.MenuName +" 메뉴 조회권한 없음으로 접속 실패.",
+                            AppCommon.AddEventLog(ProgramEventType.Fail, "Fail", programParentMenuItem?.MenuName + " > "+AuthDataItem.MenuName +" 메뉴 조회권한 없음으로 접속 실패.",
                                 userinfo.UserID, AppDataSvc, null);
                             // The failure log is written before navigating so the denied attempt
                             // is recorded even though the user leaves the page.
@@ -178,8 +179,8 @@ namespace JalveTec.RxComponents.Component
                         {
                             
                             // 접근 로그
-                            AppCommon.AddEventLog(ProgramEventType.MenuAccess, @"MenuAccess", $"{AppDataSvc.LoginInfo.UserName}님께서 {programParentMenuItem.MenuName} > "+AuthDataItem.MenuName+" 화면을 조회하였습니다.",
-                                userinfo.UserID, AppDataSvc, programMenuItem.ContentURI);
+                            AppCommon.AddEventLog(ProgramEventType.MenuAccess, @"MenuAccess", $"{AppDataSvc.LoginInfo.UserName}님께서 {programParentMenuItem?.MenuName} > "+AuthDataItem.MenuName+" 화면을 조회하였습니다.",
+                                userinfo.UserID, AppDataSvc, programMenuItem?.ContentURI);
 
                         }
                     }
@@ -191,6 +192,8 @@ namespace JalveTec.RxComponents.Component
             catch (Exception ex)
             {
                 Console.WriteLine("AccessEvent {0}",ex.Message);
+                // 확인하지 못한 접근은 막는다 (미리 렌더링 중 NavigateTo가 던지는 NavigationException은 빼고)
+                if (!is_auth && ex is not NavigationException) NavManager.NavigateTo($"/403",false);
             }
         }
         

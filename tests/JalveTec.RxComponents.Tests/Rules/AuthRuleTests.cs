@@ -29,6 +29,7 @@ public class AuthRuleTests
     [Theory]
     [InlineData(1, "BS010", null, "MenuAccess", "/CustomerSearch")]
     [InlineData(1, "BS010", false, "Fail", null)]
+    [InlineData(1, "BS", null, "Fail", null)]
     [InlineData(2, "BS020", true, "MenuAccess", "/SearchPopup")]
     public async Task BasePageProcess_LetsInOrSendsTo403ByTheProcedureOrTheCheckingHandler(int userId, string menuCode, bool? handlerSays, string logged, string url)
     {
