@@ -95,8 +95,8 @@ public partial class RsChartLine : RsComponentBase
 
         // Opposite series widen the left range and the others widen the right range. For example,
         // opposite series spanning 5..20 and 2..8 give a left axis of 2..20. Series with no points
-        // add no axis.
-        foreach (var series in CompareSeries)
+        // add no axis; with no CompareSeries there is none.
+        foreach (var series in CompareSeries ?? new List<RsCompareChartSeries>())
         {
             if (series.Data.Count > 0)
             {

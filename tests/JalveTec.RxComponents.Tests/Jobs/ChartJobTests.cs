@@ -98,6 +98,10 @@ public class ChartJobTests
         Assert.Equal([(true, 2m, 20m), (true, 2m, 20m), (false, 100m, 300m)],
             option.Yaxis.Select(a => (a.opposite, a.min.Value, a.max.Value)));
         Assert.Equal(["l1", ""], ctx.JsCalls("rschartDestroy").Single());
+
+        // CompareSeries 없이: 라벨과 계열만 그린다
+        ctx.Render<RsChartLine>(p => p.Add(x => x.ID, "l2").Add(x => x.IsRender, true).Add(x => x.Labels, Labels()).Add(x => x.Series, Series()));
+        Assert.Equal(["l2", null], ctx.JsCalls("rschartRender")[1].Where((_, i) => i == 0 || i == 3));
     }
 
     [Fact]
