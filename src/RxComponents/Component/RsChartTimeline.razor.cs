@@ -31,8 +31,8 @@ namespace JalveTec.RxComponents.Component
         private bool IsUpdated { get; set; }
         /// <summary>
         /// Setting a non-empty list draws the chart immediately, without waiting for a render.
-        /// Setting an empty list draws nothing, and the previous chart stays until the next
-        /// DataBind.
+        /// Setting an empty list (or null, kept as an empty list) draws nothing, and the previous
+        /// chart stays until the next DataBind.
         /// </summary>
         [Parameter]
         public List<ChartDataItem> Data
@@ -43,7 +43,7 @@ namespace JalveTec.RxComponents.Component
             }
             set
             {
-                ItemSource.Items = value;
+                ItemSource.Items = value ?? new();
                 if(ItemSource.Items.Count > 0)
                 {
                     DataBind();

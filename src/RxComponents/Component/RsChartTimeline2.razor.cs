@@ -30,8 +30,8 @@ namespace JalveTec.RxComponents.Component
 
         private bool IsUpdated { get; set; }
         /// <summary>
-        /// Setting a non-empty list draws the chart immediately. Setting an empty list keeps the
-        /// previous chart until the next DataBind.
+        /// Setting a non-empty list draws the chart immediately. Setting an empty list (or null,
+        /// kept as an empty list) keeps the previous chart until the next DataBind.
         /// </summary>
         [Parameter]
         public List<ChartDataItem> Data
@@ -42,7 +42,7 @@ namespace JalveTec.RxComponents.Component
             }
             set
             {
-                ItemSource.Items = value;
+                ItemSource.Items = value ?? new();
                 if(ItemSource.Items.Count > 0)
                 {
                     DataBind();

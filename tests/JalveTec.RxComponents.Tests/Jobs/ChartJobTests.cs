@@ -217,6 +217,11 @@ public class ChartJobTests
         one.Instance.Destroy();
         Assert.Equal(["t1", ""], ctx.JsCalls("rschartDestroy").Last());
         Assert.Equal(drawn, ctx.JsCalls("rschartTimelineRender").Count);
+
+        // 데이터가 아직 없을 때(null): 빈 목록으로 두고 그리지 않는다
+        Assert.Empty(ctx.Render<RsChartTimeline>(p => p.Add(x => x.ID, "t3").Add(x => x.Data, null)).Instance.Data);
+        Assert.Empty(ctx.Render<RsChartTimeline2>(p => p.Add(x => x.ID, "t4").Add(x => x.Data, null)).Instance.Data);
+        Assert.Equal(drawn, ctx.JsCalls("rschartTimelineRender").Count);
     }
 
     [Fact]
