@@ -248,7 +248,7 @@ namespace JalveTec.RxComponents.Component
         /// Saving does not hide the dialog; the OnSubmit handler decides whether to close it. With
         /// no argument, the handler receives false.
         /// </summary>
-        public async void _OnSaveClick()
+        public async Task _OnSaveClick()
         {
             if( OnSubmit.HasDelegate)
             {

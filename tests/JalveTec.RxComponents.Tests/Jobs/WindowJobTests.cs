@@ -15,9 +15,10 @@ public class WindowJobTests
     {
         using var ctx = new RxTestContext();
         var events = new List<string>();
+        var saving = new TaskCompletionSource();
         var cut = ctx.Render<RsModal>(p => p
             .Add(x => x.ID, "md1").Add(x => x.Title, "품목 등록").Add(x => x.IsShowFooter, true).Add(x => x.IsScannerMode, true)
-            .Add(x => x.OnSubmit, EventCallback.Factory.Create<bool>(this, () => events.Add("submit")))
+            .Add(x => x.OnSubmit, EventCallback.Factory.Create<bool>(this, async () => { await saving.Task; events.Add("submit"); }))
             .Add(x => x.OnClose, EventCallback.Factory.Create(this, () => events.Add("close")))
             .Add(x => x.OnBarcodeScan, EventCallback.Factory.Create<string>(this, s => events.Add("scan " + s)))
             .AddChildContent("<p>내용</p>"));
@@ -26,7 +27,11 @@ public class WindowJobTests
         Assert.Equal("품목 등록", cut.Find("h5.modal-title").TextContent);
 
         await cut.InvokeAsync(cut.Instance.ShowModal);
-        await cut.Find(".modal-footer:not(.d-none) button.btn-primary").ClickAsync(new());
+        // 저장 버튼은 OnSubmit 처리기가 끝날 때까지 기다린다
+        var save = cut.Find(".modal-footer:not(.d-none) button.btn-primary").ClickAsync(new());
+        Assert.False(save.IsCompleted);
+        saving.SetResult();
+        await save;
         await cut.Find(".modal-footer:not(.d-none) button.btn-light").ClickAsync(new());
         await cut.Instance.JS_ClientOnScan("LOT-7");
         await cut.Instance.JS_ClientOnScan("");
