@@ -144,8 +144,8 @@ public class RsWindow : RsComponentBase
         builder.AddComponentParameter(13, "Height", Height);
         builder.AddComponentParameter(14, "Width", Width);
 
-        // This fragment is added again under the same name further down, and that later one holds
-        // only a Close action.
+        // When none of UseMinimize, UseMaximize and UseClose is set, the fragment further down
+        // takes this one's place and gives the window a Close action.
         builder.AddAttribute(15, "WindowActions", (RenderFragment)(actions =>
         {
             if (UseMinimize)
@@ -237,12 +237,15 @@ public class RsWindow : RsComponentBase
             content.CloseElement();
         }));
 
-        builder.AddAttribute(64, "WindowActions", (RenderFragment)(actions =>
+        if (!UseMinimize && !UseMaximize && !UseClose)
         {
-            actions.OpenComponent<WindowAction>(65);
-            actions.AddComponentParameter(66, "Name", "Close");
-            actions.CloseComponent();
-        }));
+            builder.AddAttribute(64, "WindowActions", (RenderFragment)(actions =>
+            {
+                actions.OpenComponent<WindowAction>(65);
+                actions.AddComponentParameter(66, "Name", "Close");
+                actions.CloseComponent();
+            }));
+        }
 
         builder.AddComponentReferenceCapture(67, value => TWindow = (TelerikWindow)value);
         builder.CloseComponent();
@@ -295,13 +298,13 @@ public class RsWindow : RsComponentBase
 
         if (OnShow.HasDelegate)
         {
-            // OnShow runs off the render thread after a 500 ms delay, so the window has time to
-            // appear before the callback runs. Exceptions from it go to the discarded task and are
-            // not seen by the caller.
+            // OnShow runs on the renderer's dispatcher after a 500 ms delay, so the window has time
+            // to appear before the callback runs. Exceptions from it go to the discarded task and
+            // are not seen by the caller.
             Task.Run(async () =>
             {
                 await Task.Delay(500);
-                await OnShow.InvokeAsync();
+                await InvokeAsync(() => OnShow.InvokeAsync());
             });
         }
 
@@ -329,12 +332,12 @@ public class RsWindow : RsComponentBase
 
         if (OnHide.HasDelegate)
         {
-            // Like OnShow, OnHide is raised 500 ms later on a pool thread, after the window has
-            // already been re-rendered as hidden.
+            // Like OnShow, OnHide is raised 500 ms later on the renderer's dispatcher, after the
+            // window has already been re-rendered as hidden.
             Task.Run(async () =>
             {
                 await Task.Delay(500);
-                await OnHide.InvokeAsync();
+                await InvokeAsync(() => OnHide.InvokeAsync());
             });
         }
     }

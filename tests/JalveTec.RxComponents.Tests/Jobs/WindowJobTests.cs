@@ -208,5 +208,17 @@ public class WindowJobTests
         Assert.Single(layout.FindAll("[role=dialog]"));
         await CloseAnswering(SweetAlertResult.Confirmed);
         Assert.Empty(layout.FindAll("[role=dialog]"));
+
+        // Use* 단추들; OnShow/OnHide 처리기가 바꾼 부모 화면이 다시 그려진다
+        var note = "";
+        var page = ctx.Render<MainLayout>(p => p.Add(x => x.Body, b => b.AddMarkupContent(0, $"<p id=\"note\">{note}</p>")));
+        var tools = ctx.Render<RsWindow>(p => p.Add(x => x.UseMinimize, true).Add(x => x.UseMaximize, true).Add(x => x.UseClose, true)
+            .Add(x => x.OnShow, EventCallback.Factory.Create(page.Instance, () => note = "shown"))
+            .Add(x => x.OnHide, EventCallback.Factory.Create(page.Instance, () => note = "hidden")));
+        await tools.InvokeAsync(tools.Instance.Show);
+        Assert.Equal(["Minimize", "Maximize", "Close"], tools.FindAll("[role=dialog] button[title]").Select(b => b.GetAttribute("title")));
+        page.WaitForAssertion(() => Assert.Equal("shown", page.Find("#note").TextContent), TimeSpan.FromSeconds(3));
+        await tools.InvokeAsync(tools.Instance.Hide);
+        page.WaitForAssertion(() => Assert.Equal("hidden", page.Find("#note").TextContent), TimeSpan.FromSeconds(3));
     }
 }
