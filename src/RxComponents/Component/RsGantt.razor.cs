@@ -154,8 +154,8 @@ public partial class RsGantt:ComponentBase
         var flatModel = context as FlatModel;
         
         // PercentComplete holds a fraction, so it is scaled to a whole percent and cut, not
-        // rounded: 0.456 gives 45 and 0.999 gives 99.
-        double 진행률 = Math.Truncate(flatModel.PercentComplete * 100);
+        // rounded: 0.456 gives 45 and 0.999 gives 99. Scaled as decimal, so 0.29 gives 29.
+        double 진행률 = (double)Math.Truncate((decimal)flatModel.PercentComplete * 100);
         builder.OpenElement(0, "span");
         builder.AddContent(1, 진행률);
         builder.CloseElement();
@@ -168,8 +168,8 @@ public partial class RsGantt:ComponentBase
         var flatModel = context as FlatModel;
         
         // Shows the stored fraction as a whole percent from 0 to 100 in steps of 1, so 0.5 shows
-        // as 50.
-        double 진행률 = Math.Truncate(flatModel.PercentComplete * 100);
+        // as 50; a typed percent is stored back as a fraction.
+        double 진행률 = (double)Math.Truncate((decimal)flatModel.PercentComplete * 100);
 
         
         
@@ -178,6 +178,7 @@ public partial class RsGantt:ComponentBase
         builder.AddComponentParameter(2, "Min", 0d);
         builder.AddComponentParameter(3, "Step", 1d);
         builder.AddComponentParameter(4, "Max", 100d);
+        builder.AddComponentParameter(5, "ValueChanged", EventCallback.Factory.Create<double>(this, value => flatModel.PercentComplete = value / 100));
         builder.CloseComponent();
         
     };

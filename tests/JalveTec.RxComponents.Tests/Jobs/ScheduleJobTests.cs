@@ -20,7 +20,7 @@ public class ScheduleJobTests
         {
             new() { Id = 1, Title = "설계", Start = new(2025, 3, 3), End = new(2025, 3, 14), PercentComplete = 0.456 },
             new() { Id = 2, ParentId = 1, Title = "도면", Start = new(2025, 3, 3), End = new(2025, 3, 7), PercentComplete = 1 },
-            new() { Id = 3, ParentId = 1, Title = "검토", Start = new(2025, 3, 10), End = new(2025, 3, 14) },
+            new() { Id = 3, ParentId = 1, Title = "검토", Start = new(2025, 3, 10), End = new(2025, 3, 14), PercentComplete = 0.29 },
         };
         List<EntityFieldDetail> columns =
         [
@@ -37,6 +37,8 @@ public class ScheduleJobTests
         var rows = cut.FindAll("tbody tr");
         Assert.Equal(["설계", "도면", "검토"], rows.Select(r => r.Children[0].TextContent.Trim().TrimStart('▾', '▸').Trim()));
         Assert.Equal("45", rows[0].Children[2].TextContent.Trim());
+        Assert.Equal("29", rows[2].Children[2].TextContent.Trim());
+        Assert.Contains("진행률:29", cut.FindAll(".gantt-tip")[2].TextContent);
         Assert.Equal(3, cut.FindAll(".gantt-bar").Count);
         Assert.Single(cut.FindAll(".gantt-summary"));
         Assert.Equal(["Week", "Month", "Year"], cut.FindAll("button[type=button]").Take(3).Select(b => b.TextContent));
@@ -49,6 +51,12 @@ public class ScheduleJobTests
 
         var item = Assert.IsType<RsGantt.FlatModel>(updated.Item);
         Assert.Equal((1, "설계 변경", new DateTime(2025, 3, 14)), (item.Id, item.Title, item.End));
+
+        // 진행률 편집 템플릿: 입력한 백분율이 작업에 분수로 쓰인다
+        var percent = ctx.Render(cut.Instance.PercentEditTemplete()(data[2]));
+        Assert.Equal("29", percent.Find("input").GetAttribute("value"));
+        await percent.Find("input").ChangeAsync(new() { Value = "57" });
+        Assert.Equal(0.57, data[2].PercentComplete);
     }
 
     [Fact]
