@@ -130,7 +130,8 @@ namespace JalveTec.RxComponents.Component
             Groups.Clear();
             Items.Clear();
             int itemid = 1;
-            foreach (var todo in Todos.OrderBy(x=>x.FrDate).ToList())
+            // Todos not yet given (null) draws an empty timeline.
+            foreach (var todo in (Todos ?? new()).OrderBy(x=>x.FrDate).ToList())
             {
                 string progress = "";
                 string progresscolor = "";
@@ -146,9 +147,9 @@ namespace JalveTec.RxComponents.Component
                     {
                         TimeSpan DateDiff   = todo.ToDate -todo.FrDate   ;
                         // Whole days elapsed over whole days planned, truncated: started 3 days
-                        // ago on a 10-day task gives "30%". A span under one day makes the divisor
-                        // 0, which yields "∞" or "NaN" instead of a number.
-                        progress = Math.Truncate((double)((DateTime.Now - todo.FrDate).Days / (double)DateDiff.Days * 100 )).ToString() + "%" ;
+                        // ago on a 10-day task gives "30%". A span under one day counts as one
+                        // day, so such a task shows "0%".
+                        progress = Math.Truncate((double)((DateTime.Now - todo.FrDate).Days / (double)Math.Max(DateDiff.Days, 1) * 100 )).ToString() + "%" ;
                         progresscolor = "primary";
                     }
                 }

@@ -84,6 +84,15 @@ public class ScheduleJobTests
         Assert.Equal([today.AddDays(-20).ToString("yyyy-MM-dd"), today.AddDays(-3).ToString("yyyy-MM-dd"), today.AddDays(5).ToString("yyyy-MM-dd")], items.Select(i => i.start));
         Assert.Equal([today.AddDays(-10).ToString("yyyy-MM-dd"), today.AddDays(7).ToString("yyyy-MM-dd"), null], items.Select(i => i.end));
         Assert.Equal(["", "", "예정"], items.Select(i => i.content));
+
+        // 하루가 안 되는 진행 중 할 일
+        ctx.Render<WidgetTimeline>(p => p.Add(x => x.ID, "wt2").Add(x => x.Todos, [new() { ID = 4, FrDate = DateTime.Now.AddHours(-1), ToDate = DateTime.Now.AddHours(2) }]));
+        var shortTodo = Assert.IsAssignableFrom<IEnumerable<WidgetTimeline.ChartItemDates>>(ctx.JsCalls("AppCommon.timelineInit")[1][1]).Single();
+        Assert.Equal(("0%", "primary"), (shortTodo.progress, shortTodo.color));
+
+        // 할 일이 아직 없을 때(null): 빈 타임라인
+        ctx.Render<WidgetTimeline>(p => p.Add(x => x.ID, "wt3"));
+        Assert.Empty(Assert.IsAssignableFrom<IEnumerable<WidgetTimeline.ChartItemDates>>(ctx.JsCalls("AppCommon.timelineInit")[2][1]));
     }
 
     [Fact]
