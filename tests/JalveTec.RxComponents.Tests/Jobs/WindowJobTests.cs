@@ -15,9 +15,10 @@ public class WindowJobTests
     {
         using var ctx = new RxTestContext();
         var events = new List<string>();
+        var saving = new TaskCompletionSource();
         var cut = ctx.Render<RsModal>(p => p
             .Add(x => x.ID, "md1").Add(x => x.Title, "품목 등록").Add(x => x.IsShowFooter, true).Add(x => x.IsScannerMode, true)
-            .Add(x => x.OnSubmit, EventCallback.Factory.Create<bool>(this, () => events.Add("submit")))
+            .Add(x => x.OnSubmit, EventCallback.Factory.Create<bool>(this, async () => { await saving.Task; events.Add("submit"); }))
             .Add(x => x.OnClose, EventCallback.Factory.Create(this, () => events.Add("close")))
             .Add(x => x.OnBarcodeScan, EventCallback.Factory.Create<string>(this, s => events.Add("scan " + s)))
             .AddChildContent("<p>내용</p>"));
@@ -26,7 +27,11 @@ public class WindowJobTests
         Assert.Equal("품목 등록", cut.Find("h5.modal-title").TextContent);
 
         await cut.InvokeAsync(cut.Instance.ShowModal);
-        await cut.Find(".modal-footer:not(.d-none) button.btn-primary").ClickAsync(new());
+        // 저장 버튼은 OnSubmit 처리기가 끝날 때까지 기다린다
+        var save = cut.Find(".modal-footer:not(.d-none) button.btn-primary").ClickAsync(new());
+        Assert.False(save.IsCompleted);
+        saving.SetResult();
+        await save;
         await cut.Find(".modal-footer:not(.d-none) button.btn-light").ClickAsync(new());
         await cut.Instance.JS_ClientOnScan("LOT-7");
         await cut.Instance.JS_ClientOnScan("");
@@ -203,5 +208,17 @@ public class WindowJobTests
         Assert.Single(layout.FindAll("[role=dialog]"));
         await CloseAnswering(SweetAlertResult.Confirmed);
         Assert.Empty(layout.FindAll("[role=dialog]"));
+
+        // Use* 단추들; OnShow/OnHide 처리기가 바꾼 부모 화면이 다시 그려진다
+        var note = "";
+        var page = ctx.Render<MainLayout>(p => p.Add(x => x.Body, b => b.AddMarkupContent(0, $"<p id=\"note\">{note}</p>")));
+        var tools = ctx.Render<RsWindow>(p => p.Add(x => x.UseMinimize, true).Add(x => x.UseMaximize, true).Add(x => x.UseClose, true)
+            .Add(x => x.OnShow, EventCallback.Factory.Create(page.Instance, () => note = "shown"))
+            .Add(x => x.OnHide, EventCallback.Factory.Create(page.Instance, () => note = "hidden")));
+        await tools.InvokeAsync(tools.Instance.Show);
+        Assert.Equal(["Minimize", "Maximize", "Close"], tools.FindAll("[role=dialog] button[title]").Select(b => b.GetAttribute("title")));
+        page.WaitForAssertion(() => Assert.Equal("shown", page.Find("#note").TextContent), TimeSpan.FromSeconds(3));
+        await tools.InvokeAsync(tools.Instance.Hide);
+        page.WaitForAssertion(() => Assert.Equal("hidden", page.Find("#note").TextContent), TimeSpan.FromSeconds(3));
     }
 }
