@@ -343,7 +343,7 @@ namespace JalveTec.RxComponents.Component
         /// Refresh back to the script.
         /// </summary>
         [JSInvokable("Change_Value")]
-        public async void JS_Change_Value(DateTime startDate, DateTime endDate)
+        public async Task JS_Change_Value(DateTime startDate, DateTime endDate)
         {
             try
             {

@@ -185,7 +185,7 @@ namespace JalveTec.RxComponents.Component
 		/// <param name="val"></param>
 		///
 		[JSInvokable("Change_Value")]
-		public async void JS_Change_Value(string val)
+		public async Task JS_Change_Value(string val)
 		{
 			try
 			{

@@ -341,6 +341,10 @@ public class InputJobTests
         await cut.InvokeAsync(cut.Instance.Refresh);
         Assert.Equal(fr, ctx.JsCalls("RsDatePicker.init").Last()[5]);
         Assert.Equal(fr.AddDays(4), ctx.JsCalls("RsDatePicker.update").Last()[4]);
+
+        // 받는 쪽의 실패는 회로를 끊지 않고 스크립트의 호출로 돌아간다
+        var failing = ctx.Render<RsDatePicker>(p => p.Add(x => x.OnChagned, EventCallback.Factory.Create<RsDatePickerArgs>(this, _ => throw new InvalidOperationException())));
+        await Assert.ThrowsAsync<InvalidOperationException>(() => failing.InvokeAsync(() => failing.Instance.JS_Change_Value(fr, fr)));
     }
 
     [Fact]
@@ -358,6 +362,11 @@ public class InputJobTests
 
         Assert.Equal("긴급,검토", todo.Tags);
         Assert.Equal("긴급,검토", text);
+
+        // 받는 쪽의 실패는 회로를 끊지 않고 스크립트의 호출로 돌아간다
+        var failing = ctx.Render<RsTag>(p => p.Add(x => x.ItemSource, todo).Add(x => x.Path, "Tags")
+            .Add(x => x.OnChagned, EventCallback.Factory.Create<RsTextBoxArgs>(this, _ => throw new InvalidOperationException())));
+        await Assert.ThrowsAsync<InvalidOperationException>(() => failing.InvokeAsync(() => failing.Instance.JS_Change_Value("보류")));
     }
 
     [Fact]
