@@ -167,22 +167,18 @@ namespace JalveTec.RxComponents.Component
         {
             await Task.Delay(0);
 
-            // Items are loaded only while the list is empty. Later calls keep the first result and
-            // ignore new words and fieldName, apart from re-rendering.
-            if (ItemsSource.Count == 0)
-            {
-                SearchWord = words;
-                ItemsSource.Clear();
-                FieldName = fieldName;
+            // Each call searches again with its words and fieldName.
+            SearchWord = words;
+            ItemsSource.Clear();
+            FieldName = fieldName;
 
-                // Only items whose IsUse is true are listed; a null IsUse counts as false.
-                // Contains is case-sensitive, and an empty word matches every item. Any fieldName
-                // other than "ItemCode" searches by ItemName.
-                if (fieldName == "ItemCode")
-                    ItemsSource = AppCommon.AppMD.ItemMasters.Where((ItemMaster x) => x.IsUse.GetValueOrDefault()).Where((ItemMaster x) => x.ItemCode.Contains(SearchWord)).ToList();
-                else
-                    ItemsSource = AppCommon.AppMD.ItemMasters.Where((ItemMaster x) => x.IsUse.GetValueOrDefault()).Where((ItemMaster x) => x.ItemName.Contains(SearchWord)).ToList();
-            }
+            // Only items whose IsUse is true are listed; a null IsUse counts as false.
+            // Contains is case-sensitive, and an empty word matches every item. Any fieldName
+            // other than "ItemCode" searches by ItemName.
+            if (fieldName == "ItemCode")
+                ItemsSource = AppCommon.AppMD.ItemMasters.Where((ItemMaster x) => x.IsUse.GetValueOrDefault()).Where((ItemMaster x) => x.ItemCode.Contains(SearchWord)).ToList();
+            else
+                ItemsSource = AppCommon.AppMD.ItemMasters.Where((ItemMaster x) => x.IsUse.GetValueOrDefault()).Where((ItemMaster x) => x.ItemName.Contains(SearchWord)).ToList();
 
             StateHasChanged();
         }
@@ -211,8 +207,7 @@ namespace JalveTec.RxComponents.Component
             // and does not search.
             if (e.Code.Equals("Enter"))
             {
-                // Because DataBinding reloads only an empty list, pressing Enter after the first
-                // load does not change the results.
+                // Searches again with the current word and field.
                 await DataBinding(SearchWord, FieldName);
             }
             #endregion

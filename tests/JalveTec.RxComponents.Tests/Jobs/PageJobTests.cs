@@ -54,6 +54,11 @@ public class PageJobTests
         await rows[1].ClickAsync(new());
         cut.WaitForAssertion(() => Assert.Empty(cut.FindAll("[role=dialog]")));
         Assert.Equal("볼트 M8", Assert.IsType<ItemMaster>(chosen).ItemName);
+
+        // 다시 열면 새 검색어와 필드로 다시 찾는다
+        await cut.InvokeAsync(cut.Instance.Show);
+        await cut.InvokeAsync(() => cut.Instance.DataBinding("RM-300", "ItemCode"));
+        Assert.Equal(["RM-3001", "RM-3002"], cut.FindAll("tbody tr.k-master-row").Select(r => r.Children[0].TextContent.Trim()));
     }
 
     [Fact]
