@@ -45,9 +45,13 @@ namespace JalveTec.RxComponents.Component
             builder.AddAttribute(15, "ValueChanged", EventCallback.Factory.Create<TItem>(this, async (TItem v) => await ValueChanged(v)));
             builder.AddAttribute(16, "Format", Format);
             builder.AddAttribute(17, "Class", _Class);
+            // Max is passed only when the parent sets it; its default (0 for a number type) would
+            // cap every value.
+            if (!EqualityComparer<TItem>.Default.Equals(Max, default))
+                builder.AddAttribute(18, "Max", Max);
             // The reference is refreshed on every render; it stays null until the first render has
             // finished.
-            builder.AddComponentReferenceCapture(18, component => Control = (TelerikNumericTextBox<TItem>)component);
+            builder.AddComponentReferenceCapture(19, component => Control = (TelerikNumericTextBox<TItem>)component);
             builder.CloseComponent();
             builder.CloseElement();
         }
@@ -162,9 +166,8 @@ namespace JalveTec.RxComponents.Component
                 _Class += "  p-2";
             }
 
-            // No space is added before the "R-" marker, so it is joined onto the preceding class
-            // name, for example "form-control-solidR-qty w-f-14 f-ns-normal".
-            _Class += "R-" + ID + " "+Class;
+            // The "R-" marker is a class of its own, for example "form-control-solid R-qty w-f-14 f-ns-normal".
+            _Class += " R-" + ID + " "+Class;
         }
         public void DataBind()
         {

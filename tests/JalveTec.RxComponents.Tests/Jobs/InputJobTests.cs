@@ -150,14 +150,17 @@ public class InputJobTests
         var item = new ItemMaster { ItemSePrice = 120 };
         RsNumericArgs args = null;
         var cut = ctx.Render<RsNumeric<decimal>>(p => p
-            .Add(x => x.ItemSource, item).Add(x => x.Path, "ItemSePrice").Add(x => x.Value, item.ItemSePrice)
+            .Add(x => x.ItemSource, item).Add(x => x.Path, "ItemSePrice").Add(x => x.Value, item.ItemSePrice).Add(x => x.Max, 2000m)
             .Add(x => x.OnChagned, EventCallback.Factory.Create<RsNumericArgs>(this, a => args = a)));
+        Assert.Contains("form-control-solid", cut.Find("span").ClassList);
 
         await cut.Find("input").ChangeAsync(new ChangeEventArgs { Value = "1500" });
 
         Assert.Equal(1500m, item.ItemSePrice);
         Assert.Equal(1500m, args.Value);
         Assert.Same(item, args.ItemSource);
+        await cut.Find("input").ChangeAsync(new ChangeEventArgs { Value = "2500" });
+        Assert.Equal(2000m, item.ItemSePrice);
     }
 
     [Fact]
