@@ -36,7 +36,12 @@ namespace JalveTec.RxComponents.Component
         [Parameter] public string ContainerClass { get; set; } = "";
         [Parameter] public RsButtonTypes Type { get; set; } = RsButtonTypes.Button;
 
-        [Parameter] public bool IsSelected { get; set; }
+        /// <summary>
+        /// The parent's value is taken only when it changes, so a parent that re-renders with the
+        /// value it gave before does not undo a click.
+        /// </summary>
+        [Parameter] public bool IsSelected { get => _IsSelected; set { if (value != _GivenSelected) _IsSelected = _GivenSelected = value; } }
+        private bool _IsSelected, _GivenSelected;
         [Parameter] public bool ShowIndicator { get; set; } = true;
         [Parameter] public bool Disabled { get; set; } = false;
         [Parameter(CaptureUnmatchedValues = true)] public Dictionary<string, object> InputAttributes { get; set; }
@@ -86,7 +91,7 @@ namespace JalveTec.RxComponents.Component
             builder.AddComponentParameter(9, "Selected", IsSelected);
             // The selected state changes only inside this component; the parent learns it only
             // through OnClick.
-            builder.AddComponentParameter(10, "SelectedChanged", EventCallback.Factory.Create<bool>(this, (bool value) => { IsSelected = value; }));
+            builder.AddComponentParameter(10, "SelectedChanged", EventCallback.Factory.Create<bool>(this, (bool value) => { _IsSelected = value; }));
             builder.AddAttribute(11, "ChildContent", (RenderFragment)(content =>
             {
                 // The choice is made at render time, so the content follows IsSelected after each

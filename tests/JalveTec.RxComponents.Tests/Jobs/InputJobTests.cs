@@ -46,6 +46,9 @@ public class InputJobTests
 
         await cut.Find("button").ClickAsync(new());
         Assert.Equal("켜짐", cut.Find("button").TextContent);
+        // 부모가 전에 준 값 그대로 다시 그려도 누른 상태가 남는다
+        cut.Render(p => p.Add(x => x.IsSelected, false));
+        Assert.Equal("켜짐", cut.Find("button").TextContent);
         await cut.Find("button").ClickAsync(new());
 
         Assert.Equal("꺼짐", cut.Find("button").TextContent);
