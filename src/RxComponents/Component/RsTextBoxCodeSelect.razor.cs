@@ -152,8 +152,7 @@ namespace JalveTec.RxComponents.Component
             else if (Type == RsTextBoxTypes.TelerikTextBox)
             {
                 builder.OpenElement(16, "span");
-                // Both keypress and keydown go to KeyHandlerTb, so Enter may filter twice; the
-                // second pass gives the same result.
+                // Both keypress and keydown go to KeyHandlerTb; Enter filters on the keydown only.
                 builder.AddAttribute(17, "onkeypress", EventCallback.Factory.Create<KeyboardEventArgs>(this, KeyHandlerTb));
                 builder.AddAttribute(18, "onkeydown", EventCallback.Factory.Create<KeyboardEventArgs>(this, KeyHandlerTb));
                 builder.OpenComponent<TelerikTextBox>(19);
@@ -164,6 +163,7 @@ namespace JalveTec.RxComponents.Component
                 // Each debounced edit goes through JS_Change_Value, which writes back to
                 // ItemSource and raises OnChagned.
                 builder.AddComponentParameter(24, "ValueChanged", EventCallback.Factory.Create<string>(this, JS_Change_Value));
+                builder.AddComponentParameter(25, "ReadOnly", Readonly);
                 builder.CloseComponent();
                 builder.CloseElement();
             }
@@ -284,7 +284,7 @@ namespace JalveTec.RxComponents.Component
 
 
         [JSInvokable("Change_Value")]
-        public async void JS_Change_Value(string val)
+        public async Task JS_Change_Value(string val)
         {
             try
             {
@@ -311,7 +311,7 @@ namespace JalveTec.RxComponents.Component
 
 
         [JSInvokable("Keydown")]
-        public async void JS_KeyDown(string val)
+        public async Task JS_KeyDown(string val)
         {
             try
             {
@@ -333,12 +333,13 @@ namespace JalveTec.RxComponents.Component
         }
 
         /// <summary>
-        /// Fills both the shown grid and the list used for filtering. Old_Items is not cleared
-        /// first, so repeated calls add duplicates to the filter source.
+        /// Fills both the shown grid and the list used for filtering, replacing what an earlier
+        /// call put there.
         /// </summary>
         public void DataBind(List<CodeViewModel> items)
         {
             CodeItems.Clear();
+            Old_Items.Clear();
             foreach (var c in items) 
             { 
                 CodeItems.Add(c);
@@ -347,10 +348,13 @@ namespace JalveTec.RxComponents.Component
                 
         }
 
-        private void KeyHandlerTb(KeyboardEventArgs e)
+        private async Task KeyHandlerTb(KeyboardEventArgs e)
         {
-            if (e.Key.Equals("Enter"))
+            if (e.Key.Equals("Enter") && e.Type != "keypress")
             {
+                // The text box hands its text on DebounceDelay after the last keystroke; waiting as
+                // long lets text typed just before Enter reach _Value first.
+                await Task.Delay(DebounceDelay);
                 CodeItems.Clear();
                 // With empty text the whole list is shown again.
                 if(_Value== "")

@@ -17,6 +17,7 @@ namespace Telerik.Blazor.Components
         [Parameter] public EventCallback<string> ValueChanged { get; set; }
         [Parameter] public Expression<Func<string>> ValueExpression { get; set; }
         [Parameter] public bool Enabled { get; set; } = true;
+        [Parameter] public bool ReadOnly { get; set; }
         [Parameter] public int? MaxLength { get; set; }
         [Parameter] public string Class { get; set; }
         [Parameter] public int DebounceDelay { get; set; }
@@ -31,6 +32,7 @@ namespace Telerik.Blazor.Components
             b.AddAttribute(4, "disabled", !Enabled);
             b.AddAttribute(5, "value", Value);
             b.AddAttribute(6, "oninput", EventCallback.Factory.Create<ChangeEventArgs>(this, e => Set((string)e.Value)));
+            b.AddAttribute(7, "readonly", ReadOnly);
             b.SetUpdatesAttributeName("value");
             b.CloseElement();
         }

@@ -384,8 +384,9 @@ public class InputJobTests
         var cut = ctx.Render<RsTextBoxCodeSelect>(p => p.Add(x => x.ItemSource, item).Add(x => x.Path, "ItemType")
             .Add(x => x.OnSaved, EventCallback.Factory.Create<RsTextBoxCodeSelect.CodeViewModel>(this, saved.Add)));
         string[] Rows() => cut.FindAll("tbody tr.k-master-row").Select(r => r.QuerySelector("td").TextContent).ToArray();
-        await cut.InvokeAsync(() => cut.Instance.DataBind(AppCommon.GetCodeItems("ITEM_TYPE")
-            .Select(c => new RsTextBoxCodeSelect.CodeViewModel { CodeValue = c.CodeValue, CodeName = c.CodeName }).ToList()));
+        var codes = AppCommon.GetCodeItems("ITEM_TYPE").Select(c => new RsTextBoxCodeSelect.CodeViewModel { CodeValue = c.CodeValue, CodeName = c.CodeName }).ToList();
+        await cut.InvokeAsync(() => cut.Instance.DataBind(codes));
+        await cut.InvokeAsync(() => cut.Instance.DataBind(codes)); // 다시 불러도 목록은 한 벌
         cut.Render(); // DataBind(items) 는 다시 그리지 않는다: 부르는 쪽이 다시 그릴 때 보인다
         Assert.Equal(["FG", "SM", "RM"], Rows());
 
@@ -398,6 +399,12 @@ public class InputJobTests
 
         await cut.InvokeAsync(() => cut.Instance.Search("M8"));
         Assert.Equal(["FG-1002"], Rows());
+
+        // 읽기 전용이면 입력란도 읽기 전용; 받는 쪽의 실패는 스크립트의 호출로 돌아간다
+        var ro = ctx.Render<RsTextBoxCodeSelect>(p => p.Add(x => x.Readonly, true)
+            .Add(x => x.OnChagned, EventCallback.Factory.Create<RsTextBoxArgs>(this, _ => throw new InvalidOperationException())));
+        Assert.True(ro.Find("span input").HasAttribute("readonly"));
+        await Assert.ThrowsAsync<InvalidOperationException>(() => ro.InvokeAsync(() => ro.Instance.JS_Change_Value("x")));
     }
 
     [Fact]
