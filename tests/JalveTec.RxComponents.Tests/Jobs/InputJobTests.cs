@@ -46,6 +46,9 @@ public class InputJobTests
 
         await cut.Find("button").ClickAsync(new());
         Assert.Equal("켜짐", cut.Find("button").TextContent);
+        // 부모가 전에 준 값 그대로 다시 그려도 누른 상태가 남는다
+        cut.Render(p => p.Add(x => x.IsSelected, false));
+        Assert.Equal("켜짐", cut.Find("button").TextContent);
         await cut.Find("button").ClickAsync(new());
 
         Assert.Equal("꺼짐", cut.Find("button").TextContent);
@@ -150,14 +153,17 @@ public class InputJobTests
         var item = new ItemMaster { ItemSePrice = 120 };
         RsNumericArgs args = null;
         var cut = ctx.Render<RsNumeric<decimal>>(p => p
-            .Add(x => x.ItemSource, item).Add(x => x.Path, "ItemSePrice").Add(x => x.Value, item.ItemSePrice)
+            .Add(x => x.ItemSource, item).Add(x => x.Path, "ItemSePrice").Add(x => x.Value, item.ItemSePrice).Add(x => x.Max, 2000m)
             .Add(x => x.OnChagned, EventCallback.Factory.Create<RsNumericArgs>(this, a => args = a)));
+        Assert.Contains("form-control-solid", cut.Find("span").ClassList);
 
         await cut.Find("input").ChangeAsync(new ChangeEventArgs { Value = "1500" });
 
         Assert.Equal(1500m, item.ItemSePrice);
         Assert.Equal(1500m, args.Value);
         Assert.Same(item, args.ItemSource);
+        await cut.Find("input").ChangeAsync(new ChangeEventArgs { Value = "2500" });
+        Assert.Equal(2000m, item.ItemSePrice);
     }
 
     [Fact]
@@ -341,6 +347,10 @@ public class InputJobTests
         await cut.InvokeAsync(cut.Instance.Refresh);
         Assert.Equal(fr, ctx.JsCalls("RsDatePicker.init").Last()[5]);
         Assert.Equal(fr.AddDays(4), ctx.JsCalls("RsDatePicker.update").Last()[4]);
+
+        // 받는 쪽의 실패는 회로를 끊지 않고 스크립트의 호출로 돌아간다
+        var failing = ctx.Render<RsDatePicker>(p => p.Add(x => x.OnChagned, EventCallback.Factory.Create<RsDatePickerArgs>(this, _ => throw new InvalidOperationException())));
+        await Assert.ThrowsAsync<InvalidOperationException>(() => failing.InvokeAsync(() => failing.Instance.JS_Change_Value(fr, fr)));
     }
 
     [Fact]
@@ -358,6 +368,11 @@ public class InputJobTests
 
         Assert.Equal("긴급,검토", todo.Tags);
         Assert.Equal("긴급,검토", text);
+
+        // 받는 쪽의 실패는 회로를 끊지 않고 스크립트의 호출로 돌아간다
+        var failing = ctx.Render<RsTag>(p => p.Add(x => x.ItemSource, todo).Add(x => x.Path, "Tags")
+            .Add(x => x.OnChagned, EventCallback.Factory.Create<RsTextBoxArgs>(this, _ => throw new InvalidOperationException())));
+        await Assert.ThrowsAsync<InvalidOperationException>(() => failing.InvokeAsync(() => failing.Instance.JS_Change_Value("보류")));
     }
 
     [Fact]
@@ -369,8 +384,9 @@ public class InputJobTests
         var cut = ctx.Render<RsTextBoxCodeSelect>(p => p.Add(x => x.ItemSource, item).Add(x => x.Path, "ItemType")
             .Add(x => x.OnSaved, EventCallback.Factory.Create<RsTextBoxCodeSelect.CodeViewModel>(this, saved.Add)));
         string[] Rows() => cut.FindAll("tbody tr.k-master-row").Select(r => r.QuerySelector("td").TextContent).ToArray();
-        await cut.InvokeAsync(() => cut.Instance.DataBind(AppCommon.GetCodeItems("ITEM_TYPE")
-            .Select(c => new RsTextBoxCodeSelect.CodeViewModel { CodeValue = c.CodeValue, CodeName = c.CodeName }).ToList()));
+        var codes = AppCommon.GetCodeItems("ITEM_TYPE").Select(c => new RsTextBoxCodeSelect.CodeViewModel { CodeValue = c.CodeValue, CodeName = c.CodeName }).ToList();
+        await cut.InvokeAsync(() => cut.Instance.DataBind(codes));
+        await cut.InvokeAsync(() => cut.Instance.DataBind(codes)); // 다시 불러도 목록은 한 벌
         cut.Render(); // DataBind(items) 는 다시 그리지 않는다: 부르는 쪽이 다시 그릴 때 보인다
         Assert.Equal(["FG", "SM", "RM"], Rows());
 
@@ -383,6 +399,12 @@ public class InputJobTests
 
         await cut.InvokeAsync(() => cut.Instance.Search("M8"));
         Assert.Equal(["FG-1002"], Rows());
+
+        // 읽기 전용이면 입력란도 읽기 전용; 받는 쪽의 실패는 스크립트의 호출로 돌아간다
+        var ro = ctx.Render<RsTextBoxCodeSelect>(p => p.Add(x => x.Readonly, true)
+            .Add(x => x.OnChagned, EventCallback.Factory.Create<RsTextBoxArgs>(this, _ => throw new InvalidOperationException())));
+        Assert.True(ro.Find("span input").HasAttribute("readonly"));
+        await Assert.ThrowsAsync<InvalidOperationException>(() => ro.InvokeAsync(() => ro.Instance.JS_Change_Value("x")));
     }
 
     [Fact]
