@@ -157,10 +157,9 @@ public class RwCodeEditor : ComponentBase
 		{
 			// The cast throws if the property is not a string.
 			var init_value = (string)EntityHelper.GetPropValue(ItemSource, Path);
-			// An empty or null property leaves the editor's current text in place, which can be
-			// text left over from the previous item.
-			if (!init_value.IsNullOrEmpty())
-				await _editor.SetValue(init_value);
+			// An empty or null property empties the editor, so no text is left over from the
+			// previous item.
+			await _editor.SetValue(init_value ?? string.Empty);
 		}
 
 	}

@@ -174,7 +174,7 @@ public class Input2024JobTests
 
         await cut.InvokeAsync(() => cut.Instance.Show(field, "DisplayContent"));
 
-        var setValue = ctx.JSInterop.Invocations.Single(i => i.Identifier.EndsWith("setValue"));
+        var setValue = ctx.JSInterop.Invocations.Last(i => i.Identifier.EndsWith("setValue"));
         Assert.Contains("@Model.ItemName", setValue.Arguments);
         Assert.DoesNotContain("d-none", cut.Find(".rw-window").ClassName);
 
@@ -183,6 +183,10 @@ public class Input2024JobTests
         Assert.Equal("@Model.ItemName 수정", field.DisplayContent);
         Assert.Equal(1, saved);
         Assert.Contains("d-none", cut.Find(".rw-window").ClassName);
+
+        // 빈 항목을 열면 편집기도 비워진다 (앞 항목의 글이 남지 않는다)
+        await cut.InvokeAsync(() => cut.Instance.Show(new RxMES.Core.Model.System.EntityFieldDetail(), "DisplayContent"));
+        Assert.Contains("", ctx.JSInterop.Invocations.Last(i => i.Identifier.EndsWith("setValue")).Arguments);
     }
 
     [Fact]
