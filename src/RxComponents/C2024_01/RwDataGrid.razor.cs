@@ -465,6 +465,11 @@ namespace JalveTec.RxComponents.C2024_01
                                 {
                                     type = typeof(bool);
                                 }
+                                else
+                                {
+                                    // Any other nullable type (double, long, ...) keeps its values as they are.
+                                    type = typeof(object);
+                                }
                             }
                             else
                             {
@@ -723,7 +728,7 @@ namespace JalveTec.RxComponents.C2024_01
             if (direction == "up" && SelectedRowIndex > 0) { SelectedRowIndex--; };
             if (direction == "down" && SelectedRowIndex < _ItemsSource.Count() - 1) { SelectedRowIndex++; };
             if (direction == "left" && SelectedColumnIndex > 0) { SelectedColumnIndex--; };
-            if (direction == "right" && SelectedColumnIndex < Columns.Count() - 1) { SelectedColumnIndex++; };
+            if (direction == "right" && SelectedColumnIndex < Columns.Count(x => !x.Gc_Hide) - 1) { SelectedColumnIndex++; };
 
             Console.WriteLine($"direction {direction}, {SelectedRowIndex} : {SelectedColumnIndex}");
 
@@ -733,7 +738,9 @@ namespace JalveTec.RxComponents.C2024_01
             }
 
             // SelectedRowIndex is used directly as an index into the current page list. Any cell
-            // edit in progress is closed before the selection changes.
+            // edit in progress is closed before the selection changes. Before any cell is selected,
+            // or on an empty page, there is no cell to move to.
+            if (SelectedRowIndex < 0 || SelectedColumnIndex < 0 || SelectedRowIndex >= _ItemsSourceList.Count) { return; }
             var find_item = _ItemsSourceList[SelectedRowIndex];
 
             if (SelectedItem != find_item)
@@ -746,7 +753,8 @@ namespace JalveTec.RxComponents.C2024_01
 
             if (CellSelected.HasDelegate)
             {
-                var args_column = Columns[SelectedColumnIndex];
+                // The column index counts only visible columns, as the DOM does.
+                var args_column = Columns.Where(x => !x.Gc_Hide).ElementAt(SelectedColumnIndex);
                 var args_item = find_item;
                 CellSelected.InvokeAsync(new CellClickEventArgs() { Column = args_column, Item = args_item });
             }
@@ -816,9 +824,9 @@ namespace JalveTec.RxComponents.C2024_01
 
                 if (RowSelected.HasDelegate)
                 {
-                    // RowSelected is not awaited, so the click returns right after the redraw; it is
-                    // dispatched back to the renderer so the receiver can redraw.
-                    Task.Run(async () => await InvokeAsync(() => RowSelected.InvokeAsync(rowData)));
+                    // RowSelected runs after the redraw, on the renderer so the receiver can redraw; it
+                    // is awaited, so an exception in it reaches the renderer and is not lost.
+                    await RowSelected.InvokeAsync(rowData);
                 }
 
                 await Task.CompletedTask;
@@ -1110,6 +1118,15 @@ namespace JalveTec.RxComponents.C2024_01
             catch (Exception ex)
             {
                 ex.AppendErrorLog(AppDataSvc?.LoginInfo.UserID);
+            }
+            finally
+            {
+                // The overlay also goes away when the bind ran before the first render or failed.
+                if (ShowLoadingBar && _isLoading)
+                {
+                    _isLoading = false;
+                    await UpdateLayoutAsync();
+                }
             }
         }
 

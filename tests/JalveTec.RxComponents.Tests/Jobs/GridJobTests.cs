@@ -183,7 +183,14 @@ public class GridJobTests
         Assert.Equal(["코드", "품명", "단가", "번호"], rows[0].Keys);
         Assert.Equal(["IM003", "IM002", "IM005", "IM004", "합계"], rows.Select(r => (string)r["코드"]));
         Assert.Equal(800d, Convert.ToDouble(rows[^1]["단가"]));
+
+        // 널 허용 실수 열도 숫자로 내보낸다
+        await cut.InvokeAsync(() => cut.Instance.RsExportExcelFile([Column("Value", "측정", "Decimal", typeof(double?).FullName)], new[] { new Reading(1.5) }));
+        bytes = (byte[])download.Invocations["downloadFile"][^1].Arguments[1];
+        Assert.Equal(1.5d, MiniExcel.Query(new MemoryStream(bytes), useHeaderRow: true).Cast<IDictionary<string, object>>().First()["측정"]);
     }
+
+    public record Reading(double? Value);
 
     [Fact]
     public async Task J20_RwDataGridFieldEditor_BuildsEditsSavesAndLoadsBackAFieldSet()

@@ -90,6 +90,21 @@ public class GridRuleTests
     }
 
     [Fact]
+    public async Task RwDataGrid_LoadingBarGoesAfterTheFirstBindAndARowSelectedErrorIsNotLost()
+    {
+        using var ctx = new RxTestContext();
+        var cut = ctx.Render<RwDataGrid>(p => p
+            .Add(x => x.ItemsSource, GridJobTests.Fruits())
+            .Add(x => x.Columns, [GridJobTests.Column("ItemName", "품명", "Text", null)])
+            .Add(x => x.ShowLoadingBar, true)
+            .Add(x => x.RowSelected, EventCallback.Factory.Create<object>(this, (object _) => throw new InvalidOperationException("선택 실패"))));
+
+        Assert.Empty(cut.FindAll(".rw-grid-loading-overlay"));
+        Assert.Equal(7, cut.FindAll(".content-container:not(.d-none) .rw-data-row").Count);
+        await Assert.ThrowsAsync<InvalidOperationException>(() => cut.InvokeAsync(() => cut.Find(".data-container .rw-data-row").ClickAsync(new())));
+    }
+
+    [Fact]
     public async Task RwDataGrid_InCellEditorsWriteTheRowAndRaiseCellValueChanged()
     {
         using var ctx = new RxTestContext();
