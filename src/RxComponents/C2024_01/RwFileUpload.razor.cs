@@ -33,7 +33,7 @@ public partial class RwFileUpload : BaseComponent, IDisposable
     private List<IBrowserFile> loadedFiles = new List<IBrowserFile>();
     private long maxFileSize = 1024 * 1024 * 1024;
     private int maxAllowedFiles = 10; // 한 번에 업로드할 수 있는 최대 파일 수
-    public List<RsFileInfo> RemoveFileList { get => _fileList; }
+    public List<RsFileInfo> RemoveFileList { get => _removefileList; }
     [Parameter] public string UploadPath { get; set; } = AppCommon.UploadImgPath;
     [Parameter] public bool IsImgMode { get; set; } = false;
 
@@ -73,8 +73,13 @@ public partial class RwFileUpload : BaseComponent, IDisposable
         try
         {
             isLoading = true;
-            foreach (var file in e.GetMultipleFiles())
+            foreach (var file in e.GetMultipleFiles(e.FileCount))
             {
+                // 한 번에 여러 개를 골라도 MaxFiles 까지만 받는다
+                if (_fileList.Count >= MaxFiles)
+                {
+                    break;
+                }
                 try
                 {
                     if (file.Size > maxFileSize)
@@ -293,7 +298,7 @@ public partial class RwFileUpload : BaseComponent, IDisposable
                 delete_item.__IsNew = false;
                 delete_item.__IsUpdate = false;
                 delete_item.FumID = file.FumID;
-                db.OnlyEntityDelete(delete_item, dac);
+                await db.OnlyEntityDelete(delete_item, dac);
 
             }
 
@@ -324,6 +329,9 @@ public partial class RwFileUpload : BaseComponent, IDisposable
                 };
 
                 await db.OnlyEntityInsert(newItem, dac);
+                // 저장된 파일: 다시 저장해도 또 넣지 않고, 지우면 이 행을 지운다
+                file.IsNewUpload = false;
+                file.FumID = newItem.FumID;
             }
 
             // 모든 파일들의 상태를 완료로 변경

@@ -57,7 +57,7 @@ namespace JalveTec.RxComponents.C2024_01
         private int maxAllowedFiles = 1;
         private List<RsFileInfo> _fileList = new List<RsFileInfo>();
 
-        public List<RsFileInfo> RemoveFileList => _fileList;
+        public List<RsFileInfo> RemoveFileList => _removefileList;
 
         private List<RsFileInfo> _removefileList = new List<RsFileInfo>();
         [Inject] private IBlazorDownloadFileService BlazorDownloadFileService { get; set; } = null;
@@ -88,30 +88,34 @@ namespace JalveTec.RxComponents.C2024_01
             try
             {
                 isLoading = true;
-                // Only ten files are taken from the input here, and MaxFiles is not checked. The
-                // upload box is hidden once _fileList.Count reaches MaxFiles, but one multi-select
-                // can still add more than that.
-                foreach (var file in e.GetMultipleFiles(10))
+                // Every picked file is taken from the input, but no more than MaxFiles are kept:
+                // the upload box is hidden once _fileList.Count reaches MaxFiles, and one
+                // multi-select stops there too.
+                foreach (var file in e.GetMultipleFiles(e.FileCount))
                 {
+                    if (_fileList.Count >= MaxFiles)
+                    {
+                        break;
+                    }
+                    var fileName = Path.GetRandomFileName();
+                    var fileInfo = CreateFileInfo(file, fileName);
                     try
                     {
-                        var fileName = Path.GetRandomFileName();
-                        var fileInfo = CreateFileInfo(file, fileName);
-                        // The entry is added before its bytes are written. If the copy fails, the
-                        // entry stays in the list with IsCompleted false, and Dispose will try to
-                        // delete its partial file.
+                        // The entry is added before its bytes are written.
                         _fileList.Add(fileInfo);
                         var path = Path.Combine(UploadPath, fileName);
                         using FileStream fs = new(path, FileMode.Create);
                         // OpenReadStream throws once more than maxFileSize bytes (512000) are
-                        // read. The exception is logged and rethrown, so the rest of the files in
-                        // the batch are skipped.
+                        // read.
                         await file.OpenReadStream(maxFileSize).CopyToAsync(fs);
                     }
                     catch (Exception ex)
                     {
+                        // The exception is logged, the file's entry and partial file go, and the
+                        // rest of the files in the batch are still taken.
                         AppCommon.AppendErrorLog(ex, AppDataSvc.UserID);
-                        throw;
+                        _fileList.Remove(fileInfo);
+                        RemoveServerFile(fileInfo);
                     }
                 }
             }
@@ -310,7 +314,7 @@ namespace JalveTec.RxComponents.C2024_01
                     delete_item.__IsUpdate = false;
                     delete_item.FumID = file.FumID;
 
-                    db.OnlyEntityDelete(delete_item, dac);
+                    await db.OnlyEntityDelete(delete_item, dac);
                 }
 
                 foreach (var file in _fileList.ToList().Where(x => x.IsNewUpload))
@@ -335,6 +339,9 @@ namespace JalveTec.RxComponents.C2024_01
                     };
 
                     await db.OnlyEntityInsert(newItem, dac);
+                    // Now stored: a second Save does not insert it again, and removing it deletes this row.
+                    file.IsNewUpload = false;
+                    file.FumID = newItem.FumID;
                 }
 
                 // Marking everything completed keeps Dispose from deleting files that now have

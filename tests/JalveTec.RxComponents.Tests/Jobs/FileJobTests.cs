@@ -88,6 +88,7 @@ public sealed class FileJobTests : IDisposable
     public async Task J39_RwFileUpload_WritesListsPreviewsRemovesDownloadsAndSaves()
     {
         using var ctx = new RxTestContext();
+        AppCommon.UploadImgPath = Path.Combine(dir, "img"); // 미리보기도 UploadPath 에서 읽는다
         var module = ctx.JSInterop.SetupModule("./_content/Stubs/BlazorDownloadFile.js");
         var changed = 0;
         var cut = ctx.Render<RwFileUpload>(p => p.Add(x => x.UploadPath, dir).Add(x => x.MaxFiles, 3)
@@ -95,7 +96,7 @@ public sealed class FileJobTests : IDisposable
 
         cut.FindComponent<InputFile>().UploadFiles(InputFileContent.CreateFromText("작업 지시", "지시서.txt", contentType: "text/plain"),
             InputFileContent.CreateFromBinary(Png, "사진.png", contentType: "image/png"));
-        var files = cut.Instance.RemoveFileList;
+        var files = cut.Instance.FileList;
         Assert.Equal(1, changed);
         Assert.Equal(files.Select(f => f.ServerFileName).Order(), Stored());
         Assert.Equal(["지시서.txt", "사진.png"], cut.FindAll(".dock-content span.text-truncate").Select(s => s.TextContent));
@@ -115,13 +116,18 @@ public sealed class FileJobTests : IDisposable
 
         var page = "T" + Guid.NewGuid().ToString("N")[..12];
         await cut.InvokeAsync(() => cut.Instance.Save(page, 7, "첨부", AppCommon.CreateDac()));
+        await cut.InvokeAsync(() => cut.Instance.Save(page, 7, "첨부", AppCommon.CreateDac())); // 두 번 저장해도 한 행
         var dac = AppCommon.CreateDac();
         var p = new Dictionary<string, object> { ["@p"] = page };
-        Assert.Equal("지시서.txt", await dac.ExecuteScalarAsync("SELECT `Name` FROM `BS_FileUploadManager` WHERE `PageNo` = @p AND `TargetID` = 7 AND `IsCompleted` = 1", p));
+        Assert.Equal("지시서.txt", await dac.ExecuteScalarAsync("SELECT GROUP_CONCAT(`Name`) FROM `BS_FileUploadManager` WHERE `PageNo` = @p AND `TargetID` = 7 AND `IsCompleted` = 1", p));
         await dac.ExecuteNonQueryAsync("DELETE FROM `BS_FileUploadManager` WHERE `PageNo` = @p", p);
 
-        // 저장한 파일은 남고, 저장하지 않은 새 파일은 컴포넌트가 사라질 때 지운다
+        // 저장한 파일을 빼면 RemoveFileList 에 오르고, 파일은 다음 저장까지 남는다
         var saved = files[0].ServerFileName;
+        await cut.Find(".fa-xmark").ParentElement.ParentElement.ClickAsync(new());
+        Assert.Equal(["지시서.txt"], cut.Instance.RemoveFileList.Select(f => f.Name));
+
+        // 저장한 파일은 남고, 저장하지 않은 새 파일은 컴포넌트가 사라질 때 지운다
         cut.FindComponent<InputFile>().UploadFiles(InputFileContent.CreateFromText("임시", "임시.txt"));
         Assert.Equal(2, Stored().Length);
         await ctx.Renderer.DisposeComponents();
@@ -132,6 +138,7 @@ public sealed class FileJobTests : IDisposable
     public async Task J40_RwImageUpload_WritesPreviewsKeepsTheLimitAndRemoves()
     {
         using var ctx = new RxTestContext();
+        AppCommon.UploadImgPath = Path.Combine(dir, "img"); // 미리보기도 UploadPath 에서 읽는다
         var removed = 0;
         var cut = ctx.Render<RwImageUpload>(p => p.Add(x => x.UploadPath, dir).Add(x => x.MaxFiles, 1)
             .Add(x => x.OnRemoved, EventCallback.Factory.Create(this, () => removed++)));
@@ -148,6 +155,20 @@ public sealed class FileJobTests : IDisposable
         Assert.Equal(1, removed);
         Assert.Empty(Stored());
         Assert.Empty(cut.FindAll("img"));
+
+        // 두 번 저장해도 한 행; 저장한 그림을 빼면 RemoveFileList 에 오르고, 다음 저장이 그 행을 지운다
+        cut.FindComponent<InputFile>().UploadFiles(InputFileContent.CreateFromBinary(Png, "양품.png", contentType: "image/png"));
+        var page = "T" + Guid.NewGuid().ToString("N")[..12];
+        var p = new Dictionary<string, object> { ["@p"] = page };
+        var dac = AppCommon.CreateDac();
+        await cut.InvokeAsync(() => cut.Instance.Save(page, 8, "사진", dac));
+        await cut.InvokeAsync(() => cut.Instance.Save(page, 8, "사진", dac));
+        Assert.Equal("양품.png", await dac.ExecuteScalarAsync("SELECT GROUP_CONCAT(`Name`) FROM `BS_FileUploadManager` WHERE `PageNo` = @p", p));
+        await cut.Find(".fa-xmark").ParentElement.ParentElement.ClickAsync(new());
+        Assert.Equal(["양품.png"], cut.Instance.RemoveFileList.Select(f => f.Name));
+        await cut.InvokeAsync(() => cut.Instance.Save(page, 8, "사진", dac));
+        Assert.Equal(0L, await dac.ExecuteScalarAsync("SELECT COUNT(*) FROM `BS_FileUploadManager` WHERE `PageNo` = @p", p));
+        Assert.Empty(Stored());
     }
 
     [Fact]
@@ -162,19 +183,30 @@ public sealed class FileJobTests : IDisposable
         await images.InvokeAsync(() => images.Instance.HandleClipboardFiles([Pasted(Png), Pasted(Png), Pasted(Png)]));
         await files.InvokeAsync(() => files.Instance.HandleClipboardFiles([
             new() { Name = "a.txt", ContentType = "text/plain", Size = 1, Data = "YQ==" }, new() { Name = "b.txt", Data = "Yg==" }]));
-        Assert.Equal((2, 1), (images.Instance.RemoveFileList.Count, files.Instance.RemoveFileList.Count));
+        Assert.Equal((2, 1), (images.Instance.FileList.Count, files.Instance.FileList.Count));
         Assert.Equal(3, Stored().Length);
+
+        // 한 번에 고른 파일도 MaxFiles 까지만 받는다 (열 개가 넘어도)
+        files.Instance.FileList.Clear();
+        files.FindComponent<InputFile>().UploadFiles(Enumerable.Range(1, 11).Select(i => InputFileContent.CreateFromText("x", $"{i}.txt")).ToArray());
+        images.Instance.FileList.Clear();
+        images.FindComponent<InputFile>().UploadFiles(InputFileContent.CreateFromBinary(Png, "1.png"), InputFileContent.CreateFromBinary(Png, "2.png"), InputFileContent.CreateFromBinary(Png, "3.png"));
+        Assert.Equal((2, "1.txt"), (images.Instance.FileList.Count, string.Join(",", files.Instance.FileList.Select(f => f.Name))));
+        Assert.Equal(6, Stored().Length);
 
         // 이미지는 512000 바이트를 넘으면 받지 않고 오류 로그에 남긴다
         var big = new byte[512001];
         var dac = AppCommon.CreateDac();
         var lastLog = await dac.ExecuteScalarAsync("SELECT COALESCE(MAX(`ErrorLogID`), 0) FROM `BASE_ErrorLog`", null);
-        images.Instance.RemoveFileList.Clear(); // 자리를 비워 크기 검사까지 가게 한다
+        images.Instance.FileList.Clear(); // 자리를 비워 크기 검사까지 가게 한다
         await images.InvokeAsync(() => images.Instance.HandleClipboardFiles([Pasted(big)]));
-        Assert.Empty(images.Instance.RemoveFileList);
-        Assert.ThrowsAny<Exception>(() => images.FindComponent<InputFile>().UploadFiles(InputFileContent.CreateFromBinary(big, "큰.png")));
+        Assert.Empty(images.Instance.FileList);
+        // 고른 큰 파일은 목록에도 폴더에도 남지 않고, 함께 고른 파일은 받는다
+        images.FindComponent<InputFile>().UploadFiles(InputFileContent.CreateFromBinary(big, "큰.png"), InputFileContent.CreateFromBinary(Png, "작은.png"));
+        Assert.Equal(["작은.png"], images.Instance.FileList.Select(f => f.Name));
+        Assert.Equal(7, Stored().Length);
         await ctx.Renderer.DisposeComponents();
-        Assert.Equal(3, Stored().Length);
+        Assert.Equal(5, Stored().Length);
         // 붙여넣기는 안쪽과 바깥쪽 catch 가 한 번씩, 고른 파일은 한 번 남긴다 (로그는 기다리지 않고 쓴다)
         Task<object> Logged() => dac.ExecuteScalarAsync("SELECT COUNT(*) FROM `BASE_ErrorLog` WHERE `ErrorLogID` > @id AND `UserID` = 1 "
             + "AND `Message` LIKE '%512001 bytes exceeds the maximum of 512000%'", new Dictionary<string, object> { ["@id"] = lastLog });
