@@ -42,6 +42,7 @@ public class RwReportViewer : ComponentBase
         try
         {
             string rpt_content = await GetReportContent(export_type: "pdf");
+            if (rpt_content == null) return false;
             await JS.InvokeVoidAsync("rwReportViewer_show", _frmae_id, rpt_content, _print);
             return true;
         }
@@ -63,6 +64,7 @@ public class RwReportViewer : ComponentBase
         try
         {
             string rpt_content = await GetReportContent(export_type: "xlsx");
+            if (rpt_content == null) return false;
             await JS.InvokeVoidAsync("rwReportViewer_show", _frmae_id, rpt_content, _print);
             return true;
         }
@@ -108,11 +110,11 @@ public class RwReportViewer : ComponentBase
         }
         catch (Exception e)
         {
+            // A failed request is alerted like a non-success status, and the callers report false.
             await JS.InvokeVoidAsync("alert", $"Error: {e.Message}");
-            throw;
+            return null;
         }
-        // Reached only after a non-success status has been alerted; callers then pass null on to
-        // the JavaScript functions.
+        // Reached only after a non-success status has been alerted; callers then report false.
         return null;
     }
 
@@ -219,14 +221,15 @@ public class RwReportViewer : ComponentBase
             // takes over.
             await Task.Delay(100); // 로딩 효과 UI적용
 
-            await ExportPdf();
+            bool shown = await ExportPdf();
 
             // The loading flag is cleared and re-rendered before printing, because while loading
             // the iframe's container carries d-none and is hidden.
             _loading = false;
             await InvokeAsync(StateHasChanged);
 
-            if (_print)
+            // A report that failed to load is not printed.
+            if (_print && shown)
                 await JS.InvokeVoidAsync("rwReportViewer_print", _frmae_id);
         }
         catch (Exception e)
@@ -271,6 +274,7 @@ public class RwReportViewer : ComponentBase
             try
             {
                 string rpt_content = await GetReportContent(export_type: "pdf");
+                if (rpt_content == null) return false;
                 // This always passes true, whatever value _print holds.
                 await JS.InvokeVoidAsync("rwReportViewer_show", _frmae_id, rpt_content, true);
                 return true;
@@ -300,6 +304,7 @@ public class RwReportViewer : ComponentBase
             try
             {
                 string rpt_content = await GetReportContent(export_type: type);
+                if (rpt_content == null) return false;
                 // The file name is built from Title plus the type, e.g. Title "Sales" and type
                 // "xlsx" give "Sales.xlsx".
                 await JS.InvokeVoidAsync("rwReportViewer_download", $"{Title}.{type}", rpt_content);

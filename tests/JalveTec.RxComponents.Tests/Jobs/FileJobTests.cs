@@ -273,6 +273,25 @@ public sealed class FileJobTests : IDisposable
         cut.Render(p => p.Add(x => x.ItemSource, new JalveTecReportModel()));
         Assert.False(await cut.InvokeAsync(cut.Instance.Print));
         Assert.Equal("Report name is required.", ctx.JsCalls("alert").Single()[0]);
+
+        // 서버가 실패를 답하면 false; 요청 자체가 실패해도 도구 단추는 알리기만 한다
+        using var failing = new RxTestContext();
+        failing.Services.AddSingleton<IHttpClientFactory>(new FailingClients());
+        var failed = failing.Render<RwReportViewer>(p => p.Add(x => x.Title, "출하").Add(x => x.ItemSource, new JalveTecReportModel { ReportName = "출하명세서" }));
+        Assert.False(await failed.InvokeAsync(() => failed.Instance.Download()));
+        await failed.Find(".btn-min").ClickAsync(new());
+        Assert.Empty(failing.JsCalls("rwReportViewer_download"));
+        Assert.Equal(["Failed to load report: 렌더 실패", "Error: 연결 실패"], failing.JsCalls("alert").Select(a => (string)a[0]));
+    }
+
+    /// <summary>The pdf export answers 500, the xlsx request fails.</summary>
+    sealed class FailingClients : HttpMessageHandler, IHttpClientFactory
+    {
+        public HttpClient CreateClient(string name) => new(this, false);
+        protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
+            => request.RequestUri.AbsolutePath.EndsWith("pdf")
+                ? Task.FromResult(new HttpResponseMessage(System.Net.HttpStatusCode.InternalServerError) { Content = new StringContent("렌더 실패") })
+                : throw new HttpRequestException("연결 실패");
     }
 
     sealed class HostClients(WebApplicationFactory<Program> host) : IHttpClientFactory
