@@ -217,19 +217,21 @@ namespace JalveTec.RxComponents.Component
                 // left in the request, not a second Contains on TextField.
                 args.Request.Filters.Clear();
                
-                // ItemsSource must be non-null here; after Clear() a read throws. An item whose
-                // ItemCode or ItemName is null also throws.
+                // ItemsSource must be non-null here. An item whose ItemCode or ItemName is null
+                // also throws.
                 var items = ItemsSource.Where(x => x.ItemCode.Contains(word, StringComparison.OrdinalIgnoreCase)
                                          || x.ItemName.Contains(word, StringComparison.OrdinalIgnoreCase)).ToList();
 
                 var fres = items.ToDataSourceResult(args.Request);
                 args.Data = fres.Data;
+                args.Total = fres.Total;
                 return;
             }
             var res = ItemsSource.ToDataSourceResult(args.Request);
 
 
             args.Data = res.Data;
+            args.Total = res.Total;
         }
 
         protected override async Task OnAfterRenderAsync(bool firstRender)
@@ -248,27 +250,25 @@ namespace JalveTec.RxComponents.Component
         }
 
         /// <summary>
-        /// Holds the last value as a string, so non-string values always compare as null and a
-        /// repeated non-string pick is not skipped.
+        /// Holds the last value as text, so a repeated pick of the same value is skipped.
         /// </summary>
         private string lastOnChangeValue { get; set; }
         /// <summary>
-        /// async void, so an exception thrown after the first await is not passed back to the combo
-        /// box.
+        /// Returns its Task, so an exception thrown here is passed back to the combo box.
         /// </summary>
-        async void OnChangeHandler(object item)
+        async Task OnChangeHandler(object item)
         {
             try
             {
                 await Task.Delay(0);
-                // Drops duplicate change events for the same string value, so the bound record is
+                // Drops duplicate change events for the same value, so the bound record is
                 // not rewritten and OnChagned is not raised again.
-                if (lastOnChangeValue == item as string)
+                if (lastOnChangeValue == item?.ToString())
                 {
                     return;
                 }
 
-                lastOnChangeValue = item as string;
+                lastOnChangeValue = item?.ToString();
 
                 if (ItemSource != null)
                 {
@@ -295,12 +295,11 @@ namespace JalveTec.RxComponents.Component
 
         }
         /// <summary>
-        /// Sets the source list to null rather than emptying it; ReadItems will throw until a new
-        /// list is assigned.
+        /// Empties the source list; reads show no items until a new list is assigned.
         /// </summary>
         public async Task Clear()
         {
-            ItemsSource = null;
+            ItemsSource = Enumerable.Empty<ItemMaster>();
             await InvokeAsync(StateHasChanged);
         }
 

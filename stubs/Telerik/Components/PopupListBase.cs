@@ -118,7 +118,7 @@ namespace Telerik.Blazor.Components
         protected override void OnParametersSet() { if (List != null) List.PopupHeight = Height; }
     }
 
-    public class ComboBoxReadEventArgs { public DataSourceRequest Request { get; set; } public IEnumerable Data { get; set; } }
+    public class ComboBoxReadEventArgs { public DataSourceRequest Request { get; set; } public IEnumerable Data { get; set; } public int Total { get; set; } }
     public class AutoCompleteReadEventArgs { public DataSourceRequest Request { get; set; } public IEnumerable Data { get; set; } }
     public class AutoCompleteCloseEventArgs { }
 }

@@ -277,6 +277,18 @@ public class InputJobTests
         Assert.Equal("FG-1002", todo["ItemCode"]);
         Assert.Equal("FG-1002", args.Value);
         Assert.Equal("볼트 M8", cut.Find("input").GetAttribute("value"));
+        await cut.InvokeAsync(cut.Instance.Clear);
+        await cut.Find("input").InputAsync(new ChangeEventArgs { Value = "볼트" });
+        Assert.Equal("No data", cut.Find("li").TextContent);
+
+        // 숫자 ValueField(ItemID)로 고른 값도 쓰이고, OnChagned의 예외는 고른 쪽으로 돌아간다
+        var ids = ctx.Render<RsComboBoxIM>(p => p
+            .Add(x => x.ItemsSource, AppCommon.AppMD.GetItemMaster()).Add(x => x.TextField, "ItemName").Add(x => x.ValueField, "ItemID")
+            .Add(x => x.ItemSource, todo).Add(x => x.Path, "ItemID")
+            .Add(x => x.OnChagned, EventCallback.Factory.Create<RsSelectArgs>(this, _ => throw new InvalidOperationException("저장 실패"))));
+        await ids.Find("input").InputAsync(new ChangeEventArgs { Value = "볼트 M8" });
+        await Assert.ThrowsAsync<InvalidOperationException>(() => ids.Find("li").MouseDownAsync(new()));
+        Assert.Equal(AppCommon.AppMD.GetItemMaster().Single(i => i.ItemCode == "FG-1002").ItemID, todo["ItemID"]);
     }
 
     [Fact]
