@@ -149,8 +149,7 @@ namespace JalveTec.RxComponents.Component
             builder.AddAttribute(10, "Filterable", true);
             builder.AddAttribute(11, "Placeholder", "");
             builder.AddAttribute(12, "ShowClearButton", true);
-            // No debounce, so ReadItems runs on every keystroke; the LastWord check stops a
-            // repeated word from being filtered twice.
+            // No debounce, so ReadItems runs on every keystroke.
             builder.AddAttribute(13, "DebounceDelay", 0);
             builder.AddAttribute(14, "OnRead", EventCallback.Factory.Create<AutoCompleteReadEventArgs>(this, ReadItems));
             builder.AddAttribute(15, "OnClose", EventCallback.Factory.Create<AutoCompleteCloseEventArgs>(this, OnCloseEventHandler));
@@ -242,11 +241,13 @@ namespace JalveTec.RxComponents.Component
             {
                 var word = filter.Value as string;
 
-                // When the word matches the last search, the method returns without setting
-                // args.Data.
-                if (LastWord == word) return;
-                LastWord = word;
-                System.Diagnostics.Trace.WriteLine(LastWord);
+                // When the word matches the last search, it is not traced again, but args.Data is
+                // still set.
+                if (LastWord != word)
+                {
+                    LastWord = word;
+                    System.Diagnostics.Trace.WriteLine(LastWord);
+                }
 
                 // The incoming filters are cleared so that ToDataSourceResult applies only paging
                 // and sorting on top of the case-insensitive Contains match done here.
@@ -264,7 +265,7 @@ namespace JalveTec.RxComponents.Component
                 var res = ItemsSource.ToDataSourceResult(args.Request);
                 args.Data = res.Data;
 
-                // Resetting LastWord means the next typed word is always filtered again, even if
+                // Resetting LastWord means the next typed word is always traced again, even if
                 // it equals the previous one.
                 LastWord = null;
             }
@@ -316,10 +317,10 @@ namespace JalveTec.RxComponents.Component
         }
 
         /// <summary>
-        /// async void handler, so an exception rethrown here is not returned to the AutoComplete
-        /// that raised the change.
+        /// Returns its Task, so an exception rethrown here is returned to the AutoComplete that
+        /// raised the change.
         /// </summary>
-        private async void OnChangeHandler(object val)
+        private async Task OnChangeHandler(object val)
         {
             try
             {

@@ -158,11 +158,12 @@ namespace JalveTec.RxComponents.Component
             if (filter != null)
             {
                 string word = filter.Value as string;
-                // Repeating the same search word returns early without setting args.Data, so the
-                // list the control already shows stays in place.
-                if (LastWord == word) return;
-                LastWord = word;
-                Trace.WriteLine(LastWord);
+                // A repeated search word is traced once, but still answered with its items.
+                if (LastWord != word)
+                {
+                    LastWord = word;
+                    Trace.WriteLine(LastWord);
+                }
                 // The built-in filter is removed so the code-or-name match below is the only
                 // filtering, and ToDataSourceResult then applies just the remaining paging and
                 // sorting.
@@ -187,8 +188,8 @@ namespace JalveTec.RxComponents.Component
             var res = ItemsSource.AsEnumerable().ToDataSourceResult(args.Request);
             args.Data = res.Data;
 
-            // Resetting LastWord means the next search runs even when it repeats the word typed
-            // before the filter was cleared.
+            // Resetting LastWord means the next search is traced even when it repeats the word
+            // typed before the filter was cleared.
             LastWord = null;
         }
 
@@ -243,9 +244,8 @@ namespace JalveTec.RxComponents.Component
         private string lastOnChangeValue { get; set; }
         public async Task Clear()
         {
-            // Clearing ItemsSource leaves nothing to show, and a later ReadItems call on a null
-            // source throws.
-            ItemsSource = null;
+            // An empty ItemsSource leaves nothing to show, so a later read finds no items.
+            ItemsSource = Enumerable.Empty<ItemMaster>();
             await InvokeAsync(StateHasChanged);
         }
 
@@ -264,10 +264,10 @@ namespace JalveTec.RxComponents.Component
 
         /// <summary>
         /// Raised by the control when the value is committed. It writes the raw value to ItemSource
-        /// at Path, then notifies listeners. Being async void, an exception rethrown here is not
-        /// awaited by the caller.
+        /// at Path, then notifies listeners. An exception rethrown here goes back to the caller
+        /// through the returned Task.
         /// </summary>
-        async void OnChangeHandler(object val)
+        async Task OnChangeHandler(object val)
         {
             try
             {

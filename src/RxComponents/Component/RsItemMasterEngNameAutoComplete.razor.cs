@@ -160,11 +160,13 @@ namespace JalveTec.RxComponents.Component
             if (filter != null)
             {
                 string word = filter.Value as string;
-                // The same word as the previous request returns without assigning args.Data,
-                // keeping the items already displayed.
-                if (LastWord == word) return;
-                LastWord = word;
-                Trace.WriteLine(LastWord);
+                // The same word as the previous request is traced once, but still answered with
+                // its items.
+                if (LastWord != word)
+                {
+                    LastWord = word;
+                    Trace.WriteLine(LastWord);
+                }
                 // The control's own filter is discarded so ItemAttr01 alone decides matches, and
                 // ToDataSourceResult handles only the rest of the request.
                 args.Request.Filters.Clear();
@@ -185,8 +187,8 @@ namespace JalveTec.RxComponents.Component
             var res = ItemsSource.AsEnumerable().ToDataSourceResult(args.Request);
             args.Data = res.Data;
 
-            // Clearing LastWord lets a repeat of the previous search word run again after the box
-            // has been emptied.
+            // Clearing LastWord lets a repeat of the previous search word be traced again after the
+            // box has been emptied.
             LastWord = null;
         }
 
@@ -242,8 +244,8 @@ namespace JalveTec.RxComponents.Component
         private string lastOnChangeValue { get; set; }
         public async Task Clear()
         {
-            // Once ItemsSource is null, a later read throws until a new source is supplied.
-            ItemsSource = null;
+            // Once ItemsSource is empty, a later read finds no items until a new source is supplied.
+            ItemsSource = Enumerable.Empty<ItemMaster>();
             await InvokeAsync(StateHasChanged);
         }
 
@@ -262,9 +264,9 @@ namespace JalveTec.RxComponents.Component
 
         /// <summary>
         /// Fires on commit: it writes val to ItemSource at Path and then raises OnChagned with the
-        /// text. As async void, a rethrown exception is not awaited by the caller.
+        /// text. A rethrown exception goes back to the caller through the returned Task.
         /// </summary>
-        async void OnChangeHandler(object val)
+        async Task OnChangeHandler(object val)
         {
             try
             {

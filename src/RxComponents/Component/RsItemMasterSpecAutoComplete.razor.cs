@@ -224,10 +224,12 @@ namespace JalveTec.RxComponents.Component
             if (args.Request.Filters.FirstOrDefault() is FilterDescriptor filter)
             {
                 var word = filter.Value as string;
-                // The same word as the previous read returns at once without building a result.
-                if (LastWord == word) return;
-                LastWord = word;
-                Trace.WriteLine(LastWord);
+                // The same word as the previous read is traced once, but still gets its result.
+                if (LastWord != word)
+                {
+                    LastWord = word;
+                    Trace.WriteLine(LastWord);
+                }
                 
                 // Clearing the request filters keeps ToDataSourceResult from applying the
                 // component's own filter on top of the Contains match. Paging and sorting from the
@@ -251,8 +253,7 @@ namespace JalveTec.RxComponents.Component
                 args.Data = res.Data;
             }
 
-            // Resetting here means a word typed again after an unfiltered read is searched again,
-            // not skipped.
+            // Resetting here means a word typed again after an unfiltered read is traced again.
             LastWord = null;
         }
 
@@ -263,7 +264,7 @@ namespace JalveTec.RxComponents.Component
         /// </summary>
         public async Task Clear()
         {
-            this.ItemsSource = null;
+            this.ItemsSource = Enumerable.Empty<ItemMaster>();
             await InvokeAsync(StateHasChanged);
         }
 
@@ -301,7 +302,7 @@ namespace JalveTec.RxComponents.Component
         /// Runs on the component's OnChange. The record is updated before OnChagned, so handlers
         /// see the new value on ItemSource.
         /// </summary>
-        private async void OnChangeHandler(object val)
+        private async Task OnChangeHandler(object val)
         {
             try
             {

@@ -1,3 +1,4 @@
+using System.Collections;
 using System.Reflection;
 using Bunit;
 using JalveTec.Common.AppCommon;
@@ -325,6 +326,34 @@ public class InputJobTests
         Assert.Equal(["2호 프레스"], await TypeAndPick<RsEquipmentAutoComplete>("Equip", "프레스",
             new List<Equipment> { new() { EquipName = "1호 절단기" }, new() { EquipName = "2호 프레스" } }));
         Assert.Equal("2호 프레스", row["Equip"]);
+
+        // 같은 낱말을 다시 읽어도 지금의 목록으로 답하고, OnChagned의 예외는 고른 쪽으로 돌아가며, Clear 뒤에는 찾는 것이 없다
+        var bolts = items.Where(i => i.ItemName.StartsWith("볼트")).ToList();
+        foreach (var (type, list, more, word) in new (Type, IList, object, string)[]
+        {
+            (typeof(RsItemMasterAutoComplete), bolts.Take(1).ToList(), bolts[1], "M"), (typeof(RsItemMasterEngNameAutoComplete), bolts.Take(1).ToList(), bolts[1], "M"),
+            (typeof(RsItemMasterSpecAutoComplete), bolts.Take(1).ToList(), bolts[1], "M"),
+            (typeof(RsEquipmentAutoComplete), new List<Equipment> { new() { EquipName = "2호 프레스" } }, new Equipment { EquipName = "3호 프레스" }, "프레스"),
+        })
+        {
+            object box = null;
+            var cut = ctx.Render(b =>
+            {
+                b.OpenComponent(0, type);
+                b.AddComponentParameter(1, "ItemsSource", list);
+                b.AddComponentParameter(2, "OnChagned", EventCallback.Factory.Create<RsTextBoxArgs>(this, _ => throw new InvalidOperationException("저장 실패")));
+                b.AddComponentReferenceCapture(3, r => box = r);
+                b.CloseComponent();
+            });
+            await cut.Find("input").InputAsync(new ChangeEventArgs { Value = word });
+            list.Add(more);
+            await cut.Find("input").InputAsync(new ChangeEventArgs { Value = word });
+            Assert.Equal(2, cut.FindAll("li").Count);
+            await Assert.ThrowsAsync<InvalidOperationException>(() => cut.FindAll("li")[0].MouseDownAsync(new()));
+            await cut.InvokeAsync(() => (Task)type.GetMethod("Clear").Invoke(box, null));
+            await cut.Find("input").InputAsync(new ChangeEventArgs { Value = word + "8" });
+            Assert.Equal("데이터를 찾을 수 없습니다.", cut.Find("li").TextContent);
+        }
     }
 
     [Fact]
