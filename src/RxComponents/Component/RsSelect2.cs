@@ -17,7 +17,7 @@ namespace JalveTec.RxComponents.Component
     /// Native select enhanced by a browser script named RsSelect2. The script reports changes back
     /// through Change_Value, which writes them to ItemSource at Path.
     /// </summary>
-    public class RsSelect2<TItem> : RsComponentBase
+    public class RsSelect2<TItem> : RsComponentBase, IDisposable
     {
         protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
@@ -177,8 +177,8 @@ namespace JalveTec.RxComponents.Component
 
                 IsRender = true;
                                 // The reference is created once and kept for the component's
-                                // lifetime. The script calls back through it by the name
-                                // "Change_Value".
+                                // lifetime, and released in Dispose. The script calls back
+                                // through it by the name "Change_Value".
                                 DotNet = DotNetObjectReference.Create(this);
 
                 // This is fire-and-forget: the script init waits 500 ms after the first render,
@@ -238,15 +238,15 @@ namespace JalveTec.RxComponents.Component
         private DotNetObjectReference<RsSelect2<TItem>> DotNet;
 
         [JSInvokable("Change_Value")]
-        public async void JS_Change_Value(string val)
+        public async Task JS_Change_Value(string val)
         {
             try
             {
                 await Task.Delay(0);
                 // The incoming text is converted to the type the current value already has. A long
                 // gets the parsed number, or 0 if parsing fails, for example null becomes 0. Other
-                // numeric types keep their old value. A non-number or null value takes the raw
-                // text.
+                // numeric types get the text converted to their own type, or null. A non-number or
+                // null value takes the raw text.
                 if(_Value.IsNumber())
                 {
                     if(_Value is long)
@@ -259,6 +259,10 @@ namespace JalveTec.RxComponents.Component
                         {
                             _Value = 0L;
                         }
+                    }
+                    else
+                    {
+                        _Value = val.Converter(_Value.GetType());
                     }
                 }
                 else
@@ -296,7 +300,7 @@ namespace JalveTec.RxComponents.Component
             await JS.TryInvokeVoidAsync(AppDataSvc.LoginInfo, "RsSelect2.clear", ID);
             // Run as a change of null, which writes 0 for a long value or null otherwise to the
             // record and raises OnChagned.
-            JS_Change_Value(null);
+            await JS_Change_Value(null);
             StateHasChanged();
         }
         /// <summary>
@@ -325,6 +329,11 @@ namespace JalveTec.RxComponents.Component
             catch (Exception)
             {
             }
+        }
+
+        void IDisposable.Dispose()
+        {
+            DotNet?.Dispose();
         }
 
     }

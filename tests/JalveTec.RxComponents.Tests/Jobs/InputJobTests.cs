@@ -6,6 +6,7 @@ using JalveTec.RsComponent;
 using JalveTec.RxComponents.Component;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;
+using Microsoft.JSInterop;
 using RxMES.Core.Model.BS;
 using RxMES.Core.Model.MM;
 using RxMES.Core.Model.PM;
@@ -235,6 +236,19 @@ public class InputJobTests
         await cut.InvokeAsync(cut.Instance.Reload);
         Assert.Equal(2, ctx.JsCalls("RsSelect2.init").Count);
         Assert.Equal(["BOX", null], texts);
+
+        // int 값도 고른 값으로 쓰이고, OnChagned의 예외는 스크립트의 호출로 돌아가며, 치운 컴포넌트는 참조를 놓는다
+        var items = AppCommon.AppMD.GetItemMaster();
+        var row = new Dictionary<string, object> { ["ItemID"] = items[0].ItemID };
+        var ids = ctx.Render<RsSelect2<ItemMaster>>(p => p
+            .Add(x => x.ItemsSource, items).Add(x => x.TextField, "ItemName").Add(x => x.ValueField, "ItemID").Add(x => x.ItemSource, row).Add(x => x.Path, "ItemID")
+            .Add(x => x.OnChagned, EventCallback.Factory.Create<RsSelect2Args>(this, _ => throw new InvalidOperationException("저장 실패"))));
+        await RxTestContext.Until(() => ctx.JsCalls("RsSelect2.refresh").Count > 1);
+        await Assert.ThrowsAsync<InvalidOperationException>(() => ids.InvokeAsync(() => ids.Instance.JS_Change_Value(items[1].ItemID.ToString())));
+        Assert.Equal(items[1].ItemID, row["ItemID"]);
+        var reference = (DotNetObjectReference<RsSelect2<ItemMaster>>)ctx.JsCalls("RsSelect2.init").Last()[2];
+        await ctx.DisposeComponentsAsync();
+        Assert.Throws<ObjectDisposedException>(() => reference.Value);
     }
 
     [Fact]
