@@ -64,7 +64,7 @@ namespace JalveTec.RxComponents.Component
                     return _Value.ToString();
                 }
                 else
-                    return _Value.Converter(TargetType.PropertyType);
+                    return _Value.Converter(TargetType?.PropertyType ?? typeof(string));
             }
             set
             {
@@ -270,7 +270,7 @@ namespace JalveTec.RxComponents.Component
             await JS.TryInvokeVoidAsync(AppDataSvc.LoginInfo, "RsTextbox.autoresize", ID);
         }
 
-        private async void JS_Change_DtValue(DateTime val)
+        private async Task JS_Change_DtValue(DateTime val)
         {
             try
             {
@@ -292,7 +292,7 @@ namespace JalveTec.RxComponents.Component
                 StateHasChanged();
             }
         }
-        private async void JS_Change_LongDtValue(DateTime val)
+        private async Task JS_Change_LongDtValue(DateTime val)
         {
             try
             {
@@ -315,7 +315,7 @@ namespace JalveTec.RxComponents.Component
         }
 
         [JSInvokable("Change_Value")]
-        public async void JS_Change_Value(string val)
+        public async Task JS_Change_Value(string val)
         {
             try
             {
@@ -376,12 +376,12 @@ namespace JalveTec.RxComponents.Component
         }
 
         [JSInvokable("Cancel")]
-        public async void OnCancel()
+        public async Task OnCancel()
         {
             await Task.Delay(1);
             // Escape is reported as the literal text "esc" through the normal change path.
             // Handlers and any bound property receive that string.
-            JS_Change_Value("esc");
+            await JS_Change_Value("esc");
         }
 
         #endregion

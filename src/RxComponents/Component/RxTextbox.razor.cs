@@ -154,7 +154,7 @@ namespace JalveTec.RxComponents.Component
                 {
                     return _Value.ToString();
                 }
-                return _Value.Converter(TargetType.PropertyType);
+                return _Value.Converter(TargetType?.PropertyType ?? typeof(string));
             }
             set
             {
@@ -523,7 +523,7 @@ namespace JalveTec.RxComponents.Component
         /// D/t형 일때  JS로 부터 날짜를 받아서 처리해줍니다.
         /// </summary>
         /// <param name="val"></param>
-        private async void JS_Change_DtValue(DateTime val)
+        private async Task JS_Change_DtValue(DateTime val)
         {
             try
             {
@@ -556,7 +556,7 @@ namespace JalveTec.RxComponents.Component
             }
         }
 
-        private async void JS_Change_LongDtValue(DateTime val)
+        private async Task JS_Change_LongDtValue(DateTime val)
         {
             try
             {
@@ -590,7 +590,7 @@ namespace JalveTec.RxComponents.Component
         /// </summary>
         /// <param name="val"></param>
         [JSInvokable("Change_Value")]
-        public async void JS_Change_Value(string val)
+        public async Task JS_Change_Value(string val)
         {
             try
             {
@@ -654,12 +654,12 @@ namespace JalveTec.RxComponents.Component
 
 
         [JSInvokable("OnEsc")]
-        public void OnEsc()
+        public async Task OnEsc()
         {
             // Escape goes down the normal change path with the text "ESC". When ItemSource is set,
             // that text is written to the bound field and reported through OnChagned like typed
             // input.
-            JS_Change_Value("ESC");
+            await JS_Change_Value("ESC");
         }
 
 

@@ -116,6 +116,11 @@ public class InputJobTests
         time.WaitForAssertion(() => Assert.Equal("09:15", time.Find("input[type=time]").GetAttribute("value")));
         await time.Find("input[type=time]").ChangeAsync(new ChangeEventArgs { Value = "14:05" });
         time.WaitForAssertion(() => Assert.Equal(new DateTime(2024, 3, 1, 14, 5, 0), todo.FrDate));
+
+        // 바인딩 없는 상자도 Value를 읽을 수 있고, OnChagned의 예외는 변경을 부른 쪽으로 돌아간다
+        var plain = ctx.Render<RsTextbox>(p => p.Add(x => x.OnChagned, EventCallback.Factory.Create<RsTextBoxArgs>(this, _ => throw new InvalidOperationException("저장 실패"))));
+        await Assert.ThrowsAsync<InvalidOperationException>(() => plain.InvokeAsync(() => plain.Instance.JS_Change_Value("검색어")));
+        Assert.Equal("검색어", plain.Instance.Value);
     }
 
     [Fact]
@@ -143,6 +148,10 @@ public class InputJobTests
         time.WaitForAssertion(() => Assert.Equal("09:15:30", time.Find("input[type=time]").GetAttribute("value")));
         await time.Find("input[type=time]").ChangeAsync(new ChangeEventArgs { Value = "14:05:09" });
         time.WaitForAssertion(() => Assert.Equal(new DateTime(2024, 3, 1, 14, 5, 9), todo.ToDate));
+
+        var plain = ctx.Render<RxTextbox>(p => p.Add(x => x.OnChagned, EventCallback.Factory.Create<RsTextBoxArgs>(this, _ => throw new InvalidOperationException("저장 실패"))));
+        await Assert.ThrowsAsync<InvalidOperationException>(() => plain.InvokeAsync(() => plain.Instance.JS_Change_Value("검색어")));
+        Assert.Equal("검색어", plain.Instance.Value);
     }
 
     [Fact]
