@@ -1,3 +1,4 @@
+using System.Collections;
 using System.Reflection;
 using Bunit;
 using JalveTec.Common.AppCommon;
@@ -5,6 +6,7 @@ using JalveTec.RsComponent;
 using JalveTec.RxComponents.Component;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;
+using Microsoft.JSInterop;
 using RxMES.Core.Model.BS;
 using RxMES.Core.Model.MM;
 using RxMES.Core.Model.PM;
@@ -117,6 +119,11 @@ public class InputJobTests
         time.WaitForAssertion(() => Assert.Equal("09:15", time.Find("input[type=time]").GetAttribute("value")));
         await time.Find("input[type=time]").ChangeAsync(new ChangeEventArgs { Value = "14:05" });
         time.WaitForAssertion(() => Assert.Equal(new DateTime(2024, 3, 1, 14, 5, 0), todo.FrDate));
+
+        // 바인딩 없는 상자도 Value를 읽을 수 있고, OnChagned의 예외는 변경을 부른 쪽으로 돌아간다
+        var plain = ctx.Render<RsTextbox>(p => p.Add(x => x.OnChagned, EventCallback.Factory.Create<RsTextBoxArgs>(this, _ => throw new InvalidOperationException("저장 실패"))));
+        await Assert.ThrowsAsync<InvalidOperationException>(() => plain.InvokeAsync(() => plain.Instance.JS_Change_Value("검색어")));
+        Assert.Equal("검색어", plain.Instance.Value);
     }
 
     [Fact]
@@ -144,6 +151,10 @@ public class InputJobTests
         time.WaitForAssertion(() => Assert.Equal("09:15:30", time.Find("input[type=time]").GetAttribute("value")));
         await time.Find("input[type=time]").ChangeAsync(new ChangeEventArgs { Value = "14:05:09" });
         time.WaitForAssertion(() => Assert.Equal(new DateTime(2024, 3, 1, 14, 5, 9), todo.ToDate));
+
+        var plain = ctx.Render<RxTextbox>(p => p.Add(x => x.OnChagned, EventCallback.Factory.Create<RsTextBoxArgs>(this, _ => throw new InvalidOperationException("저장 실패"))));
+        await Assert.ThrowsAsync<InvalidOperationException>(() => plain.InvokeAsync(() => plain.Instance.JS_Change_Value("검색어")));
+        Assert.Equal("검색어", plain.Instance.Value);
     }
 
     [Fact]
@@ -240,6 +251,19 @@ public class InputJobTests
         await cut.InvokeAsync(cut.Instance.Reload);
         Assert.Equal(2, ctx.JsCalls("RsSelect2.init").Count);
         Assert.Equal(["BOX", null], texts);
+
+        // int 값도 고른 값으로 쓰이고, OnChagned의 예외는 스크립트의 호출로 돌아가며, 치운 컴포넌트는 참조를 놓는다
+        var items = AppCommon.AppMD.GetItemMaster();
+        var row = new Dictionary<string, object> { ["ItemID"] = items[0].ItemID };
+        var ids = ctx.Render<RsSelect2<ItemMaster>>(p => p
+            .Add(x => x.ItemsSource, items).Add(x => x.TextField, "ItemName").Add(x => x.ValueField, "ItemID").Add(x => x.ItemSource, row).Add(x => x.Path, "ItemID")
+            .Add(x => x.OnChagned, EventCallback.Factory.Create<RsSelect2Args>(this, _ => throw new InvalidOperationException("저장 실패"))));
+        await RxTestContext.Until(() => ctx.JsCalls("RsSelect2.refresh").Count > 1);
+        await Assert.ThrowsAsync<InvalidOperationException>(() => ids.InvokeAsync(() => ids.Instance.JS_Change_Value(items[1].ItemID.ToString())));
+        Assert.Equal(items[1].ItemID, row["ItemID"]);
+        var reference = (DotNetObjectReference<RsSelect2<ItemMaster>>)ctx.JsCalls("RsSelect2.init").Last()[2];
+        await ctx.DisposeComponentsAsync();
+        Assert.Throws<ObjectDisposedException>(() => reference.Value);
     }
 
     [Fact]
@@ -283,6 +307,18 @@ public class InputJobTests
         Assert.Equal("FG-1002", todo["ItemCode"]);
         Assert.Equal("FG-1002", args.Value);
         Assert.Equal("볼트 M8", cut.Find("input").GetAttribute("value"));
+        await cut.InvokeAsync(cut.Instance.Clear);
+        await cut.Find("input").InputAsync(new ChangeEventArgs { Value = "볼트" });
+        Assert.Equal("No data", cut.Find("li").TextContent);
+
+        // 숫자 ValueField(ItemID)로 고른 값도 쓰이고, OnChagned의 예외는 고른 쪽으로 돌아간다
+        var ids = ctx.Render<RsComboBoxIM>(p => p
+            .Add(x => x.ItemsSource, AppCommon.AppMD.GetItemMaster()).Add(x => x.TextField, "ItemName").Add(x => x.ValueField, "ItemID")
+            .Add(x => x.ItemSource, todo).Add(x => x.Path, "ItemID")
+            .Add(x => x.OnChagned, EventCallback.Factory.Create<RsSelectArgs>(this, _ => throw new InvalidOperationException("저장 실패"))));
+        await ids.Find("input").InputAsync(new ChangeEventArgs { Value = "볼트 M8" });
+        await Assert.ThrowsAsync<InvalidOperationException>(() => ids.Find("li").MouseDownAsync(new()));
+        Assert.Equal(AppCommon.AppMD.GetItemMaster().Single(i => i.ItemCode == "FG-1002").ItemID, todo["ItemID"]);
     }
 
     [Fact]
@@ -319,6 +355,34 @@ public class InputJobTests
         Assert.Equal(["2호 프레스"], await TypeAndPick<RsEquipmentAutoComplete>("Equip", "프레스",
             new List<Equipment> { new() { EquipName = "1호 절단기" }, new() { EquipName = "2호 프레스" } }));
         Assert.Equal("2호 프레스", row["Equip"]);
+
+        // 같은 낱말을 다시 읽어도 지금의 목록으로 답하고, OnChagned의 예외는 고른 쪽으로 돌아가며, Clear 뒤에는 찾는 것이 없다
+        var bolts = items.Where(i => i.ItemName.StartsWith("볼트")).ToList();
+        foreach (var (type, list, more, word) in new (Type, IList, object, string)[]
+        {
+            (typeof(RsItemMasterAutoComplete), bolts.Take(1).ToList(), bolts[1], "M"), (typeof(RsItemMasterEngNameAutoComplete), bolts.Take(1).ToList(), bolts[1], "M"),
+            (typeof(RsItemMasterSpecAutoComplete), bolts.Take(1).ToList(), bolts[1], "M"),
+            (typeof(RsEquipmentAutoComplete), new List<Equipment> { new() { EquipName = "2호 프레스" } }, new Equipment { EquipName = "3호 프레스" }, "프레스"),
+        })
+        {
+            object box = null;
+            var cut = ctx.Render(b =>
+            {
+                b.OpenComponent(0, type);
+                b.AddComponentParameter(1, "ItemsSource", list);
+                b.AddComponentParameter(2, "OnChagned", EventCallback.Factory.Create<RsTextBoxArgs>(this, _ => throw new InvalidOperationException("저장 실패")));
+                b.AddComponentReferenceCapture(3, r => box = r);
+                b.CloseComponent();
+            });
+            await cut.Find("input").InputAsync(new ChangeEventArgs { Value = word });
+            list.Add(more);
+            await cut.Find("input").InputAsync(new ChangeEventArgs { Value = word });
+            Assert.Equal(2, cut.FindAll("li").Count);
+            await Assert.ThrowsAsync<InvalidOperationException>(() => cut.FindAll("li")[0].MouseDownAsync(new()));
+            await cut.InvokeAsync(() => (Task)type.GetMethod("Clear").Invoke(box, null));
+            await cut.Find("input").InputAsync(new ChangeEventArgs { Value = word + "8" });
+            Assert.Equal("데이터를 찾을 수 없습니다.", cut.Find("li").TextContent);
+        }
     }
 
     [Fact]
