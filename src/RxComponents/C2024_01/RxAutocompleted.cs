@@ -764,6 +764,9 @@ namespace JalveTec.RxComponents.C2024_01
             {
                 string values = GetSelectedValues();
                 ItemSource.SetPropValue(Path, values);
+                // Kept as the last known value, so the parameter pass that follows does not
+                // rebuild the selection from ItemsSource and drop custom items.
+                _itemValue = ItemSource.GetPropValue(Path);
                 
                 // ValueChanged is raised only when a bound ItemSource and Path are set, after the
                 // joined code string has been written back to that property.
@@ -945,6 +948,7 @@ namespace JalveTec.RxComponents.C2024_01
 
         private async void HideLayer()
         {
+            this.showLayer = false;
             await InvokeAsync(StateHasChanged);
         }
 
@@ -1161,7 +1165,7 @@ namespace JalveTec.RxComponents.C2024_01
                 // If no remaining item's display text equals the typed text, ignoring case, a
                 // custom item built from that text is added to the list so it can be picked.
                 // CreateCustomItem returns null when the text is already selected.
-                if (AllowCustomInput && !filteredItems.Any(item => GetDisplayText(item).Equals(inputValue, StringComparison.OrdinalIgnoreCase)))
+                if (AllowCustomInput && !filteredItems.Any(item => string.Equals(GetDisplayText(item), inputValue, StringComparison.OrdinalIgnoreCase)))
                 {
                     var customItem = CreateCustomItem(inputValue);
                     if (customItem != null)

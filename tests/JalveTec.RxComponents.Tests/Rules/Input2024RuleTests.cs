@@ -5,6 +5,7 @@ using JalveTec.RxComponents.C2024_01;
 using JalveTec.RxComponents.Tests.Jobs;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;
+using RxMES.Core.Model.BS;
 using RxMES.Core.Model.MM;
 using Xunit;
 using Mode = JalveTec.RxComponents.C2024_01.RxAutocompleted.SelectionMode;
@@ -45,6 +46,8 @@ public class Input2024RuleTests
 
         await cut.InvokeAsync(() => cut.FindAll(".autocomplete-list li")[0].MouseDownAsync(new()));
         Assert.Equal(afterPick, item.ItemType);
+        // 고르면 목록이 닫힌다
+        Assert.Empty(cut.FindAll(".autocomplete-list"));
 
         await cut.InvokeAsync(() => cut.FindAll(".tag button")[0].ClickAsync(new()));
         Assert.Equal(afterRemove, item.ItemType);
@@ -87,7 +90,9 @@ public class Input2024RuleTests
         var cut = ctx.Render<RxAutocompleted>(p => p
             .Add(x => x.Mode, Mode.Multiple)
             .Add(x => x.AllowCustomInput, true)
-            .Add(x => x.ItemsSource, Input2024JobTests.Codes("A:사과", "B:바나나"))
+            .Add(x => x.FilterFields, "CodeValue")
+            // 이름 없는 품목(DUR)은 코드로만 찾아진다
+            .Add(x => x.ItemsSource, Input2024JobTests.Codes("A:사과", "B:바나나").Append(new GroupCodeItem { CodeValue = "DUR" }).ToList())
             .Add(x => x.ValueField, "CodeValue")
             .Add(x => x.DisplayField, "CodeName")
             .Add(x => x.ItemSource, item)
@@ -104,8 +109,14 @@ public class Input2024RuleTests
 
         await TypeAndEnter("두리안", ["두리안"]);
         Assert.Equal("두리안", item.ItemType);
+        // 부모가 다시 그려도 새 코드는 선택에 남는다
+        cut.Render();
+        Assert.Equal(["두리안"], cut.FindAll(".tag-text").Select(t => t.TextContent));
         // 목록에 있는 이름은 새 코드를 만들지 않고 그 항목을 고른다
         await TypeAndEnter("사과", ["사과"]);
         Assert.Equal("두리안,A", item.ItemType);
+        // 이름 없는 품목이 걸려도 친 글자는 새 코드로 뜬다
+        await TypeAndEnter("DU", ["", "DU"]);
+        Assert.Equal("두리안,A,DUR", item.ItemType);
     }
 }
