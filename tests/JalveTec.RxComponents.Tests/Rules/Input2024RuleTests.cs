@@ -80,6 +80,52 @@ public class Input2024RuleTests
         await cut.InvokeAsync(() => cut.Find("input").KeyUpAsync(new KeyboardEventArgs { Key = "4" }));
         Assert.Equal(Enumerable.Range(240, 10).Select(i => $"품목{i}"), Shown());
         Assert.Empty(cut.FindAll(".load-more"));
+
+        // 거른 결과가 100 건을 넘으면 다음 쪽도 거른 결과에서 온다
+        await cut.InvokeAsync(() => cut.Find("input").InputAsync(new ChangeEventArgs { Value = "1" }));
+        await cut.InvokeAsync(() => cut.Find("input").KeyUpAsync(new KeyboardEventArgs { Key = "1" }));
+        await cut.InvokeAsync(() => cut.Find(".load-more").ClickAsync(new()));
+        Assert.Equal(codes.Select(c => c.CodeName).Where(n => n.Contains('1')).Skip(100), Shown());
+    }
+
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public async Task RwComboBox_EscapeAndF3KeepTheListClosedAndAClickedOptionStaysChosen(bool gridCellMode)
+    {
+        using var ctx = new RxTestContext();
+        var item = new ItemMaster();
+        var events = new List<RxComboBoxEvent>();
+        var cut = ctx.Render<RwComboBox>(p => p
+            .Add(x => x.ItemsSource, Input2024JobTests.Codes("A:사과", "B:배", "C:배"))
+            .Add(x => x.ValueField, "CodeValue")
+            .Add(x => x.DisplayField, "CodeName")
+            .Add(x => x.GridCellMode, gridCellMode)
+            .Add(x => x.ItemSource, item)
+            .Add(x => x.Path, "ItemType")
+            .Add(x => x.ValueChanged, EventCallback.Factory.Create<RxComboBoxEvent>(this, events.Add)));
+        await cut.InvokeAsync(() => cut.Find("input").FocusAsync(new()));
+        async Task TypeThenKeyUp(string key)
+        {
+            await cut.InvokeAsync(() => cut.Find("input").InputAsync(new ChangeEventArgs { Value = "배" }));
+            await cut.InvokeAsync(() => cut.Find("input").KeyUpAsync(new KeyboardEventArgs { Key = key }));
+        }
+
+        foreach (var key in new[] { "Escape", "F3" })
+        {
+            await TypeThenKeyUp("배");
+            Assert.Equal(2, cut.FindAll(".option-item").Count);
+            await cut.InvokeAsync(() => cut.Find("input").KeyDownAsync(new KeyboardEventArgs { Key = key }));
+            await TypeThenKeyUp(key);
+            Assert.Empty(cut.FindAll(".options-container"));
+        }
+
+        // 같은 이름의 둘째 "배"를 누른 뒤 자리를 떠나도(blur) 첫째로 바뀌지 않고, 알림도 한 번이다
+        await TypeThenKeyUp("배");
+        await cut.InvokeAsync(() => cut.FindAll(".option-item")[1].ClickAsync(new()));
+        await cut.InvokeAsync(() => cut.Find("input").BlurAsync(new()));
+        Assert.Equal("C", item.ItemType);
+        Assert.Equal(["C"], events.Select(e => e.Value));
     }
 
     [Fact]

@@ -101,6 +101,7 @@ namespace JalveTec.RxComponents._2024._01
         private DotNetObjectReference<RwComboBox> _dotNetReference;
 
         private bool _hasMoreOptions;
+        private List<object>? _filteredOptions;     // Options matching the typed text (paged like ItemsSource); cleared when the list closes
         private readonly string _elementId = $"rwcombobox_{Guid.NewGuid():N}";
         private List<object> _visibleOptions = [];
         private string _optionsStyle = "";
@@ -581,6 +582,7 @@ namespace JalveTec.RxComponents._2024._01
             _currentPage = 0;
             // Filtering restarts at page 0 and shows at most _pageSize matches. For example, 250
             // matches show the first 100 and set _hasMoreOptions.
+            _filteredOptions = filteredOptions;
             _visibleOptions = [.. filteredOptions.Take(_pageSize)];
             _hasMoreOptions = filteredOptions.Count > _pageSize;
             await InvokeAsync(StateHasChanged);
@@ -598,9 +600,9 @@ namespace JalveTec.RxComponents._2024._01
             await Task.Delay(200);
 
             InternalCloseOptions();
-            // If the text is unchanged since focus, the current selection is kept without
-            // re-matching.
-            if (_focused_text_text == _selectedDisplay)
+            // If the text is unchanged since focus, or is the display of the item just chosen
+            // (a click or Enter on an option), the current selection is kept without re-matching.
+            if (_focused_text_text == _selectedDisplay || (_selectedItem != null && _selectedDisplay == GetDisplayValue(_selectedItem)))
             {
                 // 이전 값과 비교하여서 입력된 값이 있는지 확인함
                 return;
@@ -652,7 +654,7 @@ namespace JalveTec.RxComponents._2024._01
                     return;
                 }
                 // 텍스트에 값이 있으면 드롭다운 표시
-                if (e.Key != "Enter" && this.ShowOptions == false && !StringExtensions.IsNullOrEmpty(_selectedDisplay))
+                if (e.Key != "Enter" && e.Key != "Escape" && e.Key != "F3" && this.ShowOptions == false && !StringExtensions.IsNullOrEmpty(_selectedDisplay))
                 {
                     this.ShowOptions = true;
                 }
@@ -664,9 +666,10 @@ namespace JalveTec.RxComponents._2024._01
             }
             else
             {
-                // Enter is excluded because key-down has already handled selection. Refiltering
-                // then would reopen the list.
-                if (e.Key != "Enter" && UseFilter)
+                // Enter, Escape and F3 are excluded because key-down has already handled them
+                // (selection, closing the list, the filter window). Refiltering then would reopen
+                // the list.
+                if (e.Key != "Enter" && e.Key != "Escape" && e.Key != "F3" && UseFilter)
                 {
                     await FilterItems();
                     this.ShowOptions = true;
@@ -729,8 +732,8 @@ namespace JalveTec.RxComponents._2024._01
                 await this.OnKeyDown.InvokeAsync(e);
         }
         /// <summary>
-        /// Advances one page and replaces the visible options with that page of ItemsSource. It
-        /// does not append them.
+        /// Advances one page and replaces the visible options with that page of the filtered
+        /// options, or of ItemsSource when nothing was typed. It does not append them.
         /// </summary>
         private async Task LoadMoreOptions()
         {
@@ -791,6 +794,7 @@ namespace JalveTec.RxComponents._2024._01
         private void InternalCloseOptions()
         {
             ShowOptions = false;
+            _filteredOptions = null;
             _selectedIndex = -1; // Reset selected index
         }
         #region Module Utilities
@@ -896,7 +900,7 @@ namespace JalveTec.RxComponents._2024._01
         }
         private void UpdateVisibleOptions()
         {
-            var source = ItemsSource?.ToList() ?? new List<object>();
+            var source = _filteredOptions ?? ItemsSource?.ToList() ?? new List<object>();
             // For example, page 1 with a page size of 100 starts at item 100 and shows items 100
             // to 199.
             var startIndex = _currentPage * _pageSize;
@@ -911,6 +915,7 @@ namespace JalveTec.RxComponents._2024._01
         {
             // Logic to close options
             ShowOptions = false;
+            _filteredOptions = null;
             _selectedIndex = -1; // Reset selected index
             StateHasChanged();
         }
