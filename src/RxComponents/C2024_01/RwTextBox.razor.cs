@@ -262,7 +262,7 @@ public class RwTextBox : BaseComponent
             // is still detected as a difference.
             if (!EntityHelper.AreCollectionsEqual(_radioOptions, RadioOptions))
             {
-                _radioOptions = RadioOptions.Select(x => x.Copy()).ToList();
+                _radioOptions = RadioOptions?.Select(x => x.Copy()).ToList();
                 is_update = true;
             }
         }
@@ -392,13 +392,15 @@ public class RwTextBox : BaseComponent
                     {
                         ItemSource.SetPropValue(Path, parsedValue);
                     }
+                    // Set before ValueChanged, since the parent re-renders inside it and passes the
+                    // value back.
+                    _itemValue = parsedValue; // 이건 부모 파라메터 클래스에게 맡김
                     // 부모님 파라메터 변경
                     if (!EntityHelper.AreValuesEqual(_oldParameterValue, parsedValue))
                     {
                         _oldParameterValue = parsedValue;
                         if (ValueChanged.HasDelegate) await ValueChanged.InvokeAsync(parsedValue);
                     }
-                    _itemValue = formattedValue; // 이건 부모 파라메터 클래스에게 맡김
                 }
             }
             return formattedValue;

@@ -95,6 +95,23 @@ public class Input2024JobTests
 
         cut.Instance.Focus();
         Assert.Single(ctx.JsCalls("rwtext_setfocus"));
+
+        // @bind-Value 처럼 부모가 ValueChanged 안에서 새 값으로 다시 그려도, 치는 중인 "123." 은
+        // 다시 밀려 들어오지 않는다 (끝의 점이 남는다)
+        IRenderedComponent<RwTextBox> bound = null;
+        bound = ctx.Render<RwTextBox>(p => p
+            .Add(x => x.Type, RwTextBoxType.Decimal)
+            .Add(x => x.Value, 1m)
+            .Add(x => x.ValueChanged, EventCallback.Factory.Create<object>(this, v => bound.Render(q => q.Add(x => x.Value, v)))));
+        var pushed = ctx.JsCalls("rwtext_setvalue").Count;
+        Assert.Equal("123.", await bound.InvokeAsync(() => bound.Instance.UI_To_ItemValue("123.")));
+        Assert.Equal(123m, bound.Instance.Value);
+        Assert.Equal(pushed, ctx.JsCalls("rwtext_setvalue").Count);
+
+        // 라디오 목록을 거둬도(null) 그린다
+        var radio = ctx.Render<RwTextBox>(p => p.Add(x => x.Type, RwTextBoxType.RadioGroup).Add(x => x.RadioOptions, [new RwCommonItemOption { Value = "A", Label = "가" }]));
+        radio.Render(p => p.Add(x => x.RadioOptions, null));
+        Assert.Empty(radio.FindAll("input[type=radio]"));
     }
 
     [Fact]
