@@ -75,9 +75,10 @@ namespace JalveTec.RxComponents.C2024_01
             var draggedItem = e.Source;
             var targetItem = e.Target;
 
-            // Dropping an item onto itself is ignored. A drop onto its own descendant is not
-            // checked here.
-            if (draggedItem != targetItem)
+            // Dropping an item onto itself or onto one of its own descendants is ignored.
+            var ancestor = targetItem.Parent;
+            while (ancestor != null && ancestor != draggedItem) ancestor = ancestor.Parent;
+            if (draggedItem != targetItem && ancestor == null)
             {
                 // 기존 부모에서 제거 (부모가 없으면 최상위 목록에서)
                 (draggedItem.Parent?.Children ?? Items).Remove(draggedItem);

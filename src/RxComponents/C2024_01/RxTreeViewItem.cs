@@ -209,6 +209,7 @@ namespace JalveTec.RxComponents.C2024_01
                     __builder.AddComponentParameter(77, "OnItemClick", EventCallback.Factory.Create<RxTreeItemData>(this, OnItemClick));
                     __builder.AddComponentParameter(78, "SelectedItem", SelectedItem);
                     __builder.AddComponentParameter(79, "IsBomView", IsBomView);
+                    __builder.AddComponentParameter(80, "IsReadOnly", IsReadOnly);
                     __builder.CloseComponent();
                 }
                 __builder.CloseElement();
@@ -222,19 +223,19 @@ namespace JalveTec.RxComponents.C2024_01
 
         /// <summary>
         /// Static, so the dragged item is shared across all instances, letting the drop target see
-        /// what another node started dragging. It is also shared by every tree and circuit in the
-        /// process.
+        /// what another node started dragging. It is kept per circuit (keyed by the circuit's own
+        /// scoped JS runtime), so one user's drag never reaches another user's drop.
         /// </summary>
-        static RxTreeItemData DraggedItem;
+        static readonly ConditionalWeakTable<CommonJSRuntime, RxTreeItemData> DraggedItem = new();
 
         private void HandleDragStart(RxTreeItemData item)
         {
-            DraggedItem = item;
+            DraggedItem.AddOrUpdate(JS, item);
         }
 
         /// <summary>
-        /// Empty on purpose in terms of logic; no preventDefault is set for dragover, and browsers
-        /// normally need it before they fire drop.
+        /// Empty on purpose in terms of logic; no preventDefault is set for dragover here, and
+        /// browsers need it before they fire drop: rs-grids.js prevents it for every tree node.
         /// </summary>
         private void HandleDragOver(RxTreeItemData item)
         {
@@ -242,11 +243,11 @@ namespace JalveTec.RxComponents.C2024_01
 
         private async Task HandleDrop(RxTreeItemData targetItem)
         {
-            if (DraggedItem != null)
+            if (DraggedItem.TryGetValue(JS, out var draggedItem))
             {
-                await OnItemDrop.InvokeAsync(new RxTreeItemEvent { Source = DraggedItem, Target = targetItem });
+                await OnItemDrop.InvokeAsync(new RxTreeItemEvent { Source = draggedItem, Target = targetItem });
                 // Cleared after the drop so a later drop with no new drag start does nothing.
-                DraggedItem = null;
+                DraggedItem.Remove(JS);
             }
         }
 

@@ -142,7 +142,11 @@ public class ScheduleJobTests
         Assert.Contains("selected", Node("부품B").ClassName);
         Assert.DoesNotContain("selected", Node("부품A").ClassName);
 
+        // 다른 회로(사용자)가 그 사이 끌기를 시작해도 이 트리의 놓기는 제 노드를 옮긴다
+        using var other = new RxTestContext();
+        var otherTree = other.Render<RxTreeView>(p => p.Add(x => x.Items, [new RxTreeItemData { Id = "9", Name = "남의 노드" }]));
         await Node("볼트").DragStartAsync(new());
+        await otherTree.Find(".rx-tree-view-item").DragStartAsync(new());
         await Node("부품B").DropAsync(new());
 
         Assert.Empty(a.Children);
@@ -156,5 +160,18 @@ public class ScheduleJobTests
         await Node("부품A").DropAsync(new());
         Assert.Equal([root], cut.Instance.Items);
         Assert.Equal(["완제품", "부품A", "예비품", "부품B", "볼트"], cut.FindAll(".item-name").Select(e => e.TextContent));
+
+        // 제 자손 위에 놓으면 아무것도 옮기지 않는다
+        await Node("완제품").DragStartAsync(new());
+        await Node("볼트").DropAsync(new());
+        Assert.Equal([root], cut.Instance.Items);
+        Assert.Null(root.Parent);
+        Assert.Equal(["완제품", "부품A", "예비품", "부품B", "볼트"], cut.FindAll(".item-name").Select(e => e.TextContent));
+
+        // 읽기 전용 노드는 펼친 자식의 클릭도 알리지 않는다
+        clicked = null;
+        var readOnly = ctx.Render<RxTreeViewItem>(p => p.Add(x => x.Item, root).Add(x => x.IsReadOnly, true).Add(x => x.OnItemClick, (RxTreeItemData i) => clicked = i));
+        await readOnly.FindAll(".rx-tree-view-item")[1].ClickAsync(new());
+        Assert.Null(clicked);
     }
 }
