@@ -69,6 +69,7 @@ namespace JalveTec.RxComponents.C2024_01
             if (IsOpen == false)
             {
                 IsOpen = true;
+                StateHasChanged();
                 await IsOpenChanged.InvokeAsync(IsOpen);
             }
         }
@@ -78,6 +79,7 @@ namespace JalveTec.RxComponents.C2024_01
             if (IsOpen == true)
             {
                 IsOpen = false;
+                StateHasChanged();
                 await IsOpenChanged.InvokeAsync(IsOpen);
             }
         }

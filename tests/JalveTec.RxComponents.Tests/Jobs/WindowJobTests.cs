@@ -96,6 +96,13 @@ public class WindowJobTests
 
         Assert.DoesNotContain("open", cut.Find("div").ClassList);
         Assert.Equal([true, false], states);
+
+        // 바인딩 없이 참조로만 열고 닫아도 스스로 다시 그린다
+        var plain = ctx.Render<RxDrawer>(p => p.AddChildContent("메뉴"));
+        await plain.InvokeAsync(plain.Instance.OpenDrawer);
+        Assert.Contains("open", plain.Find("div").ClassList);
+        await plain.InvokeAsync(plain.Instance.CloseDrawer);
+        Assert.DoesNotContain("open", plain.Find("div").ClassList);
     }
 
     [Fact]
