@@ -66,6 +66,11 @@ public class HelperJobTests
 
         Assert.Equal("<div class=\"d-flex justify-content-between\"><b>대성정밀</b> (C0002)</div>", parsed);
         Assert.Equal("<b>대성정밀</b><i>C0002</i> 수량 3 MySQL", razor);
+
+        // 같은 모델을 고친 뒤 다시 채우면 고친 값이 나온다
+        Assert.Equal("<b>대성정밀</b>", RxEntityTemplateParser.Parse("<b>{model:CustCodeName}</b>", customer));
+        customer.CustCodeName = "대성정밀2";
+        Assert.Equal("<b>대성정밀2</b>", RxEntityTemplateParser.Parse("<b>{model:CustCodeName}</b>", customer));
     }
 
     [Fact]

@@ -16,6 +16,7 @@ public class TemplateParserRuleTests
     [InlineData("<p>if({model:ItemCode} == fg-1001) 제품 else 기타 endif</p>", "<p>제품</p>")]
     [InlineData("<p>if({model:ItemCode} != FG-1001) 기타 else {model:MyItem.ItemName} endif</p>", "<p>볼트 M6</p>")]
     [InlineData("<p>if({model:MyItem.IsUse}) 사용 endif|if({model:Remark}) 비고 endif</p>", "<p>사용|</p>")]
+    [InlineData("<p>{model:ItemCode} if(x) 제품</p>", "<p>FG-1001 if(x) 제품</p>")]
     public void Parse_FillsModelAndGlobalValuesAndPicksTheIfBranch(string template, string expected)
     {
         Assert.Equal(expected, RxEntityTemplateParser.Parse(template, Row, false));

@@ -31,12 +31,13 @@ namespace JalveTec.RxComponents.C2024._01
         }
 
         /// <summary>
-        /// Errors are returned as "[Error: message]" text, not thrown.
+        /// Errors are returned as "[Error: message]" text, not thrown. The result cache is used only
+        /// when asked for, since a cached text does not follow later changes to the model.
         /// </summary>
         public static string Parse(
             string template,
             object model,
-            bool useCache = true)
+            bool useCache = false)
         {
             try
             {
@@ -170,15 +171,15 @@ namespace JalveTec.RxComponents.C2024._01
             int ifStart = template.IndexOf("if(", position);
             // When no "if(", ")" or "endif" is found, the rest of the template is returned as it
             // is and scanning stops.
-            if (ifStart == -1) return (template, template.Length);
+            if (ifStart == -1) return (template.Substring(position), template.Length);
 
             int conditionEnd = template.IndexOf(")", ifStart);
-            if (conditionEnd == -1) return (template, template.Length);
+            if (conditionEnd == -1) return (template.Substring(position), template.Length);
 
             // The first "endif" after the condition closes the block, so nested if blocks are not
             // supported.
             int endifPos = template.IndexOf("endif", conditionEnd);
-            if (endifPos == -1) return (template, template.Length);
+            if (endifPos == -1) return (template.Substring(position), template.Length);
 
             int elsePos = template.IndexOf("else", conditionEnd);
             // An else only counts when it comes before that endif.
