@@ -41,6 +41,16 @@ public class HelperJobTests
         Assert.Null(c.GetPort(PortAlignment.Left));
         Assert.Equal(2, diagram.Links.Count);
         Assert.All(diagram.Links, l => Assert.Same(root, ((SinglePortAnchor)l.Source).Port.Parent));
+
+        // 두 부모(x, y)에 걸린 로트는 한 번만 놓이고, 그 로트의 링크도 한 번이다
+        var lot = new CustomLotNode("lot");
+        var x = new CustomLotNode("x") { Items = [lot] };
+        var y = new CustomLotNode("y") { Items = [lot] };
+        lot.Items.Add(new CustomLotNode("z"));
+        var merged = new BlazorDiagram();
+        DiagramBuilder.Build(merged, new CustomLotNode("top") { Items = [x, y] });
+        Assert.Equal(5, merged.Nodes.Count);
+        Assert.Equal(5, merged.Links.Count);
     }
 
     [Fact]

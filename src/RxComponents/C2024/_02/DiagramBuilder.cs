@@ -29,7 +29,7 @@ namespace JalveTec.RxComponents.C2024._02
             LotNodeLayoutExtensions.AutoLayout(root, w, h, gapX, gapY);
 
             // 모든 노드 리스트
-            var all = Flatten(root).ToList();
+            var all = Flatten(root).Distinct().ToList();
 
             // 눈에 보이는 노드들
             var visibleNodes = all.Where(n => n.IsDisplay).ToList();
