@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using RxMES.Core.Model.System;
 
@@ -179,9 +180,10 @@ namespace JalveTec.RxComponents.C2024._01
         };
 
         /// <summary>
-        /// Plain Dictionary with no lock and no size limit; every distinct input stays cached.
+        /// Shared by every user's thread, so a ConcurrentDictionary; no size limit, every distinct
+        /// input stays cached.
         /// </summary>
-        private static readonly Dictionary<string, string> Cache = new();
+        private static readonly ConcurrentDictionary<string, string> Cache = new();
 
         /// <summary>
         /// Example: "한국" gives "ㅎㄱ"; characters that are not Hangul syllables are copied as they
