@@ -41,6 +41,16 @@ public class HelperJobTests
         Assert.Null(c.GetPort(PortAlignment.Left));
         Assert.Equal(2, diagram.Links.Count);
         Assert.All(diagram.Links, l => Assert.Same(root, ((SinglePortAnchor)l.Source).Port.Parent));
+
+        // 두 부모(x, y)에 걸린 로트는 한 번만 놓이고, 그 로트의 링크도 한 번이다
+        var lot = new CustomLotNode("lot");
+        var x = new CustomLotNode("x") { Items = [lot] };
+        var y = new CustomLotNode("y") { Items = [lot] };
+        lot.Items.Add(new CustomLotNode("z"));
+        var merged = new BlazorDiagram();
+        DiagramBuilder.Build(merged, new CustomLotNode("top") { Items = [x, y] });
+        Assert.Equal(5, merged.Nodes.Count);
+        Assert.Equal(5, merged.Links.Count);
     }
 
     [Fact]
@@ -66,6 +76,11 @@ public class HelperJobTests
 
         Assert.Equal("<div class=\"d-flex justify-content-between\"><b>대성정밀</b> (C0002)</div>", parsed);
         Assert.Equal("<b>대성정밀</b><i>C0002</i> 수량 3 MySQL", razor);
+
+        // 같은 모델을 고친 뒤 다시 채우면 고친 값이 나온다
+        Assert.Equal("<b>대성정밀</b>", RxEntityTemplateParser.Parse("<b>{model:CustCodeName}</b>", customer));
+        customer.CustCodeName = "대성정밀2";
+        Assert.Equal("<b>대성정밀2</b>", RxEntityTemplateParser.Parse("<b>{model:CustCodeName}</b>", customer));
     }
 
     [Fact]
