@@ -676,6 +676,14 @@ namespace JalveTec.RxComponents.Component
         public int ColIndex { get; set; } = 0;
         public int RowIndex { get; set; } = 0;
 
+        /// <summary>
+        /// The column of a rendered cell index: the detail, checkbox and badge cells come first, and
+        /// hidden and RowGroupHeader columns render no cell.
+        /// </summary>
+        private EntityFieldDetail CellColumn(int cellIndex)
+            => ColumnsSource.Where(x => !x.Gc_Hide && x.Gc_Group_Type != "RowGroupHeader")
+                .ElementAt(cellIndex - (DetailTemplate != null ? 1 : 0) - (IsShowSelectBox && IsShowSelectedColumn ? 1 : 0) - (UseEntityBadge ? 1 : 0));
+
 
 
         /// <summary>
@@ -878,7 +886,7 @@ namespace JalveTec.RxComponents.Component
                     // Reads from the rows of the last OnRead. Throws if RowIndex is outside the
                     // current page.
                     var row_item = _OnRowRenderList[RowIndex];
-                    var col = ColumnsSource[ColIndex];
+                    var col = CellColumn(ColIndex);
 
                     if (OnLinkItemChanged.HasDelegate)
                     {
@@ -987,7 +995,7 @@ namespace JalveTec.RxComponents.Component
             // ItemsSource is indexed by the page-relative RowIndex and this throws when the index
             // is out of range, even though the row is read again from _OnRowRenderList below.
             var row_item = this.ItemsSource[RowIndex];
-            var col = ColumnsSource[ColIndex];
+            var col = CellColumn(ColIndex);
             if (OnLinkItemChanged.HasDelegate)
             {
 
@@ -1190,15 +1198,14 @@ namespace JalveTec.RxComponents.Component
         }
 
         /// <summary>
-        /// Writes through propertyInfo, not fieldnm. The event's PropertyName is the fieldnm
-        /// argument, which defaults to "" when it is not passed.
+        /// Writes through the fieldnm path, which is also the event's PropertyName.
         /// </summary>
         private async void _DateTimeValueChangedHandler(PropertyInfo propertyInfo, object context, object value, string fieldnm = "")
         {
             try
             {
                 DateTime val =Convert.ToDateTime(value);
-                propertyInfo.SetValue(context, val);
+                Elvavo.RxControls.Data.Entity.EntityHelper.SetPropValue(context, fieldnm, val);
                 if (OnCellValueChanged.HasDelegate)
                 {
                     await OnCellValueChanged.InvokeAsync(new RsGridEventArgs()
@@ -1226,7 +1233,7 @@ namespace JalveTec.RxComponents.Component
             try
             {
                 int val = Convert.ToInt32(value);
-                propertyInfo.SetValue(context, val);
+                Elvavo.RxControls.Data.Entity.EntityHelper.SetPropValue(context, fieldnm, val);
                 if (OnCellValueChanged.HasDelegate)
                 {
                     await OnCellValueChanged.InvokeAsync(new RsGridEventArgs()
@@ -1266,9 +1273,9 @@ namespace JalveTec.RxComponents.Component
             }
         }
 
-        private void _BooleanValueChangedHandler(PropertyInfo propertyInfo, object context, bool value)
+        private void _BooleanValueChangedHandler(PropertyInfo propertyInfo, object context, bool value, string fieldnm)
         {
-            propertyInfo.SetValue(context, value);
+            Elvavo.RxControls.Data.Entity.EntityHelper.SetPropValue(context, fieldnm, value);
         }
 
         private void OnCellFocus(FocusEventArgs e)
@@ -1659,7 +1666,7 @@ namespace JalveTec.RxComponents.Component
         }
         /// <summary>
         /// Debounced search. Each key pushes the deadline 0.2 s ahead, and one worker loop waits in
-        /// 50 ms steps until the typing stops, then searches once.
+        /// 50 ms steps until the typing stops, then searches once (again if keys came meanwhile).
         /// </summary>
         private async void OnDataSearch(KeyboardEventArgs e)
         {
@@ -1677,13 +1684,24 @@ namespace JalveTec.RxComponents.Component
 
                 _ = Task.Run(async () =>
                 {
-                    while (DateTime.Now < this.SearchTime)
+                    try
                     {
-                        await Task.Delay(50);
-                    }
+                        DateTime searched;
+                        do
+                        {
+                            while (DateTime.Now < this.SearchTime)
+                            {
+                                await Task.Delay(50);
+                            }
 
-                    await TGridSearch();
-                    IsBusyWorker = false;
+                            searched = this.SearchTime;
+                            await TGridSearch();
+                        } while (searched != this.SearchTime);
+                    }
+                    finally
+                    {
+                        IsBusyWorker = false;
+                    }
                 });
 
             }
@@ -1912,6 +1930,11 @@ namespace JalveTec.RxComponents.Component
                             {
                                 dt_type = typeof(decimal);
                             }
+                            else
+                            {
+                                // A DataTable column cannot be Nullable<T>, so it takes T (int? gives int).
+                                dt_type = Nullable.GetUnderlyingType(Type.GetType(columnInfo.FieldType) ?? typeof(object)) ?? typeof(string);
+                            }
                         }
                         else
                         {
@@ -2010,8 +2033,8 @@ namespace JalveTec.RxComponents.Component
 
                     byte[] byteArray = stream.ToArray();
                     // Without a name the file is excel_export_ followed by the tick count. With a
-                    // name, today's yyyyMMdd is appended.
-                    string file_nm = file_name == "" ? "excel_export_" + DateTime.Now.Ticks.ToString() : file_name + "_" + DateTime.Now.ToString("yyyyMMdd");
+                    // name, today's yyyyMMdd is appended. Either way the name ends in .xlsx.
+                    string file_nm = (file_name == "" ? "excel_export_" + DateTime.Now.Ticks.ToString() : file_name + "_" + DateTime.Now.ToString("yyyyMMdd")) + ".xlsx";
                     string ContentType = @"application/vnd.openxmlformats-officedocument.spreadsheetml.sheet";
                     var down_result = await this.DownFileService.DownloadFile(file_nm, byteArray, ContentType);
                 }
@@ -2568,7 +2591,7 @@ namespace JalveTec.RxComponents.Component
                         val = Convert.ToDateTime(propValue);
 
 
-                    if (this.EditMode)
+                    if (this.EditMode && column.Gc_ReadOnly == false)
                     {
                         __builder.OpenElement(0, "span");
                         __builder.OpenComponent<Telerik.Blazor.Components.TelerikDateInput<DateTime>>(1);
@@ -2624,10 +2647,9 @@ namespace JalveTec.RxComponents.Component
                 }
                 else if (bodyType == "Decimal")
                 {
-                    // Gc_Mask serves both uses: as a composite format for display and as a numeric
-                    // format for the editor. A mask that fits one form but not the other breaks
-                    // that path.
-                    string str_format = string.IsNullOrEmpty(column.Gc_Mask) ? "{0:#,0.###}" : column.Gc_Mask ;
+                    // Gc_Mask is a numeric format such as "#,0.00": the editor takes it as is and
+                    // the display wraps it into a composite format.
+                    string str_format = string.IsNullOrEmpty(column.Gc_Mask) ? "{0:#,0.###}" : "{0:" + column.Gc_Mask + "}";
                     string display_format = string.IsNullOrEmpty(column.Gc_Mask) ? "#,0.###" : column.Gc_Mask ;
  
 
@@ -2714,12 +2736,12 @@ namespace JalveTec.RxComponents.Component
                 else if (bodyType == "Boolean")
                 {
                     __builder.OpenComponent<Telerik.Blazor.Components.TelerikSwitch<bool>>(0);
-                    // A null value throws on this unboxing cast.
-                    __builder.AddAttribute(2, "Value", (bool)propValue);
+                    // A null value shows as off.
+                    __builder.AddAttribute(2, "Value", Convert.ToBoolean(propValue));
                     __builder.AddAttribute(3, "OnLabel", " ");
                     __builder.AddAttribute(4, "OffLabel", " ");
                     __builder.AddAttribute(5, "Enabled", enabled);
-                    __builder.AddAttribute(6, "ValueChanged", EventCallback.Factory.Create<bool>(this, (bool val) => _BooleanValueChangedHandler(propertyInfo, context, val)));
+                    __builder.AddAttribute(6, "ValueChanged", EventCallback.Factory.Create<bool>(this, (bool val) => _BooleanValueChangedHandler(propertyInfo, context, val, path)));
                     __builder.CloseComponent();
                 }
                 else
@@ -2730,6 +2752,7 @@ namespace JalveTec.RxComponents.Component
                         __builder.AddAttribute(11, "Class", $"flat");
                         __builder.AddAttribute(15, "Enabled", enabled);
                         __builder.AddAttribute(16, "Value", propValue);
+                        __builder.AddAttribute(17, "ValueChanged", EventCallback.Factory.Create<object>(this, (object val) => _DecimalValueChangedHandler(propertyInfo, context, val, path)));
                         __builder.AddAttribute(32, "Min", (object)0);
                         __builder.AddAttribute(33, "class", @$"rxEditCell");
                         __builder.CloseComponent();
@@ -2746,8 +2769,8 @@ namespace JalveTec.RxComponents.Component
         }
 
         /// <summary>
-        /// The Sum footer adds up all of ItemsSource, not just the filtered page. Any non-decimal
-        /// or null value throws on the cast.
+        /// The Sum footer adds up all of ItemsSource, not just the filtered page. Any number is
+        /// added as decimal and a null counts as 0.
         /// </summary>
         public RenderFragment<FooterTemplateContext> _Bind_ColumnFooterTemplate(EntityFieldDetail column, bool isPopGrid = false)
         {
@@ -2759,7 +2782,7 @@ namespace JalveTec.RxComponents.Component
                     var path = column.FieldName;
                     foreach (var item in ItemsSource)
                     {
-                        var val = (decimal)EntityHelper.GetPropValue(item, path);
+                        var val = Convert.ToDecimal(EntityHelper.GetPropValue(item, path));
                         sum += val;
                     }
                     

@@ -1,9 +1,14 @@
 using Bunit;
+using JalveTec.RsComponent;
 using JalveTec.RxComponents.C2024_01;
+using JalveTec.RxComponents.Component;
 using JalveTec.RxComponents.Tests.Jobs;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;
+using MiniExcelLibs;
+using RxMES.Core.Model.MM;
 using RxMES.Core.Model.System;
+using Telerik.Blazor.Components;
 using Xunit;
 using RwComboBox = JalveTec.RxComponents._2024._01.RwComboBox;
 
@@ -124,5 +129,85 @@ public class GridRuleTests
         Assert.Equal("SM", rows[1].ItemType);
         Assert.Equal([("ItemName", rows[0]), ("ItemType", rows[1])],
             changed.Select(e => (e.Column.FieldName, (RxMES.Core.Model.MM.ItemMaster)e.Item)));
+    }
+    public class Row
+    {
+        public decimal Price { get; set; }
+        public int No { get; set; }
+        public int? Qty { get; set; }
+        public long? Total { get; set; }
+        public bool? Use { get; set; }
+        public DateTime At { get; set; }
+        public Row Sub { get; set; }
+    }
+
+    [Fact]
+    public async Task RsGrid_CellsShowAndEditByColumnType()
+    {
+        using var ctx = new RxTestContext();
+        var rows = new List<Row> { new() { Price = 1234.5m, No = 1, At = new(2024, 1, 2, 9, 30, 0), Sub = new() }, new() { No = 2, Use = true } };
+        var cut = ctx.Render<RsGrid<Row>>(p => p
+            .Add(x => x.ItemsSource, rows)
+            .Add(x => x.ColumnsSource, [
+                GridJobTests.Column("Price", "단가", "Decimal", "System.Decimal").With(c => { c.Gc_Mask = "#,0.00"; c.Gc_ReadOnly = true; }),
+                GridJobTests.Column("No", "번호", "Number", "System.Int32").With(c => c.SumFunctionType = "Sum"),
+                GridJobTests.Column("Use", "사용", "Boolean", typeof(bool?).FullName),
+                GridJobTests.Column("At", "시각", "DateTime2", "System.DateTime").With(c => c.Gc_ReadOnly = true),
+                GridJobTests.Column("Sub.No", "하위", "Int", "System.Int32")])
+            .Add(x => x.EditMode, true));
+        var cells = cut.FindAll("tr.k-master-row")[0].QuerySelectorAll("td");
+
+        // 마스크는 숫자 형식; 비어 있는 bool 은 꺼짐; 읽기 전용 날짜에는 편집기가 없다; 합계는 int 열도 더한다
+        Assert.Equal(1234.5m.ToString("#,0.00"), cells[0].TextContent.Trim());
+        Assert.False(cells[2].QuerySelector("input").HasAttribute("checked"));
+        Assert.Null(cells[3].QuerySelector("input"));
+        Assert.Equal("3", cut.FindAll("tfoot td")[1].TextContent.Trim());
+
+        // 목록에 없는 형식의 편집기와 점 경로의 Int 편집기도 행에 쓴다
+        await cut.InvokeAsync(() => cells[1].QuerySelector("input").ChangeAsync(new ChangeEventArgs { Value = "7" }));
+        await cut.InvokeAsync(() => cells[4].QuerySelector("input").ChangeAsync(new ChangeEventArgs { Value = "9" }));
+        Assert.Equal((7, 9), (rows[0].No, rows[0].Sub.No));
+    }
+
+    [Fact]
+    public async Task RsGrid_LinkPopupReportsTheClickedColumnAndSearchTakesTheLastWord()
+    {
+        using var ctx = new RxTestContext();
+        var items = GridJobTests.Items(3);
+        RsGridLinkItemChagnedEventArgs linked = null;
+        Func<Task> whileSearching = null;
+        IRenderedComponent<RsGrid<ItemMaster>> cut = null;
+        cut = ctx.Render<RsGrid<ItemMaster>>(p => p
+            .Add(x => x.ItemsSource, items)
+            .Add(x => x.ColumnsSource, [
+                GridJobTests.Column("ItemName", "품명", "Text", "System.String"),
+                GridJobTests.Column("ItemCode", "품번", "Link-ItemCode", "System.String"),
+                GridJobTests.Column("ItemSpec", "규격", "Text", "System.String").With(c => c.Gc_Hide = true)])
+            .Add(x => x.GridName, "link-grid")
+            .Add(x => x.IsShowSelectBox, true).Add(x => x.IsShowSelectedColumn, true)
+            .Add(x => x.LinkItemSource, GridJobTests.Items(2))
+            .Add(x => x.OnLinkItemChanged, EventCallback.Factory.Create<RsGridLinkItemChagnedEventArgs>(this, e => linked = e))
+            .Add(x => x.OnStateChanged, EventCallback.Factory.Create<GridStateEventArgs<ItemMaster>>(this, async _ =>
+            {
+                var type = whileSearching;
+                whileSearching = null;
+                if (type != null) await type();
+            })));
+        Task Type(string word) => cut.InvokeAsync(async () =>
+        {
+            await cut.Find("input[placeholder='Search Data']").InputAsync(new ChangeEventArgs { Value = word });
+            await cut.Find("input[placeholder='Search Data']").KeyUpAsync(new KeyboardEventArgs { Key = "1" });
+        });
+
+        // 셀 번호(JS 의 td.cellIndex)는 체크 칸 뒤에서 세고, 숨긴 열은 칸이 없다
+        await cut.InvokeAsync(() => cut.Instance.JS_CurrentCellChagned(1, 2));
+        await cut.InvokeAsync(() => cut.Find("#link-grid-overlay tr.k-master-row").ClickAsync(new()));
+        Assert.Equal(("ItemCode", "IM001"), (linked.Column.FieldName, ((ItemMaster)linked.SelectedItem).ItemCode));
+
+        // 검색하는 동안 친 글자도 검색된다
+        whileSearching = () => Type("품목003");
+        await Type("품목001");
+        cut.WaitForAssertion(() => Assert.Equal(["품목003"], cut.FindAll("tr.k-master-row").Where(r => r.Closest("#link-grid-overlay") == null)
+            .Select(r => r.QuerySelectorAll("td")[1].TextContent.Trim())), TimeSpan.FromSeconds(3));
     }
 }
