@@ -79,9 +79,9 @@ namespace JalveTec.RxComponents.Component
 			builder.AddComponentParameter(17, "Navigable", true);
 			builder.AddComponentParameter(18, "ShowColumnMenu", true);
 			builder.AddComponentParameter(19, "SelectedItems", SelectedItemss);
-			// This keeps the local SelectedItemss in step with the grid's selection.
-			// SelectedItemChangedEvent is not raised here.
-			builder.AddComponentParameter(20, "SelectedItemsChanged", EventCallback.Factory.Create<IEnumerable<TItem>>(this, (Action<IEnumerable<TItem>>)(value => SelectedItemss = value)));
+			// This keeps the local SelectedItemss in step with the grid's selection and tells the
+			// parent through SelectedItemChangedEvent.
+			builder.AddComponentParameter(20, "SelectedItemsChanged", EventCallback.Factory.Create<IEnumerable<TItem>>(this, (Action<IEnumerable<TItem>>)(value => { SelectedItemss = value; SelectedItemChangedEvent?.Invoke(value); })));
 			builder.AddComponentParameter(21, "GridColumns", (RenderFragment)(columnsBuilder =>
 			{
 				foreach (var column in ColumnsSource)
@@ -222,11 +222,9 @@ namespace JalveTec.RxComponents.Component
                             builder.OpenComponent<TelerikTextBox>(0);
                             builder.AddComponentParameter(1, "Value", propValue?.ToString());
                             builder.AddComponentParameter(2, "Class", "rxEditCell");
-                            // The setter writes to context. For a single-segment field that is the
-                            // row itself; for a dotted path propertyInfo is the last property
-                            // read, and context has already been replaced by that property's
-                            // value.
-                            builder.AddComponentParameter(3, "ValueChanged", EventCallback.Factory.Create<string>(this, value => propertyInfo.SetValue(context, value)));
+                            // The value is written into the row through the whole FieldName path,
+                            // since for a dotted path context already holds the leaf value.
+                            builder.AddComponentParameter(3, "ValueChanged", EventCallback.Factory.Create<string>(this, value => Elvavo.RxControls.Data.Entity.EntityHelper.SetPropValue(rowContext, FieldName, value)));
                             builder.CloseComponent();
                         }
                         else
@@ -259,9 +257,8 @@ namespace JalveTec.RxComponents.Component
 						builder.AddComponentParameter(3, "ValueField", "CodeValue");
 						builder.AddComponentParameter(4, "class", "rxEditCell btn-d-none  rxEditCombo");
 						builder.AddComponentParameter(5, "Value", propValue);
-						// The new selection is stored only in the captured local propValue.
-						// Nothing here writes it back to the row.
-						builder.AddComponentParameter(6, "ValueChanged", EventCallback.Factory.Create<object>(this, __value => propValue = __value));
+						// The new selection is written back to the row.
+						builder.AddComponentParameter(6, "ValueChanged", EventCallback.Factory.Create<object>(this, __value => Elvavo.RxControls.Data.Entity.EntityHelper.SetPropValue(rowContext, FieldName, __value)));
 						builder.AddComponentParameter(7, "ValueExpression", (System.Linq.Expressions.Expression<Func<object>>)(() => propValue));
 						builder.CloseComponent();
 						builder.CloseElement();
@@ -288,6 +285,7 @@ namespace JalveTec.RxComponents.Component
 						builder.OpenComponent<TelerikDateInput<object>>(0);
 						builder.AddComponentParameter(1, "Value", propValue);
 						builder.AddComponentParameter(2, "Class", "rxEditCell");
+						builder.AddComponentParameter(3, "ValueChanged", EventCallback.Factory.Create<object>(this, __value => Elvavo.RxControls.Data.Entity.EntityHelper.SetPropValue(rowContext, FieldName, __value)));
 						builder.CloseComponent();
 						builder.CloseElement();
 					}
@@ -386,7 +384,7 @@ namespace JalveTec.RxComponents.Component
 							builder.OpenComponent<TelerikTextBox>(0);
 							builder.AddComponentParameter(1, "Value", propValue?.ToString());
 							builder.AddComponentParameter(2, "Class", "rxEditCell");
-							builder.AddComponentParameter(3, "ValueChanged", EventCallback.Factory.Create<string>(this, value => propertyInfo.SetValue(context, value)));
+							builder.AddComponentParameter(3, "ValueChanged", EventCallback.Factory.Create<string>(this, value => Elvavo.RxControls.Data.Entity.EntityHelper.SetPropValue(rowContext, FieldName, value)));
 							builder.CloseComponent();
 						}
 						else
@@ -417,7 +415,7 @@ namespace JalveTec.RxComponents.Component
 						builder.AddComponentParameter(3, "ValueField", "CodeValue");
 						builder.AddComponentParameter(4, "class", "rxEditCell btn-d-none  rxEditCombo");
 						builder.AddComponentParameter(5, "Value", propValue);
-						builder.AddComponentParameter(6, "ValueChanged", EventCallback.Factory.Create<object>(this, __value => propValue = __value));
+						builder.AddComponentParameter(6, "ValueChanged", EventCallback.Factory.Create<object>(this, __value => Elvavo.RxControls.Data.Entity.EntityHelper.SetPropValue(rowContext, FieldName, __value)));
 						builder.AddComponentParameter(7, "ValueExpression", (System.Linq.Expressions.Expression<Func<object>>)(() => propValue));
 						builder.CloseComponent();
 						builder.CloseElement();
@@ -444,6 +442,7 @@ namespace JalveTec.RxComponents.Component
 						builder.OpenComponent<TelerikDateInput<object>>(0);
 						builder.AddComponentParameter(1, "Value", propValue);
 						builder.AddComponentParameter(2, "Class", "rxEditCell");
+						builder.AddComponentParameter(3, "ValueChanged", EventCallback.Factory.Create<object>(this, __value => Elvavo.RxControls.Data.Entity.EntityHelper.SetPropValue(rowContext, FieldName, __value)));
 						builder.CloseComponent();
 						builder.CloseElement();
 					}
@@ -481,6 +480,9 @@ namespace JalveTec.RxComponents.Component
 		protected override async Task OnInitializedAsync()
 		{
 			await Task.Delay(0);
+			// The page script needs a CSS class to find the grid. When GridName is empty a fixed
+			// default is used, set before the first render so the grid is drawn with it.
+			if(GridName == "") GridName = "abcd1234";
 			// Only the active item masters, where IsUse is true, are loaded. OnValueChanged looks
 			// item codes up in this list.
 			ItemMasterList = await dbItemMaster.SetFilter(x => x.IsUse, Elvavo.RxControls.Data.Entity.FilterTypes.Equals, true).SelectListAsync();
@@ -499,10 +501,6 @@ namespace JalveTec.RxComponents.Component
 		{
 			if (firstRender)
 			{
-				// The page script needs a CSS class to find the grid. When GridName is empty a
-				// fixed default is used.
-				if(GridName == "") GridName = "abcd1234";
-
 				// The script runs only after the first render, because the grid's DOM must exist
 				// before the script can find it.
 				await JS.TryInvokeVoidAsync(AppDataSvc.LoginInfo, "rsGrid_init", new object[] { GridName });

@@ -85,6 +85,7 @@ public class GridJobTests
         using var ctx = new RxTestContext();
         var items = new System.Collections.ObjectModel.ObservableCollection<ItemMaster>(Items(3));
         ItemMaster clicked = null;
+        List<ItemMaster> selected = null;
         IRenderedComponent<RsGrid2<ItemMaster>> cut = null;
         cut = ctx.Render<RsGrid2<ItemMaster>>(p => p
             .Add(x => x.ItemsSource, items)
@@ -94,6 +95,7 @@ public class GridJobTests
                 Column("ItemSePrice", "단가", "Decimal", null).With(c => c.Gc_Align = "Right")])
             .Add(x => x.EditMode, true)
             .Add(x => x.OnRowClick_Event, i => clicked = i)
+            .Add(x => x.SelectedItemChangedEvent, s => selected = s.ToList())
             .Add(x => x.DeleteHander, () => items.Remove(cut.Instance.SelectedItemss.Single())));
         IRenderedComponent<IComponent> grid = cut;
 
@@ -105,6 +107,7 @@ public class GridJobTests
 
         await cut.InvokeAsync(() => cut.FindAll("tr.k-master-row")[1].ClickAsync(new()));
         Assert.Same(items[1], clicked);
+        Assert.Equal([items[1]], selected);
         Assert.Contains("k-selected", cut.FindAll("tr.k-master-row")[1].ClassName);
 
         await cut.InvokeAsync(cut.Instance.DeleteRow);

@@ -210,4 +210,50 @@ public class GridRuleTests
         cut.WaitForAssertion(() => Assert.Equal(["품목003"], cut.FindAll("tr.k-master-row").Where(r => r.Closest("#link-grid-overlay") == null)
             .Select(r => r.QuerySelectorAll("td")[1].TextContent.Trim())), TimeSpan.FromSeconds(3));
     }
+
+    public class Line
+    {
+        public string ItemType { get; set; }
+        public DateTime Due { get; set; }
+        public ItemMaster Item { get; set; }
+    }
+
+    [Fact]
+    public async Task RsGrid2_EditorsWriteTheRowAndTheGridIsDrawnWithItsName()
+    {
+        using var ctx = new RxTestContext();
+        var lines = new System.Collections.ObjectModel.ObservableCollection<Line>(
+            Enumerable.Range(1, 2).Select(i => new Line { ItemType = "RM", Due = new(2024, 2, i), Item = new() { ItemName = $"품목{i}" } }));
+        List<EntityFieldDetail> columns = [
+            GridJobTests.Column("Item.ItemName", "품명", "Text", null).With(c => c.Gc_Align = "Left"),
+            GridJobTests.Column("ItemType", "구분", "ComboBox", null).With(c => { c.Gc_Align = "Left"; c.Gc_Code_Value = "ITEM_TYPE"; }),
+            GridJobTests.Column("Due", "납기", "DateTime", null).With(c => c.Gc_Align = "Left")];
+        // 그리드 스크립트는 첫 그림 뒤에 이름(클래스)으로 그리드를 찾는다
+        string classAtInit = null;
+        var host = ctx.Render<CascadingValue<string>>(p => p.Add(x => x.Value, ""));
+        ctx.JSInterop.SetupVoid("rsGrid_init", _ => { classAtInit = host.Find(".k-grid").ClassName; return true; }).SetVoidResult();
+        host.Render(p => p.Add(x => x.Value, "").Add(x => x.ChildContent, b =>
+        {
+            b.OpenComponent<RsGrid2<Line>>(0);
+            b.AddComponentParameter(1, "ItemsSource", lines);
+            b.AddComponentParameter(2, "ColumnsSource", columns);
+            b.AddComponentParameter(3, "EditMode", true);
+            b.CloseComponent();
+        }));
+        await RxTestContext.Until(() => classAtInit != null);
+        Assert.Contains("abcd1234", classAtInit);
+
+        var grid = host.FindComponent<RsGrid2<Line>>();
+        AngleSharp.Dom.IElement Cell(int row, int col) => grid.FindAll("tr.k-master-row")[row].QuerySelectorAll("td")[col];
+        await grid.InvokeAsync(() => Cell(0, 0).QuerySelector("input").InputAsync(new ChangeEventArgs { Value = "새 품명" }));
+        await grid.InvokeAsync(() => Cell(0, 1).QuerySelectorAll("button")[^1].MouseDownAsync(new()));
+        await grid.InvokeAsync(() => Cell(0, 1).QuerySelectorAll("li").Single(li => li.TextContent == "반제품").MouseDownAsync(new()));
+        await grid.InvokeAsync(() => Cell(0, 2).QuerySelector("input").ChangeAsync(new ChangeEventArgs { Value = "2025-03-04" }));
+        Assert.Equal(("새 품명", "SM", new DateTime(2025, 3, 4)), (lines[0].Item.ItemName, lines[0].ItemType, lines[0].Due));
+
+        // 편집 템플릿도 점 경로의 값을 행에 쓴다
+        var edit = ctx.Render(grid.Instance.GetColumnEditTemplate(columns[0])(lines[1]));
+        await edit.InvokeAsync(() => edit.Find("input").InputAsync(new ChangeEventArgs { Value = "다른 품명" }));
+        Assert.Equal("다른 품명", lines[1].Item.ItemName);
+    }
 }
