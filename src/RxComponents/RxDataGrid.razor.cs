@@ -1307,9 +1307,9 @@ public class RxDataGrid : ComponentBase
 
         var row_data = new JalveTec.RsComponent.RowStateData();
 
-        // row_idx indexes the full ItemsSource, not the filtered list, and RowIndex here is the
-        // item position rather than the page-relative row index.
-        row_data.Item = ItemsSource.ToList()[row_idx];
+        // row_idx indexes the drawn source (the filtered list while searching), and RowIndex here
+        // is the item position rather than the page-relative row index.
+        row_data.Item = (IsFilterMode ? FilterItemsSource ?? ItemsSource : ItemsSource).ToList()[row_idx];
         row_data.RowIndex = row_idx;
 
         // Single-row mode keeps only the newest selection. The other modes keep adding entries,
@@ -1519,10 +1519,10 @@ public class RxDataGrid : ComponentBase
     [JSInvokable("showSearchItem")]
     public async Task<JalveTec.RsComponent.RxGridPopupResult> ShowSearchItemPopup(int row_item_idx, int col_item_idx, string[] args)
     {
-        // Both indexes refer to the unfiltered lists, matching data-col-item-index and
-        // data-row-item-index. The row index is the item's position in whatever source was drawn.
+        // Both indexes match data-col-item-index and data-row-item-index: the column index counts
+        // all columns, and the row index is the item's position in whatever source was drawn.
         var column = ColumnsSource?.ToList()[col_item_idx];
-        var row_item = ItemsSource?.ToList()[row_item_idx];
+        var row_item = (IsFilterMode ? FilterItemsSource ?? ItemsSource : ItemsSource)?.ToList()[row_item_idx];
 
 
         var type = JalveTec.RsComponent.RxGridPopupType.Other;
@@ -1662,7 +1662,7 @@ public class RxDataGrid : ComponentBase
     public async Task SelectItemMaster(int row_item_idx, int col_item_idx, int itemId)
     {
         var column = ColumnsSource?.ToList()[col_item_idx];
-        var row_item = ItemsSource?.ToList()[row_item_idx];
+        var row_item = (IsFilterMode ? FilterItemsSource ?? ItemsSource : ItemsSource)?.ToList()[row_item_idx];
 
         // An itemId with no match stores null in the model field. Reading the value field from
         // that null is handled by EntityHelper.
@@ -1687,7 +1687,7 @@ public class RxDataGrid : ComponentBase
     {
         await Task.Delay(0);
         var column = ColumnsSource?.ToList()[col_item_idx];
-        var row_item = ItemsSource?.ToList()[row_item_idx];
+        var row_item = (IsFilterMode ? FilterItemsSource ?? ItemsSource : ItemsSource)?.ToList()[row_item_idx];
 
         OnCellClearValue(column, row_item);
 
@@ -1728,8 +1728,8 @@ public class RxDataGrid : ComponentBase
                 // "Qty" becomes "Qty_1" and a third becomes "Qty_1_2".
                 int suffix = 1;
                 // FieldType is resolved by its full name across loaded assemblies. Nullable names
-                // that are not found fall back to decimal or bool, and any other unknown name
-                // becomes string.
+                // that are not found fall back to decimal, bool or their underlying type (a
+                // DataTable column cannot be Nullable<T>), and any other unknown name becomes string.
                 Type columnType = column.FieldType != null ? FindType(column.FieldType) : null;
                 if (columnType == null)
                 {
@@ -1741,6 +1741,8 @@ public class RxDataGrid : ComponentBase
                             columnType = typeof(decimal);
                         else if (column.FieldType.Contains("System.Boolean"))
                             columnType = typeof(bool);
+                        else
+                            columnType = Nullable.GetUnderlyingType(Type.GetType(column.FieldType) ?? typeof(object)) ?? typeof(string);
 
                     }
                     else
@@ -1834,8 +1836,8 @@ public class RxDataGrid : ComponentBase
 
             var fileData = stream.ToArray();
             // Without a file name, a tick count keeps successive exports distinct. With one, only
-            // the date is appended.
-            string fileName = file_name == "" ? "excel_export_" + DateTime.Now.Ticks.ToString() : file_name + "_" + DateTime.Now.ToString("yyyyMMdd");
+            // the date is appended. Either way the name ends in .xlsx.
+            string fileName = (file_name == "" ? "excel_export_" + DateTime.Now.Ticks.ToString() : file_name + "_" + DateTime.Now.ToString("yyyyMMdd")) + ".xlsx";
             string contentType = "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet";
 
             await DownFileService.DownloadFile(fileName, fileData, contentType);
@@ -1984,7 +1986,8 @@ public class RxDataGrid : ComponentBase
 
     /// <summary>
     /// This is a debounce. Every key press pushes SearchTime 0.5 s ahead, and a single background
-    /// worker polls every 50 ms until that time passes, then searches once.
+    /// worker polls every 50 ms until that time passes, then searches once (again if keys came
+    /// meanwhile).
     /// </summary>
     private async void OnDataSearch(KeyboardEventArgs e)
     {
@@ -2000,12 +2003,23 @@ public class RxDataGrid : ComponentBase
             SearchTime = DateTime.Now.AddSeconds(0.5);
             _ = Task.Run(async () =>
             {
-                while (DateTime.Now < SearchTime)
+                try
                 {
-                    await Task.Delay(50);
+                    DateTime searched;
+                    do
+                    {
+                        while (DateTime.Now < SearchTime)
+                        {
+                            await Task.Delay(50);
+                        }
+                        searched = SearchTime;
+                        await GridSearch();
+                    } while (searched != SearchTime);
                 }
-                await GridSearch();
-                IsBusyWorker = false;
+                finally
+                {
+                    IsBusyWorker = false;
+                }
             });
         }
     }

@@ -361,6 +361,8 @@ public class GridJobTests
                 { c.SearchPopupType = "ItemMaster"; c.TargetModelField = "Item"; c.TargetValueField = "ItemCode"; c.TargetDisplayField = "Item.ItemName"; }) });
             b.AddComponentParameter(3, "Editable", true);
             b.AddComponentParameter(4, "CellValueChanged", (Action<CellEventArgs>)changes.Add);
+            b.AddComponentParameter(5, "IsShowSearchToolbar", true);
+            b.AddComponentParameter(6, "SelectionMode", RxGridSelectionMode.SingleRow);
             b.CloseComponent();
         }));
         var grid = layout.FindComponent<RxDataGrid>();
@@ -380,6 +382,21 @@ public class GridJobTests
         Assert.Equal(("FG-1001", "볼트 M6"), (lines[1].ItemCode, lines[1].Item.ItemName));
         Assert.Equal(["FG-1002", "FG-1001"], changes.Select(c => (string)c.CellValueState.NewValue));
         Assert.Equal("볼트 M6", grid.FindAll("tbody tr.rx-row")[1].QuerySelector("span.text-truncate").TextContent);
+
+        // 검색으로 두 번째 줄만 남으면, 스크립트가 넘기는 행 번호(data-row-item-index)는 걸러진 목록의 번호다
+        await grid.InvokeAsync(() => grid.Find("input[placeholder='Search Data']").InputAsync(new ChangeEventArgs { Value = "1001" }));
+        await grid.InvokeAsync(() => grid.Find("input[placeholder='Search Data']").KeyUpAsync(new KeyboardEventArgs { Key = "1" }));
+        grid.WaitForAssertion(() => Assert.Single(grid.FindAll("tbody tr.rx-row")), TimeSpan.FromSeconds(3));
+        int row = int.Parse(grid.Find("tbody tr.rx-row").GetAttribute("data-row-item-index"));
+        await grid.InvokeAsync(() => grid.Instance.ClearCellValue(row, 0));
+        Assert.Equal((null, "볼트 M8"), (lines[1].Item, lines[0].Item.ItemName));
+        var item = JalveTec.Common.AppCommon.AppCommon.AppMD.ItemMasters.First(i => i.ItemCode != "FG-1002");
+        await grid.InvokeAsync(() => grid.Instance.SelectItemMaster(row, 0, item.ItemID));
+        Assert.Equal(item.ItemID, lines[1].Item.ItemID);
+        await grid.InvokeAsync(() => grid.Instance.ShowSearchItemPopup(row, 0, ["FG-1002"]));
+        Assert.Equal(("FG-1002", "볼트 M8"), (lines[1].ItemCode, lines[1].Item.ItemName));
+        await grid.InvokeAsync(() => grid.Instance.SelectRow(row));
+        Assert.Same(lines[1], grid.Instance.SelectedRows.Single().Item);
     }
 
     [Fact]

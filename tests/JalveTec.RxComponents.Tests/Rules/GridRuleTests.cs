@@ -170,6 +170,33 @@ public class GridRuleTests
     }
 
     [Fact]
+    public async Task Grids_ExportNullableColumnsToAnXlsxFile()
+    {
+        using var ctx = new RxTestContext();
+        var download = ctx.JSInterop.SetupModule("./_content/Stubs/BlazorDownloadFile.js");
+        download.Mode = JSRuntimeMode.Loose;
+        var rows = new List<Row> { new() { Qty = 5, Total = 50, Use = true }, new() };
+        List<EntityFieldDetail> columns = [
+            GridJobTests.Column("Qty", "수량", "Text", typeof(int?).FullName),
+            GridJobTests.Column("Total", "합계", "Text", typeof(long?).FullName),
+            GridJobTests.Column("Use", "사용", "Text", typeof(bool?).FullName)];
+
+        var rs = ctx.Render<RsGrid<Row>>(p => p.Add(x => x.ItemsSource, rows).Add(x => x.ColumnsSource, columns));
+        await rs.InvokeAsync(() => rs.Instance.ExportExcel());
+        var rx = ctx.Render<RxDataGrid>(p => p.Add(x => x.ItemsSource, rows).Add(x => x.ColumnsSource, columns));
+        await rx.InvokeAsync(() => rx.Instance.ExportExcel());
+
+        var calls = download.Invocations["downloadFile"];
+        Assert.Equal(2, calls.Count);
+        foreach (var call in calls)
+        {
+            Assert.EndsWith(".xlsx", (string)call.Arguments[0]);
+            var sheet = MiniExcel.Query(new MemoryStream((byte[])call.Arguments[1]), useHeaderRow: true).Cast<IDictionary<string, object>>().ToList();
+            Assert.Equal([["5", "50", "True"], ["", "", ""]], sheet.Select(r => r.Values.Select(v => Convert.ToString(v)).ToArray()));
+        }
+    }
+
+    [Fact]
     public async Task RsGrid_LinkPopupReportsTheClickedColumnAndSearchTakesTheLastWord()
     {
         using var ctx = new RxTestContext();
