@@ -85,6 +85,7 @@ public class GridJobTests
         using var ctx = new RxTestContext();
         var items = new System.Collections.ObjectModel.ObservableCollection<ItemMaster>(Items(3));
         ItemMaster clicked = null;
+        List<ItemMaster> selected = null;
         IRenderedComponent<RsGrid2<ItemMaster>> cut = null;
         cut = ctx.Render<RsGrid2<ItemMaster>>(p => p
             .Add(x => x.ItemsSource, items)
@@ -94,6 +95,7 @@ public class GridJobTests
                 Column("ItemSePrice", "단가", "Decimal", null).With(c => c.Gc_Align = "Right")])
             .Add(x => x.EditMode, true)
             .Add(x => x.OnRowClick_Event, i => clicked = i)
+            .Add(x => x.SelectedItemChangedEvent, s => selected = s.ToList())
             .Add(x => x.DeleteHander, () => items.Remove(cut.Instance.SelectedItemss.Single())));
         IRenderedComponent<IComponent> grid = cut;
 
@@ -105,6 +107,7 @@ public class GridJobTests
 
         await cut.InvokeAsync(() => cut.FindAll("tr.k-master-row")[1].ClickAsync(new()));
         Assert.Same(items[1], clicked);
+        Assert.Equal([items[1]], selected);
         Assert.Contains("k-selected", cut.FindAll("tr.k-master-row")[1].ClassName);
 
         await cut.InvokeAsync(cut.Instance.DeleteRow);
@@ -365,6 +368,8 @@ public class GridJobTests
                 { c.SearchPopupType = "ItemMaster"; c.TargetModelField = "Item"; c.TargetValueField = "ItemCode"; c.TargetDisplayField = "Item.ItemName"; }) });
             b.AddComponentParameter(3, "Editable", true);
             b.AddComponentParameter(4, "CellValueChanged", (Action<CellEventArgs>)changes.Add);
+            b.AddComponentParameter(5, "IsShowSearchToolbar", true);
+            b.AddComponentParameter(6, "SelectionMode", RxGridSelectionMode.SingleRow);
             b.CloseComponent();
         }));
         var grid = layout.FindComponent<RxDataGrid>();
@@ -384,6 +389,21 @@ public class GridJobTests
         Assert.Equal(("FG-1001", "볼트 M6"), (lines[1].ItemCode, lines[1].Item.ItemName));
         Assert.Equal(["FG-1002", "FG-1001"], changes.Select(c => (string)c.CellValueState.NewValue));
         Assert.Equal("볼트 M6", grid.FindAll("tbody tr.rx-row")[1].QuerySelector("span.text-truncate").TextContent);
+
+        // 검색으로 두 번째 줄만 남으면, 스크립트가 넘기는 행 번호(data-row-item-index)는 걸러진 목록의 번호다
+        await grid.InvokeAsync(() => grid.Find("input[placeholder='Search Data']").InputAsync(new ChangeEventArgs { Value = "1001" }));
+        await grid.InvokeAsync(() => grid.Find("input[placeholder='Search Data']").KeyUpAsync(new KeyboardEventArgs { Key = "1" }));
+        grid.WaitForAssertion(() => Assert.Single(grid.FindAll("tbody tr.rx-row")), TimeSpan.FromSeconds(3));
+        int row = int.Parse(grid.Find("tbody tr.rx-row").GetAttribute("data-row-item-index"));
+        await grid.InvokeAsync(() => grid.Instance.ClearCellValue(row, 0));
+        Assert.Equal((null, "볼트 M8"), (lines[1].Item, lines[0].Item.ItemName));
+        var item = JalveTec.Common.AppCommon.AppCommon.AppMD.ItemMasters.First(i => i.ItemCode != "FG-1002");
+        await grid.InvokeAsync(() => grid.Instance.SelectItemMaster(row, 0, item.ItemID));
+        Assert.Equal(item.ItemID, lines[1].Item.ItemID);
+        await grid.InvokeAsync(() => grid.Instance.ShowSearchItemPopup(row, 0, ["FG-1002"]));
+        Assert.Equal(("FG-1002", "볼트 M8"), (lines[1].ItemCode, lines[1].Item.ItemName));
+        await grid.InvokeAsync(() => grid.Instance.SelectRow(row));
+        Assert.Same(lines[1], grid.Instance.SelectedRows.Single().Item);
     }
 
     [Fact]

@@ -1,9 +1,14 @@
 using Bunit;
+using JalveTec.RsComponent;
 using JalveTec.RxComponents.C2024_01;
+using JalveTec.RxComponents.Component;
 using JalveTec.RxComponents.Tests.Jobs;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;
+using MiniExcelLibs;
+using RxMES.Core.Model.MM;
 using RxMES.Core.Model.System;
+using Telerik.Blazor.Components;
 using Xunit;
 using RwComboBox = JalveTec.RxComponents._2024._01.RwComboBox;
 
@@ -139,5 +144,158 @@ public class GridRuleTests
         Assert.Equal("SM", rows[1].ItemType);
         Assert.Equal([("ItemName", rows[0]), ("ItemType", rows[1])],
             changed.Select(e => (e.Column.FieldName, (RxMES.Core.Model.MM.ItemMaster)e.Item)));
+    }
+    public class Row
+    {
+        public decimal Price { get; set; }
+        public int No { get; set; }
+        public int? Qty { get; set; }
+        public long? Total { get; set; }
+        public bool? Use { get; set; }
+        public DateTime At { get; set; }
+        public Row Sub { get; set; }
+    }
+
+    [Fact]
+    public async Task RsGrid_CellsShowAndEditByColumnType()
+    {
+        using var ctx = new RxTestContext();
+        var rows = new List<Row> { new() { Price = 1234.5m, No = 1, At = new(2024, 1, 2, 9, 30, 0), Sub = new() }, new() { No = 2, Use = true } };
+        var cut = ctx.Render<RsGrid<Row>>(p => p
+            .Add(x => x.ItemsSource, rows)
+            .Add(x => x.ColumnsSource, [
+                GridJobTests.Column("Price", "단가", "Decimal", "System.Decimal").With(c => { c.Gc_Mask = "#,0.00"; c.Gc_ReadOnly = true; }),
+                GridJobTests.Column("No", "번호", "Number", "System.Int32").With(c => c.SumFunctionType = "Sum"),
+                GridJobTests.Column("Use", "사용", "Boolean", typeof(bool?).FullName),
+                GridJobTests.Column("At", "시각", "DateTime2", "System.DateTime").With(c => c.Gc_ReadOnly = true),
+                GridJobTests.Column("Sub.No", "하위", "Int", "System.Int32")])
+            .Add(x => x.EditMode, true));
+        var cells = cut.FindAll("tr.k-master-row")[0].QuerySelectorAll("td");
+
+        // 마스크는 숫자 형식; 비어 있는 bool 은 꺼짐; 읽기 전용 날짜에는 편집기가 없다; 합계는 int 열도 더한다
+        Assert.Equal(1234.5m.ToString("#,0.00"), cells[0].TextContent.Trim());
+        Assert.False(cells[2].QuerySelector("input").HasAttribute("checked"));
+        Assert.Null(cells[3].QuerySelector("input"));
+        Assert.Equal("3", cut.FindAll("tfoot td")[1].TextContent.Trim());
+
+        // 목록에 없는 형식의 편집기와 점 경로의 Int 편집기도 행에 쓴다
+        await cut.InvokeAsync(() => cells[1].QuerySelector("input").ChangeAsync(new ChangeEventArgs { Value = "7" }));
+        await cut.InvokeAsync(() => cells[4].QuerySelector("input").ChangeAsync(new ChangeEventArgs { Value = "9" }));
+        Assert.Equal((7, 9), (rows[0].No, rows[0].Sub.No));
+    }
+
+    [Fact]
+    public async Task Grids_ExportNullableColumnsToAnXlsxFile()
+    {
+        using var ctx = new RxTestContext();
+        var download = ctx.JSInterop.SetupModule("./_content/Stubs/BlazorDownloadFile.js");
+        download.Mode = JSRuntimeMode.Loose;
+        var rows = new List<Row> { new() { Qty = 5, Total = 50, Use = true }, new() };
+        List<EntityFieldDetail> columns = [
+            GridJobTests.Column("Qty", "수량", "Text", typeof(int?).FullName),
+            GridJobTests.Column("Total", "합계", "Text", typeof(long?).FullName),
+            GridJobTests.Column("Use", "사용", "Text", typeof(bool?).FullName)];
+
+        var rs = ctx.Render<RsGrid<Row>>(p => p.Add(x => x.ItemsSource, rows).Add(x => x.ColumnsSource, columns));
+        await rs.InvokeAsync(() => rs.Instance.ExportExcel());
+        var rx = ctx.Render<RxDataGrid>(p => p.Add(x => x.ItemsSource, rows).Add(x => x.ColumnsSource, columns));
+        await rx.InvokeAsync(() => rx.Instance.ExportExcel());
+
+        var calls = download.Invocations["downloadFile"];
+        Assert.Equal(2, calls.Count);
+        foreach (var call in calls)
+        {
+            Assert.EndsWith(".xlsx", (string)call.Arguments[0]);
+            var sheet = MiniExcel.Query(new MemoryStream((byte[])call.Arguments[1]), useHeaderRow: true).Cast<IDictionary<string, object>>().ToList();
+            Assert.Equal([["5", "50", "True"], ["", "", ""]], sheet.Select(r => r.Values.Select(v => Convert.ToString(v)).ToArray()));
+        }
+    }
+
+    [Fact]
+    public async Task RsGrid_LinkPopupReportsTheClickedColumnAndSearchTakesTheLastWord()
+    {
+        using var ctx = new RxTestContext();
+        var items = GridJobTests.Items(3);
+        RsGridLinkItemChagnedEventArgs linked = null;
+        Func<Task> whileSearching = null;
+        IRenderedComponent<RsGrid<ItemMaster>> cut = null;
+        cut = ctx.Render<RsGrid<ItemMaster>>(p => p
+            .Add(x => x.ItemsSource, items)
+            .Add(x => x.ColumnsSource, [
+                GridJobTests.Column("ItemName", "품명", "Text", "System.String"),
+                GridJobTests.Column("ItemCode", "품번", "Link-ItemCode", "System.String"),
+                GridJobTests.Column("ItemSpec", "규격", "Text", "System.String").With(c => c.Gc_Hide = true)])
+            .Add(x => x.GridName, "link-grid")
+            .Add(x => x.IsShowSelectBox, true).Add(x => x.IsShowSelectedColumn, true)
+            .Add(x => x.LinkItemSource, GridJobTests.Items(2))
+            .Add(x => x.OnLinkItemChanged, EventCallback.Factory.Create<RsGridLinkItemChagnedEventArgs>(this, e => linked = e))
+            .Add(x => x.OnStateChanged, EventCallback.Factory.Create<GridStateEventArgs<ItemMaster>>(this, async _ =>
+            {
+                var type = whileSearching;
+                whileSearching = null;
+                if (type != null) await type();
+            })));
+        Task Type(string word) => cut.InvokeAsync(async () =>
+        {
+            await cut.Find("input[placeholder='Search Data']").InputAsync(new ChangeEventArgs { Value = word });
+            await cut.Find("input[placeholder='Search Data']").KeyUpAsync(new KeyboardEventArgs { Key = "1" });
+        });
+
+        // 셀 번호(JS 의 td.cellIndex)는 체크 칸 뒤에서 세고, 숨긴 열은 칸이 없다
+        await cut.InvokeAsync(() => cut.Instance.JS_CurrentCellChagned(1, 2));
+        await cut.InvokeAsync(() => cut.Find("#link-grid-overlay tr.k-master-row").ClickAsync(new()));
+        Assert.Equal(("ItemCode", "IM001"), (linked.Column.FieldName, ((ItemMaster)linked.SelectedItem).ItemCode));
+
+        // 검색하는 동안 친 글자도 검색된다
+        whileSearching = () => Type("품목003");
+        await Type("품목001");
+        cut.WaitForAssertion(() => Assert.Equal(["품목003"], cut.FindAll("tr.k-master-row").Where(r => r.Closest("#link-grid-overlay") == null)
+            .Select(r => r.QuerySelectorAll("td")[1].TextContent.Trim())), TimeSpan.FromSeconds(3));
+    }
+
+    public class Line
+    {
+        public string ItemType { get; set; }
+        public DateTime Due { get; set; }
+        public ItemMaster Item { get; set; }
+    }
+
+    [Fact]
+    public async Task RsGrid2_EditorsWriteTheRowAndTheGridIsDrawnWithItsName()
+    {
+        using var ctx = new RxTestContext();
+        var lines = new System.Collections.ObjectModel.ObservableCollection<Line>(
+            Enumerable.Range(1, 2).Select(i => new Line { ItemType = "RM", Due = new(2024, 2, i), Item = new() { ItemName = $"품목{i}" } }));
+        List<EntityFieldDetail> columns = [
+            GridJobTests.Column("Item.ItemName", "품명", "Text", null).With(c => c.Gc_Align = "Left"),
+            GridJobTests.Column("ItemType", "구분", "ComboBox", null).With(c => { c.Gc_Align = "Left"; c.Gc_Code_Value = "ITEM_TYPE"; }),
+            GridJobTests.Column("Due", "납기", "DateTime", null).With(c => c.Gc_Align = "Left")];
+        // 그리드 스크립트는 첫 그림 뒤에 이름(클래스)으로 그리드를 찾는다
+        string classAtInit = null;
+        var host = ctx.Render<CascadingValue<string>>(p => p.Add(x => x.Value, ""));
+        ctx.JSInterop.SetupVoid("rsGrid_init", _ => { classAtInit = host.Find(".k-grid").ClassName; return true; }).SetVoidResult();
+        host.Render(p => p.Add(x => x.Value, "").Add(x => x.ChildContent, b =>
+        {
+            b.OpenComponent<RsGrid2<Line>>(0);
+            b.AddComponentParameter(1, "ItemsSource", lines);
+            b.AddComponentParameter(2, "ColumnsSource", columns);
+            b.AddComponentParameter(3, "EditMode", true);
+            b.CloseComponent();
+        }));
+        await RxTestContext.Until(() => classAtInit != null);
+        Assert.Contains("abcd1234", classAtInit);
+
+        var grid = host.FindComponent<RsGrid2<Line>>();
+        AngleSharp.Dom.IElement Cell(int row, int col) => grid.FindAll("tr.k-master-row")[row].QuerySelectorAll("td")[col];
+        await grid.InvokeAsync(() => Cell(0, 0).QuerySelector("input").InputAsync(new ChangeEventArgs { Value = "새 품명" }));
+        await grid.InvokeAsync(() => Cell(0, 1).QuerySelectorAll("button")[^1].MouseDownAsync(new()));
+        await grid.InvokeAsync(() => Cell(0, 1).QuerySelectorAll("li").Single(li => li.TextContent == "반제품").MouseDownAsync(new()));
+        await grid.InvokeAsync(() => Cell(0, 2).QuerySelector("input").ChangeAsync(new ChangeEventArgs { Value = "2025-03-04" }));
+        Assert.Equal(("새 품명", "SM", new DateTime(2025, 3, 4)), (lines[0].Item.ItemName, lines[0].ItemType, lines[0].Due));
+
+        // 편집 템플릿도 점 경로의 값을 행에 쓴다
+        var edit = ctx.Render(grid.Instance.GetColumnEditTemplate(columns[0])(lines[1]));
+        await edit.InvokeAsync(() => edit.Find("input").InputAsync(new ChangeEventArgs { Value = "다른 품명" }));
+        Assert.Equal("다른 품명", lines[1].Item.ItemName);
     }
 }
