@@ -174,9 +174,9 @@ namespace JalveTec.RxComponents
         private void OnHide()
         {
            
-                // Closing the window without any button maps an unset result to Denied; a result
-                // already set by Apply, Cancel or Clear is kept.
-                if (Result == RxGridPopupResult.Unknown)
+                // Closing the window without any button (also while ShowDialog waits) maps an unset
+                // result to Denied; a result already set by Apply, Cancel or Clear is kept.
+                if (Result == RxGridPopupResult.Unknown || Result == RxGridPopupResult.Wating)
                 {
                     Result = RxGridPopupResult.Denied;
                 }
@@ -475,8 +475,8 @@ namespace JalveTec.RxComponents
                 _ContenModal.Show();
 
                 await Task.Delay(0);
-                // Set after Show, so OnHide during showing sees no Unknown and does not overwrite
-                // this.
+                // Set after Show; the window raises no OnHide of an earlier hide once it is shown
+                // again, so only closing this window ends the wait as Denied.
                 Result = RxGridPopupResult.Wating;
 
                 _ = Task.Run(async () =>

@@ -333,11 +333,12 @@ public class RsWindow : RsComponentBase
         if (OnHide.HasDelegate)
         {
             // Like OnShow, OnHide is raised 500 ms later on the renderer's dispatcher, after the
-            // window has already been re-rendered as hidden.
+            // window has already been re-rendered as hidden; a window shown again meanwhile is not
+            // told of the earlier hide.
             Task.Run(async () =>
             {
                 await Task.Delay(500);
-                await InvokeAsync(() => OnHide.InvokeAsync());
+                await InvokeAsync(() => WindowIsVisible ? Task.CompletedTask : OnHide.InvokeAsync());
             });
         }
     }
@@ -414,6 +415,8 @@ public class RsWindow : RsComponentBase
         {
             WindowIsVisible = visible;
         }
+        // The window's own close action hides it like Hide, so OnHide is raised too.
+        if (!visible && !WindowIsVisible) Hide();
         await InvokeAsync(StateHasChanged);
     }
 

@@ -296,6 +296,14 @@ public class GridJobTests
         string[] Codes() => cut.FindAll("tbody tr.rx-row").Select(r => r.QuerySelectorAll("td")[1].TextContent.Trim()).ToArray();
         cut.WaitForAssertion(() => Assert.Equal(6, Codes().Length), TimeSpan.FromSeconds(5));
 
+        // 창의 X로 닫으면 기다리던 대화가 바로 Denied로 끝나고, 곧바로 다시 연 대화는 그대로 기다린다
+        await cut.InvokeAsync(() => cut.Find("[role=dialog] button[title=Close]").ClickAsync(new()));
+        cut.WaitForAssertion(() => Assert.Equal(RxGridPopupResult.Denied, state?.Result), TimeSpan.FromSeconds(5));
+        cut.WaitForAssertion(() => Assert.Empty(cut.FindAll("[role=dialog]")));
+        state = null;
+        await cut.InvokeAsync(() => cut.Instance.ShowDialog([], 30, s => state = s));
+        cut.WaitForAssertion(() => Assert.Equal(2, ctx.JsCalls("rxgridpopup.init").Count), TimeSpan.FromSeconds(5));
+
         await cut.InvokeAsync(() => cut.Find("input[placeholder='Search Data']").InputAsync(new ChangeEventArgs { Value = "볼트" }));
         cut.WaitForAssertion(() => Assert.Equal(["FG-1001", "FG-1002"], Codes()));
         await cut.InvokeAsync(() => cut.FindAll("tbody tr.rx-row")[1].ClickAsync(new()));
