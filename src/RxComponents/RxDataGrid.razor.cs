@@ -1085,6 +1085,8 @@ public class RxDataGrid : ComponentBase
 
     [Parameter] public IEnumerable<dynamic> ItemsSource { get; set; }
     [Parameter] public List<dynamic> FilterItemsSource { get; set; }
+    /// <summary>The rows the grid draws, whose positions the row indexes give: the filtered list while searching.</summary>
+    private IEnumerable<dynamic> DrawnItemsSource => IsFilterMode ? FilterItemsSource ?? ItemsSource : ItemsSource;
     [Parameter] public string Width { get; set; }
 
     int _PageSize
@@ -1309,7 +1311,7 @@ public class RxDataGrid : ComponentBase
 
         // row_idx indexes the drawn source (the filtered list while searching), and RowIndex here
         // is the item position rather than the page-relative row index.
-        row_data.Item = (IsFilterMode ? FilterItemsSource ?? ItemsSource : ItemsSource).ToList()[row_idx];
+        row_data.Item = DrawnItemsSource.ToList()[row_idx];
         row_data.RowIndex = row_idx;
 
         // Single-row mode keeps only the newest selection. The other modes keep adding entries,
@@ -1522,7 +1524,7 @@ public class RxDataGrid : ComponentBase
         // Both indexes match data-col-item-index and data-row-item-index: the column index counts
         // all columns, and the row index is the item's position in whatever source was drawn.
         var column = ColumnsSource?.ToList()[col_item_idx];
-        var row_item = (IsFilterMode ? FilterItemsSource ?? ItemsSource : ItemsSource)?.ToList()[row_item_idx];
+        var row_item = DrawnItemsSource?.ToList()[row_item_idx];
 
 
         var type = JalveTec.RsComponent.RxGridPopupType.Other;
@@ -1662,7 +1664,7 @@ public class RxDataGrid : ComponentBase
     public async Task SelectItemMaster(int row_item_idx, int col_item_idx, int itemId)
     {
         var column = ColumnsSource?.ToList()[col_item_idx];
-        var row_item = (IsFilterMode ? FilterItemsSource ?? ItemsSource : ItemsSource)?.ToList()[row_item_idx];
+        var row_item = DrawnItemsSource?.ToList()[row_item_idx];
 
         // An itemId with no match stores null in the model field. Reading the value field from
         // that null is handled by EntityHelper.
@@ -1687,7 +1689,7 @@ public class RxDataGrid : ComponentBase
     {
         await Task.Delay(0);
         var column = ColumnsSource?.ToList()[col_item_idx];
-        var row_item = (IsFilterMode ? FilterItemsSource ?? ItemsSource : ItemsSource)?.ToList()[row_item_idx];
+        var row_item = DrawnItemsSource?.ToList()[row_item_idx];
 
         OnCellClearValue(column, row_item);
 
