@@ -69,8 +69,7 @@ namespace JalveTec.RxComponents.Component
             {
                 // Unlike init, this call does not pass LoginInfo. isAlert is passed on to the
                 // script.
-                bool res = await JS.TryInvokeAsync<bool>("RsValidation.validation", DotNet, this.ID, isAlert);
-                return res;              
+                return await JS.TryInvokeAsync<bool>("RsValidation.validation", DotNet, this.ID, isAlert);
             }
             catch (Exception ex)
             {
