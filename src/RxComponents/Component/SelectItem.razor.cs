@@ -46,7 +46,7 @@ namespace JalveTec.RxComponents.Component
 		public ContentModel ItemsSource { get; set; } = new ContentModel();
 		private List<ItemMaster> ItemMasterList { get; set; }
 		private SelectItem selectitem { get; set; }
-		private string SelectedItemType = "";
+		private string SelectedItemCode = "";
 
 		#region Render
 
@@ -68,16 +68,16 @@ namespace JalveTec.RxComponents.Component
 			builder.AddAttribute(8, "ValueField", "ItemCode");
 			builder.AddAttribute(9, "FilterOperator", StringFilterOperator.Contains);
 			// OnChange only triggers a re-render; the selected code itself reaches
-			// SelectedItemType through ValueChanged below.
+			// SelectedItemCode through ValueChanged below.
 			builder.AddAttribute(10, "OnChange", EventCallback.Factory.Create<object>(this, OnChangeHandler));
 			builder.AddAttribute(11, "Placeholder", "제품을 선택하세요.");
 			builder.AddAttribute(12, "Class", "searchCombo2");
 			builder.AddAttribute(13, "Filterable", true);
-			builder.AddAttribute(14, "Value", SelectedItemType);
-			builder.AddAttribute(15, "ValueChanged", EventCallback.Factory.Create<string>(this, value => SelectedItemType = value));
+			builder.AddAttribute(14, "Value", SelectedItemCode);
+			builder.AddAttribute(15, "ValueChanged", EventCallback.Factory.Create<string>(this, value => SelectedItemCode = value));
 			// Value, ValueChanged and ValueExpression together form a two-way binding, so all
 			// three must stay in step.
-			builder.AddAttribute(16, "ValueExpression", (Expression<Func<string>>)(() => SelectedItemType));
+			builder.AddAttribute(16, "ValueExpression", (Expression<Func<string>>)(() => SelectedItemCode));
 			builder.CloseComponent();
 			builder.CloseElement();
 
