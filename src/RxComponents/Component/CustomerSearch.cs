@@ -70,7 +70,7 @@ namespace JalveTec.RxComponents.Component
             builder.AddComponentParameter(9, "Value", SearchWord);
             // Two-way binding written out by hand; SearchWord is updated on every change the text
             // box reports.
-            builder.AddComponentParameter(10, "ValueChanged", EventCallback.Factory.Create<string>(this, new Action<string>(value => SearchWord = value)));
+            builder.AddComponentParameter(10, "ValueChanged", EventCallback.Factory.Create<string>(this, value => SearchWord = value));
             builder.AddComponentParameter(11, "ValueExpression", (Expression<Func<string>>)(() => SearchWord));
             builder.CloseComponent();
             builder.CloseElement();
