@@ -1560,9 +1560,9 @@ namespace JalveTec.RxComponents.Component
                         {
                             if (IsNumber(propValue))
                             {
-                                var v1 = Convert.ToDouble(propValue);
-                                var v2 = Convert.ToDouble(item.Value);
-                                if (v1 > v2)
+                                var rowValue = Convert.ToDouble(propValue);
+                                var filterValue = Convert.ToDouble(item.Value);
+                                if (rowValue > filterValue)
                                     this.ItemsSource.Add(vModel);
                             }
 
@@ -1821,12 +1821,12 @@ namespace JalveTec.RxComponents.Component
 
             ItemsSource.Remove(args.Item);
 
-            var ApTo = ItemsSource.IndexOf(args.DestinationItem);
+            var insertIndex = ItemsSource.IndexOf(args.DestinationItem);
             if (args.DropPosition == GridRowDropPosition.After)
             {
-                ApTo++;
+                insertIndex++;
             }
-            ItemsSource.Insert(ApTo, args.Item);
+            ItemsSource.Insert(insertIndex, args.Item);
 
             if (this._OnDraggableChanged.HasDelegate)
             {
@@ -2402,11 +2402,11 @@ namespace JalveTec.RxComponents.Component
                         {
                             if (this.EditMode && column.Gc_ReadOnly == false)
                             {
-                                string _css2 = $"rxEditCell text text-dark h-30px rounded-1 rs-cell-tooltip {column.Gc_Background}";
+                                string textBoxClass = $"rxEditCell text text-dark h-30px rounded-1 rs-cell-tooltip {column.Gc_Background}";
                                 __builder.OpenComponent<Telerik.Blazor.Components.TelerikTextBox>(0);
                                 __builder.AddAttribute(1, "Value", propValue?.ToString());
                                 __builder.AddAttribute(2, "Enabled", enabled);
-                                __builder.AddAttribute(3, "Class", _css2);
+                                __builder.AddAttribute(3, "Class", textBoxClass);
                                 __builder.AddAttribute(5, "ValueChanged", EventCallback.Factory.Create<string>(this, (string val) => _StringValueChangedHandler(propertyInfo, context, val, path)));
                                 __builder.CloseComponent();
                             }
@@ -2753,7 +2753,7 @@ namespace JalveTec.RxComponents.Component
                         __builder.AddAttribute(15, "Enabled", enabled);
                         __builder.AddAttribute(16, "Value", propValue);
                         __builder.AddAttribute(17, "ValueChanged", EventCallback.Factory.Create<object>(this, (object val) => _DecimalValueChangedHandler(propertyInfo, context, val, path)));
-                        __builder.AddAttribute(32, "Min", (object)0);
+                        __builder.AddAttribute(32, "Min", 0);
                         __builder.AddAttribute(33, "class", @$"rxEditCell");
                         __builder.CloseComponent();
 
