@@ -352,7 +352,7 @@ namespace JalveTec.RxComponents.Component
 				}
 				else
 				{
-					object tmpContext = (object)context;
+					object tmpContext = context;
 					int i = 0;
 					foreach (var prpPath in properties)
 					{
@@ -570,7 +570,7 @@ namespace JalveTec.RxComponents.Component
 			TItem model = (TItem)args.Item;
 			// IndexOf returns -1 when the clicked item is not in ItemsSource.
 			SelectedRowIndex = ItemsSource.IndexOf(model);
-			OnRowClick_Event?.Invoke((TItem)(object)model);
+			OnRowClick_Event?.Invoke(model);
 			// A click replaces the selection with the single clicked row, even when
 			// multi-selection was requested.
 			AddToSelectedCollection(model);
@@ -634,10 +634,10 @@ namespace JalveTec.RxComponents.Component
 		/// </summary>
 		public void AddToSelectedCollection(TItem item)
 		{
-			List<TItem> numbers = new List<TItem>();
-			numbers.Add(item);
+			List<TItem> selection = new List<TItem>();
+			selection.Add(item);
 			SelectedItemss = new List<TItem>();
-			SelectedItemss = numbers;
+			SelectedItemss = selection;
 		}
 
 		public void UpdateItem(GridCommandEventArgs args)
