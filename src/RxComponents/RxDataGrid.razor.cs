@@ -87,7 +87,7 @@ public class RxDataGrid : ComponentBase
         builder.CloseElement();
         builder.OpenElement(39, "thead");
         builder.AddContent(40, ThGroupHeaderRender());
-        builder.AddContent(42, ThreadsRender());
+        builder.AddContent(42, ThColumnHeaderRender());
         builder.CloseElement();
         builder.CloseElement();
         builder.CloseElement();
@@ -159,7 +159,7 @@ public class RxDataGrid : ComponentBase
         builder.CloseElement();
     };
 
-    RenderFragment ThreadsRender() => builder =>
+    RenderFragment ThColumnHeaderRender() => builder =>
     {
         if (ColumnsSource == null)
             return;
@@ -334,7 +334,7 @@ public class RxDataGrid : ComponentBase
                         // the work grows with the square of the row count. Values that do not
                         // parse as decimal count as 0.
                         cellData.TotalSum = ItemsSource.Sum((object x) =>
-                            decimal.TryParse(((object)EntityHelper.GetPropValue(x, column.FieldName))?.ToString(), out decimal num) ? num : 0m);
+                            decimal.TryParse(EntityHelper.GetPropValue(x, column.FieldName)?.ToString(), out decimal num) ? num : 0m);
                     }
                     extraData.Add(cellData);
                 }
@@ -1121,11 +1121,9 @@ public class RxDataGrid : ComponentBase
         {
             // The page count rounds up: 45 items at 20 per page gives 3 pages. With no items it is
             // 0, which PageIndex never equals, so the total row is not drawn.
-            double ft = (double)Total / (double)_PageSize;
+            double pages = (double)Total / _PageSize;
 
-            int ptx = (int)Math.Ceiling(ft);
-
-            return ptx;
+            return (int)Math.Ceiling(pages);
         }
     }
 
@@ -1620,18 +1618,18 @@ public class RxDataGrid : ComponentBase
 
                 if (CellValueChanged != null)
                 {
-                    var args1 = new JalveTec.RsComponent.CellEventArgs();
-                    args1.CellValueState = new JalveTec.RsComponent.CellValueState()
+                    var cellEventArgs = new JalveTec.RsComponent.CellEventArgs();
+                    cellEventArgs.CellValueState = new JalveTec.RsComponent.CellValueState()
                     {
                         OldValue = old_value,
                         NewValue = item_val,
                         RowItem = row_item,
                         Column = column,
                     };
-                    args1.Column = column;
-                    args1.Item = row_item;
+                    cellEventArgs.Column = column;
+                    cellEventArgs.Item = row_item;
 
-                    CellValueChanged(args1);
+                    CellValueChanged(cellEventArgs);
                 }
             }
 
@@ -2173,8 +2171,8 @@ public class RxDataGrid : ComponentBase
                         if (f.ColumnType.Gc_Code_IsCodeBind)
                         {
                             var groupCodeItem = AppCommon.CodeItems.Where(x => x.GroupCode == f.ColumnType.Gc_Code_Value).Where(x => x.CodeValue == $"{item_val}").FirstOrDefault();
-                            var rs_bool = groupCodeItem?.CodeName.IsNullOrEmpty("").Contains((string)f.Value, StringComparison.OrdinalIgnoreCase);
-                            if (rs_bool != null && (bool)rs_bool)
+                            var codeNameMatches = groupCodeItem?.CodeName.IsNullOrEmpty("").Contains((string)f.Value, StringComparison.OrdinalIgnoreCase);
+                            if (codeNameMatches != null && (bool)codeNameMatches)
                             {
                                 if (isUpdate == false)
                                     isUpdate = true;
