@@ -155,8 +155,7 @@ public class BaseComponent : Microsoft.AspNetCore.Components.ComponentBase, IAsy
     {
         try
         {
-            var isLoaded = await JS.InvokeAsync<bool>("loadScript", path);
-            return isLoaded;
+            return await JS.InvokeAsync<bool>("loadScript", path);
         }
         catch (Exception ex)
         {
@@ -203,8 +202,7 @@ public class BaseComponent : Microsoft.AspNetCore.Components.ComponentBase, IAsy
             var request = HttpContextAccessor.HttpContext;
             // A request whose Accept header contains text/html is treated as the prerender page
             // request.
-            var isPrerendering = request == null ? false : request.Request.Headers["Accept"].ToString().Contains("text/html");
-            return isPrerendering;
+            return request == null ? false : request.Request.Headers["Accept"].ToString().Contains("text/html");
         }
         catch (Exception)
         {
