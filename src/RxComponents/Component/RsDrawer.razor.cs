@@ -232,7 +232,7 @@ namespace JalveTec.RxComponents.Component
                 // awaited, so first render does not block. Any exception is swallowed, and Show,
                 // Hide and Toggle called before init finishes reach a drawer that is not yet set
                 // up.
-                var _tTask = Task.Run(async () =>
+                _ = Task.Run(async () =>
                 {
                     try
                     {
