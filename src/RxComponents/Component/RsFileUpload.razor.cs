@@ -383,7 +383,7 @@ namespace JalveTec.RxComponents.Component
                 try
                 {
 
-                    var afterTask = await JS.TryInvokeAsync<bool>(AppDataSvc.LoginInfo, "stopVideo","videoFeed");
+                    await JS.TryInvokeAsync<bool>(AppDataSvc.LoginInfo, "stopVideo","videoFeed");
                     
                 }
                 catch (Exception ex)
