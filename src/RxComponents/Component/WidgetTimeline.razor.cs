@@ -149,7 +149,7 @@ namespace JalveTec.RxComponents.Component
                         // Whole days elapsed over whole days planned, truncated: started 3 days
                         // ago on a 10-day task gives "30%". A span under one day counts as one
                         // day, so such a task shows "0%".
-                        progress = Math.Truncate((double)((DateTime.Now - todo.FrDate).Days / (double)Math.Max(DateDiff.Days, 1) * 100 )).ToString() + "%" ;
+                        progress = Math.Truncate((DateTime.Now - todo.FrDate).Days / (double)Math.Max(DateDiff.Days, 1) * 100 ).ToString() + "%" ;
                         progresscolor = "primary";
                     }
                 }
