@@ -91,8 +91,6 @@ public partial class RsGantt:ComponentBase
     /// </summary>
     public RenderFragment<object> _Bind_ColumnTemplate(EntityFieldDetail column) => context => builder =>
     {
-        var row = context;
-        
         ColumnTextAlign columnTextAlign = ColumnTextAlign.Center;
         
         
