@@ -5,7 +5,7 @@ namespace JalveTec.Dev.DEV.RxGridDemo
 {
     /// <summary>
     /// Bindable grid row: every setter below stores the new value first and only then calls
-    /// __n07f2e0d28ba9804aacadc75f with the matching ys member, so anything reacting to that call
+    /// OnPropertyChanged with the matching SampleDataChangeArgs member, so anything reacting to that call
     /// reads the updated value. A setter given a value equal to the current one stores nothing and
     /// calls nothing, which keeps repeated assignments from a grid edit from causing extra
     /// refreshes.
@@ -19,7 +19,7 @@ namespace JalveTec.Dev.DEV.RxGridDemo
             {
                 // Integer fields compare by value; setting 0 on a new instance is a no-op because
                 // the backing field already starts at 0.
-                if (_itemId != value) { _itemId = value; __n07f2e0d28ba9804aacadc75f(ys.ItemID); }
+                if (_itemId != value) { _itemId = value; OnPropertyChanged(SampleDataChangeArgs.ItemID); }
             }
         }
         public string ItemCode
@@ -30,7 +30,7 @@ namespace JalveTec.Dev.DEV.RxGridDemo
                 // Strings compare ordinally, so "abc" replacing "ABC" counts as a change and
                 // raises the call, while a null replaced by null does not; null and an empty
                 // string are treated as different values.
-                if (!string.Equals(_itemCode, value, global::System.StringComparison.Ordinal)) { _itemCode = value; __n07f2e0d28ba9804aacadc75f(ys.ItemCode); }
+                if (!string.Equals(_itemCode, value, global::System.StringComparison.Ordinal)) { _itemCode = value; OnPropertyChanged(SampleDataChangeArgs.ItemCode); }
             }
         }
         public string ItemName
@@ -38,7 +38,7 @@ namespace JalveTec.Dev.DEV.RxGridDemo
             get => _itemName;
             set
             {
-                if (!string.Equals(_itemName, value, global::System.StringComparison.Ordinal)) { _itemName = value; __n07f2e0d28ba9804aacadc75f(ys.ItemName); }
+                if (!string.Equals(_itemName, value, global::System.StringComparison.Ordinal)) { _itemName = value; OnPropertyChanged(SampleDataChangeArgs.ItemName); }
             }
         }
         public object Item
@@ -49,7 +49,7 @@ namespace JalveTec.Dev.DEV.RxGridDemo
                 // object.Equals returns true when both sides are null and otherwise defers to the
                 // stored value's own Equals, so two distinct instances that compare equal replace
                 // nothing and raise nothing.
-                if (!object.Equals(_item, value)) { _item = value; __n07f2e0d28ba9804aacadc75f(ys.Item); }
+                if (!object.Equals(_item, value)) { _item = value; OnPropertyChanged(SampleDataChangeArgs.Item); }
             }
         }
         public int Index
@@ -57,7 +57,7 @@ namespace JalveTec.Dev.DEV.RxGridDemo
             get => _index;
             set
             {
-                if (_index != value) { _index = value; __n07f2e0d28ba9804aacadc75f(ys.Index); }
+                if (_index != value) { _index = value; OnPropertyChanged(SampleDataChangeArgs.Index); }
             }
         }
         public string KoreaName
@@ -66,8 +66,8 @@ namespace JalveTec.Dev.DEV.RxGridDemo
             set
             {
                 // Follows the same ordinal rule as ItemCode; any other property added here needs
-                // its own ys member passed to the call, or screens bound to it will not refresh.
-                if (!string.Equals(_koreaName, value, global::System.StringComparison.Ordinal)) { _koreaName = value; __n07f2e0d28ba9804aacadc75f(ys.KoreaName); }
+                // its own SampleDataChangeArgs member passed to the call, or screens bound to it will not refresh.
+                if (!string.Equals(_koreaName, value, global::System.StringComparison.Ordinal)) { _koreaName = value; OnPropertyChanged(SampleDataChangeArgs.KoreaName); }
             }
         }
         public string KWord
@@ -75,7 +75,7 @@ namespace JalveTec.Dev.DEV.RxGridDemo
             get => _kWord;
             set
             {
-                if (!string.Equals(_kWord, value, global::System.StringComparison.Ordinal)) { _kWord = value; __n07f2e0d28ba9804aacadc75f(ys.KWord); }
+                if (!string.Equals(_kWord, value, global::System.StringComparison.Ordinal)) { _kWord = value; OnPropertyChanged(SampleDataChangeArgs.KWord); }
             }
         }
         public string Name
@@ -83,7 +83,7 @@ namespace JalveTec.Dev.DEV.RxGridDemo
             get => _name;
             set
             {
-                if (!string.Equals(_name, value, global::System.StringComparison.Ordinal)) { _name = value; __n07f2e0d28ba9804aacadc75f(ys.Name); }
+                if (!string.Equals(_name, value, global::System.StringComparison.Ordinal)) { _name = value; OnPropertyChanged(SampleDataChangeArgs.Name); }
             }
         }
         public string Color
@@ -91,7 +91,7 @@ namespace JalveTec.Dev.DEV.RxGridDemo
             get => _color;
             set
             {
-                if (!string.Equals(_color, value, global::System.StringComparison.Ordinal)) { _color = value; __n07f2e0d28ba9804aacadc75f(ys.Color); }
+                if (!string.Equals(_color, value, global::System.StringComparison.Ordinal)) { _color = value; OnPropertyChanged(SampleDataChangeArgs.Color); }
             }
         }
         public string Industry
@@ -99,19 +99,19 @@ namespace JalveTec.Dev.DEV.RxGridDemo
             get => _industry;
             set
             {
-                if (!string.Equals(_industry, value, global::System.StringComparison.Ordinal)) { _industry = value; __n07f2e0d28ba9804aacadc75f(ys.Industry); }
+                if (!string.Equals(_industry, value, global::System.StringComparison.Ordinal)) { _industry = value; OnPropertyChanged(SampleDataChangeArgs.Industry); }
             }
         }
         /// <summary>
-        /// This name and the lower-case ones after it are passed on through ys unchanged, so
-        /// renaming a property without renaming its ys member breaks the pairing.
+        /// This name and the lower-case ones after it are passed on through SampleDataChangeArgs unchanged, so
+        /// renaming a property without renaming its SampleDataChangeArgs member breaks the pairing.
         /// </summary>
         public string country
         {
             get => _country;
             set
             {
-                if (!string.Equals(_country, value, global::System.StringComparison.Ordinal)) { _country = value; __n07f2e0d28ba9804aacadc75f(ys.country); }
+                if (!string.Equals(_country, value, global::System.StringComparison.Ordinal)) { _country = value; OnPropertyChanged(SampleDataChangeArgs.country); }
             }
         }
         public string cityPrefix
@@ -119,7 +119,7 @@ namespace JalveTec.Dev.DEV.RxGridDemo
             get => _cityPrefix;
             set
             {
-                if (!string.Equals(_cityPrefix, value, global::System.StringComparison.Ordinal)) { _cityPrefix = value; __n07f2e0d28ba9804aacadc75f(ys.cityPrefix); }
+                if (!string.Equals(_cityPrefix, value, global::System.StringComparison.Ordinal)) { _cityPrefix = value; OnPropertyChanged(SampleDataChangeArgs.cityPrefix); }
             }
         }
         public string citySuffix
@@ -127,7 +127,7 @@ namespace JalveTec.Dev.DEV.RxGridDemo
             get => _citySuffix;
             set
             {
-                if (!string.Equals(_citySuffix, value, global::System.StringComparison.Ordinal)) { _citySuffix = value; __n07f2e0d28ba9804aacadc75f(ys.citySuffix); }
+                if (!string.Equals(_citySuffix, value, global::System.StringComparison.Ordinal)) { _citySuffix = value; OnPropertyChanged(SampleDataChangeArgs.citySuffix); }
             }
         }
         public string secondaryAddress
@@ -135,7 +135,7 @@ namespace JalveTec.Dev.DEV.RxGridDemo
             get => _secondaryAddress;
             set
             {
-                if (!string.Equals(_secondaryAddress, value, global::System.StringComparison.Ordinal)) { _secondaryAddress = value; __n07f2e0d28ba9804aacadc75f(ys.secondaryAddress); }
+                if (!string.Equals(_secondaryAddress, value, global::System.StringComparison.Ordinal)) { _secondaryAddress = value; OnPropertyChanged(SampleDataChangeArgs.secondaryAddress); }
             }
         }
         public string usCity
@@ -143,7 +143,7 @@ namespace JalveTec.Dev.DEV.RxGridDemo
             get => _usCity;
             set
             {
-                if (!string.Equals(_usCity, value, global::System.StringComparison.Ordinal)) { _usCity = value; __n07f2e0d28ba9804aacadc75f(ys.usCity); }
+                if (!string.Equals(_usCity, value, global::System.StringComparison.Ordinal)) { _usCity = value; OnPropertyChanged(SampleDataChangeArgs.usCity); }
             }
         }
         public string usCounty
@@ -151,7 +151,7 @@ namespace JalveTec.Dev.DEV.RxGridDemo
             get => _usCounty;
             set
             {
-                if (!string.Equals(_usCounty, value, global::System.StringComparison.Ordinal)) { _usCounty = value; __n07f2e0d28ba9804aacadc75f(ys.usCounty); }
+                if (!string.Equals(_usCounty, value, global::System.StringComparison.Ordinal)) { _usCounty = value; OnPropertyChanged(SampleDataChangeArgs.usCounty); }
             }
         }
         public string canadianZip
@@ -159,7 +159,7 @@ namespace JalveTec.Dev.DEV.RxGridDemo
             get => _canadianZip;
             set
             {
-                if (!string.Equals(_canadianZip, value, global::System.StringComparison.Ordinal)) { _canadianZip = value; __n07f2e0d28ba9804aacadc75f(ys.canadianZip); }
+                if (!string.Equals(_canadianZip, value, global::System.StringComparison.Ordinal)) { _canadianZip = value; OnPropertyChanged(SampleDataChangeArgs.canadianZip); }
             }
         }
         public string usZip
@@ -167,7 +167,7 @@ namespace JalveTec.Dev.DEV.RxGridDemo
             get => _usZip;
             set
             {
-                if (!string.Equals(_usZip, value, global::System.StringComparison.Ordinal)) { _usZip = value; __n07f2e0d28ba9804aacadc75f(ys.usZip); }
+                if (!string.Equals(_usZip, value, global::System.StringComparison.Ordinal)) { _usZip = value; OnPropertyChanged(SampleDataChangeArgs.usZip); }
             }
         }
         public string Sport
@@ -175,7 +175,7 @@ namespace JalveTec.Dev.DEV.RxGridDemo
             get => _sport;
             set
             {
-                if (!string.Equals(_sport, value, global::System.StringComparison.Ordinal)) { _sport = value; __n07f2e0d28ba9804aacadc75f(ys.Sport); }
+                if (!string.Equals(_sport, value, global::System.StringComparison.Ordinal)) { _sport = value; OnPropertyChanged(SampleDataChangeArgs.Sport); }
             }
         }
         public string Remark
@@ -183,7 +183,7 @@ namespace JalveTec.Dev.DEV.RxGridDemo
             get => _remark;
             set
             {
-                if (!string.Equals(_remark, value, global::System.StringComparison.Ordinal)) { _remark = value; __n07f2e0d28ba9804aacadc75f(ys.Remark); }
+                if (!string.Equals(_remark, value, global::System.StringComparison.Ordinal)) { _remark = value; OnPropertyChanged(SampleDataChangeArgs.Remark); }
             }
         }
         public global::System.Nullable<global::System.DateTime> FrDate
@@ -193,7 +193,7 @@ namespace JalveTec.Dev.DEV.RxGridDemo
             {
                 // Nullable.Equals treats two nulls as equal and a null against a value as
                 // different, so clearing an already empty FrDate raises nothing.
-                if (!global::System.Nullable.Equals(_frDate, value)) { _frDate = value; __n07f2e0d28ba9804aacadc75f(ys.FrDate); }
+                if (!global::System.Nullable.Equals(_frDate, value)) { _frDate = value; OnPropertyChanged(SampleDataChangeArgs.FrDate); }
             }
         }
         public global::System.DateTime MyDate
@@ -203,7 +203,7 @@ namespace JalveTec.Dev.DEV.RxGridDemo
             {
                 // DateTime.Equals compares ticks only and ignores Kind, so replacing a local time
                 // with a UTC time that has the same ticks is not a change and raises nothing.
-                if (!global::System.DateTime.Equals(_myDate, value)) { _myDate = value; __n07f2e0d28ba9804aacadc75f(ys.MyDate); }
+                if (!global::System.DateTime.Equals(_myDate, value)) { _myDate = value; OnPropertyChanged(SampleDataChangeArgs.MyDate); }
             }
         }
         public global::System.Nullable<global::System.DateTime> ToDate
@@ -213,7 +213,7 @@ namespace JalveTec.Dev.DEV.RxGridDemo
             {
                 // Uses the same null handling as FrDate; the code does not check whether ToDate
                 // falls after FrDate.
-                if (!global::System.Nullable.Equals(_toDate, value)) { _toDate = value; __n07f2e0d28ba9804aacadc75f(ys.ToDate); }
+                if (!global::System.Nullable.Equals(_toDate, value)) { _toDate = value; OnPropertyChanged(SampleDataChangeArgs.ToDate); }
             }
         }
         public decimal Total
@@ -223,7 +223,7 @@ namespace JalveTec.Dev.DEV.RxGridDemo
             {
                 // decimal.Equals compares numeric value rather than scale, so replacing 1.0m with
                 // 1.00m raises nothing and keeps the old scale.
-                if (!decimal.Equals(_total, value)) { _total = value; __n07f2e0d28ba9804aacadc75f(ys.Total); }
+                if (!decimal.Equals(_total, value)) { _total = value; OnPropertyChanged(SampleDataChangeArgs.Total); }
             }
         }
         public decimal Price
@@ -231,7 +231,7 @@ namespace JalveTec.Dev.DEV.RxGridDemo
             get => _price;
             set
             {
-                if (!decimal.Equals(_price, value)) { _price = value; __n07f2e0d28ba9804aacadc75f(ys.Price); }
+                if (!decimal.Equals(_price, value)) { _price = value; OnPropertyChanged(SampleDataChangeArgs.Price); }
             }
         }
         public RxMES.Core.Model.MM.ItemMaster MyItem
@@ -242,7 +242,7 @@ namespace JalveTec.Dev.DEV.RxGridDemo
                 // Compared with object.Equals, so whether a different ItemMaster instance counts
                 // as a change depends on how ItemMaster defines equality; MyItemID below is stored
                 // separately and is never synced with it here.
-                if (!object.Equals(_myItem, value)) { _myItem = value; __n07f2e0d28ba9804aacadc75f(ys.MyItem); }
+                if (!object.Equals(_myItem, value)) { _myItem = value; OnPropertyChanged(SampleDataChangeArgs.MyItem); }
             }
         }
         public int MyItemID
@@ -252,7 +252,7 @@ namespace JalveTec.Dev.DEV.RxGridDemo
             {
                 // Nothing ties this to MyItem; callers must update the two together if they need
                 // them to agree.
-                if (_myItemId != value) { _myItemId = value; __n07f2e0d28ba9804aacadc75f(ys.MyItemID); }
+                if (_myItemId != value) { _myItemId = value; OnPropertyChanged(SampleDataChangeArgs.MyItemID); }
             }
         }
 

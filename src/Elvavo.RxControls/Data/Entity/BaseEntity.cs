@@ -49,9 +49,9 @@ namespace Elvavo.RxControls.Data.Entity
         }
 
         /// <summary>
-        /// 생성된 속성 코드(ys 캐시의 인자)가 부르는 알림 메서드.
+        /// 생성된 속성 코드(미리 만든 PropertyChangedEventArgs)가 부르는 알림 메서드.
         /// </summary>
-        protected void __n07f2e0d28ba9804aacadc75f(PropertyChangedEventArgs e)
+        protected void OnPropertyChanged(PropertyChangedEventArgs e)
         {
             PropertyChanged?.Invoke(this, e);
         }

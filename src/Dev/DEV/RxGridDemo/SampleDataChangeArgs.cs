@@ -5,7 +5,7 @@ namespace JalveTec.Dev.DEV.RxGridDemo
     /// <summary>
     /// SampleData 속성 알림 인자 캐시: 속성마다 PropertyChangedEventArgs 하나를 만들어 두고 다시 씁니다.
     /// </summary>
-    internal static class ys
+    internal static class SampleDataChangeArgs
     {
         internal static readonly PropertyChangedEventArgs ItemID = new PropertyChangedEventArgs("ItemID");
         internal static readonly PropertyChangedEventArgs ItemCode = new PropertyChangedEventArgs("ItemCode");
