@@ -116,7 +116,7 @@ namespace JalveTec.RxComponents._2024._01
         /// </summary>
         private int _selectedIndex = -1;        // Default: no selection
         private string? _previousDisplay = null; // 유효성 검사에 사용할 이전 값
-        private string _focused_text_text = string.Empty;
+        private string _focusedText = string.Empty;
         private bool _isCarbon = false;
         private bool _IsFilterSelected = false;
         /// <summary>
@@ -361,7 +361,7 @@ namespace JalveTec.RxComponents._2024._01
                     __builder2.AddComponentParameter(92, "Columns", ViewModel.Columns);
                     __builder2.AddComponentParameter(93, "PageSize", 50);
                     __builder2.AddComponentParameter(94, "UsePager", true);
-                    __builder2.AddComponentReferenceCapture(95, __value => rwgrid = (RwDataGrid)__value);
+                    __builder2.AddComponentReferenceCapture(95, __value => FilterGrid = (RwDataGrid)__value);
                     __builder2.CloseComponent();
                     __builder2.CloseElement();
                     __builder2.AddMarkupContent(96, "\r\n            ");
@@ -369,10 +369,10 @@ namespace JalveTec.RxComponents._2024._01
                     __builder2.OpenElement(98, "div");
                     __builder2.AddAttribute(99, "class", "dock-bottom min-h-100px border-top border-bottom border-1 border-gray-900");
                     __builder2.OpenComponent<RwDataGrid>(100);
-                    __builder2.AddComponentParameter(101, "ItemsSource", (IEnumerable<object>)ViewModel.SelectedItems);
+                    __builder2.AddComponentParameter(101, "ItemsSource", ViewModel.SelectedItems);
                     __builder2.AddComponentParameter(102, "RowClass", "bg-light-primary");
                     __builder2.AddComponentParameter(103, "Columns", ViewModel.Columns);
-                    __builder2.AddComponentReferenceCapture(104, __value => rwgrid2 = (RwDataGrid)__value);
+                    __builder2.AddComponentReferenceCapture(104, __value => SelectedItemsGrid = (RwDataGrid)__value);
                     __builder2.CloseComponent();
                     __builder2.CloseElement();
                     __builder2.AddMarkupContent(105, "\r\n            ");
@@ -416,13 +416,13 @@ namespace JalveTec.RxComponents._2024._01
         }
 
         #region Save ComponentId
-        private RwDataGrid? rwgrid { get; set; }
-        private RwDataGrid? rwgrid2 { get; set; }
+        private RwDataGrid? FilterGrid { get; set; }
+        private RwDataGrid? SelectedItemsGrid { get; set; }
         private RwTextBox? FilterTextBox { get; set; }
 
         private async void FiterWindowSearch()
         {
-            await rwgrid.DataBind(new RwGridDataBindOptions() { FilterString = ViewModel.Search });
+            await FilterGrid.DataBind(new RwGridDataBindOptions() { FilterString = ViewModel.Search });
         }
 
         private async void OnFilterWindowOpen()
@@ -439,11 +439,11 @@ namespace JalveTec.RxComponents._2024._01
             Console.WriteLine("FilterTextBoxOnkeyDown " + e.Key);
             if (e.Key == "ArrowDown")
             {
-                rwgrid.MoveDown();
+                FilterGrid.MoveDown();
             }
             else if (e.Key == "ArrowUp")
             {
-                rwgrid.MoveUp();
+                FilterGrid.MoveUp();
             }
             await InvokeAsync(StateHasChanged);
         }
@@ -452,11 +452,11 @@ namespace JalveTec.RxComponents._2024._01
             Console.WriteLine(" FilterTextBoxOnkeyUp " + e.Key);
             if (e.Key == "Enter")
             {
-                if (rwgrid?.SelectedItem != null)
+                if (FilterGrid?.SelectedItem != null)
                 {
                     // 기존 대상이 아니면 선택된 대상을 다시 검색대상으로 넘기고
                     // 원하는 대상이 발견되면 Enter를 치면 대상이 선택되며 종료
-                    if (rwgrid.SelectedItem == ViewModel.SelectedItems.FirstOrDefault())
+                    if (FilterGrid.SelectedItem == ViewModel.SelectedItems.FirstOrDefault())
                     {
                         FilterWindow.Close();
                         await SelectOption(ViewModel.SelectedItems.FirstOrDefault());
@@ -470,8 +470,8 @@ namespace JalveTec.RxComponents._2024._01
                     else
                     {
                         ViewModel.SelectedItems.Clear();
-                        ViewModel.SelectedItems.Add(rwgrid.SelectedItem);
-                        await rwgrid2.DataBind(null);
+                        ViewModel.SelectedItems.Add(FilterGrid.SelectedItem);
+                        await SelectedItemsGrid.DataBind(null);
                         await InvokeAsync(StateHasChanged);
                     }
                 }
@@ -479,7 +479,7 @@ namespace JalveTec.RxComponents._2024._01
             else if (e.Key == "Escape")
             {
                 ViewModel.SelectedItems.Clear();
-                await rwgrid2.DataBind(null);
+                await SelectedItemsGrid.DataBind(null);
                 await InvokeAsync(StateHasChanged);
             }
         }
@@ -500,7 +500,7 @@ namespace JalveTec.RxComponents._2024._01
         {
             ViewModel.SelectedItems.Clear();
             ViewModel.SelectedItems.Add(e.Item);
-            await rwgrid2.DataBind(null);
+            await SelectedItemsGrid.DataBind(null);
             await InvokeAsync(StateHasChanged);
         }
         #endregion
@@ -513,7 +513,7 @@ namespace JalveTec.RxComponents._2024._01
                 _IsFilterSelected = false;
                 return;
             }
-            _focused_text_text = _selectedDisplay;
+            _focusedText = _selectedDisplay;
             // show the options container unless in grid cell mode
             await UpdateOptionsPosition();
             if (!GridCellMode)
@@ -537,7 +537,6 @@ namespace JalveTec.RxComponents._2024._01
             if (ItemsSource == null) return;
             // **검색 조건 준비**
             var keywords = new List<string>();
-            keywords.Clear();
             // Initial-only input is split on spaces, and each word is reduced to its initials.
             // Empty or all-space input yields no keywords at all. With no keywords, the All check
             // below passes for every item, so the whole ItemsSource is shown.
@@ -602,7 +601,7 @@ namespace JalveTec.RxComponents._2024._01
             InternalCloseOptions();
             // If the text is unchanged since focus, or is the display of the item just chosen
             // (a click or Enter on an option), the current selection is kept without re-matching.
-            if (_focused_text_text == _selectedDisplay || (_selectedItem != null && _selectedDisplay == GetDisplayValue(_selectedItem)))
+            if (_focusedText == _selectedDisplay || (_selectedItem != null && _selectedDisplay == GetDisplayValue(_selectedItem)))
             {
                 // 이전 값과 비교하여서 입력된 값이 있는지 확인함
                 return;
@@ -649,7 +648,7 @@ namespace JalveTec.RxComponents._2024._01
                 }
                 // 선택된 대상이 발견되고 TextBox에 값이 변경된 경우 OnKeyDown을 진행하지 않음
                 // 현재 텍스트 값이 포커스시 저장해 놓은 값과 같은 경우 KeyUp을 수행하지 않음
-                if (_selectedItem != null && _focused_text_text == _selectedDisplay)
+                if (_selectedItem != null && _focusedText == _selectedDisplay)
                 {
                     return;
                 }
@@ -658,7 +657,7 @@ namespace JalveTec.RxComponents._2024._01
                 {
                     this.ShowOptions = true;
                 }
-                else if (e.Key == "Enter" && this._focused_text_text == string.Empty) // 엔터인 경우 항목 수정 안할경우는 
+                else if (e.Key == "Enter" && this._focusedText == string.Empty) // 엔터인 경우 항목 수정 안할경우는 
                 {
                     this.ShowOptions = false;
                 }
@@ -680,8 +679,7 @@ namespace JalveTec.RxComponents._2024._01
 
         private async Task TextBox_OnKeyDown(KeyboardEventArgs e)
         {
-            var key = e.Key; // e.key 값 추출
-            switch (key)
+            switch (e.Key)
             {
                 case "ArrowDown":
                     // The index is clamped to the last option. With no options, Count - 1 is -1,
@@ -878,11 +876,10 @@ namespace JalveTec.RxComponents._2024._01
         {
             // 선택된 대상을 찾고 selectedItem을 설정,ControlLabel
             var source_selectedvalue = ItemSource.GetPropValue(this.Path);
-            var local_selectedvalue = _selectedValue;
             // The display is rebuilt only when the bound record's value differs from the last
             // known value. This keeps text the user is typing from being overwritten on every
             // parameter update.
-            if (EntityHelper.ValueEquals(source_selectedvalue, local_selectedvalue) == false)
+            if (EntityHelper.ValueEquals(source_selectedvalue, _selectedValue) == false)
             {
                 var selectedItem = FindItemByValue(source_selectedvalue);
                 this._selectedItem = selectedItem;
