@@ -96,7 +96,7 @@ public class InputRuleTests
         Assert.False(await form.InvokeAsync(() => form.Instance.Validation()));
 
         // 스크립트가 실패해도 기록의 값은 보이고 오류 로그에 사용자와 함께 남는다
-        Assert.Equal("볼트", box.Find("input").GetAttribute("value"));
+        box.WaitForAssertion(() => Assert.Equal("볼트", box.Find("input").GetAttribute("value")), TimeSpan.FromSeconds(3));
         List<ErrorRow> rows = null;
         await RxTestContext.Until(async () => (rows = await AppCommon.CreateDac().ExecuteModels<ErrorRow>(
             "SELECT `UserID`, `Message` FROM `BASE_ErrorLog` WHERE `Message` LIKE @m ORDER BY `UserID` DESC",
