@@ -267,7 +267,7 @@ namespace JalveTec.RxComponents.C2024_01
             else if (item.Gubun == "GlobalFilter")
             {
                 _globalFilterString = string.Empty;
-                _itemSource.SearchText = string.Empty;
+                _searchState.SearchText = string.Empty;
             }
             else if (item.Gubun == "Groups")
             {
@@ -305,14 +305,14 @@ namespace JalveTec.RxComponents.C2024_01
         {
             // This is the debounce. Each keystroke cancels the previous delay, so only text left
             // unchanged for 500 ms causes a rebind. Typing "abc" quickly binds once, for "abc".
-            _itemSource.SearchCts?.Cancel();
-            _itemSource.SearchCts = new CancellationTokenSource();
-            _globalFilterString = _itemSource.SearchText;
+            _searchState.SearchCts?.Cancel();
+            _searchState.SearchCts = new CancellationTokenSource();
+            _globalFilterString = _searchState.SearchText;
 
             try
             {
                 // 일정 시간 대기 후 검색 수행 (디바운스 적용)
-                await Task.Delay(500, _itemSource.SearchCts.Token);
+                await Task.Delay(500, _searchState.SearchCts.Token);
 
                 await _DataBind();
             }
@@ -324,15 +324,15 @@ namespace JalveTec.RxComponents.C2024_01
 
         public async Task OnSearchTextClear()
         {
-            _itemSource.SearchCts?.Cancel();
-            _itemSource.SearchCts = new CancellationTokenSource();
+            _searchState.SearchCts?.Cancel();
+            _searchState.SearchCts = new CancellationTokenSource();
             _globalFilterString = "";
-            _itemSource.SearchText = "";
+            _searchState.SearchText = "";
 
             try
             {
                 // 일정 시간 대기 후 검색 수행 (디바운스 적용)
-                await Task.Delay(500, _itemSource.SearchCts.Token);
+                await Task.Delay(500, _searchState.SearchCts.Token);
 
                 await _DataBind();
             }
@@ -1710,7 +1710,7 @@ namespace JalveTec.RxComponents.C2024_01
             public CancellationTokenSource SearchCts { get; set; }
         }
 
-        private _RwGridState _itemSource { get; set; } = new _RwGridState();
+        private _RwGridState _searchState { get; set; } = new _RwGridState();
         private DotNetObjectReference<RwDataGrid> _objRef = null;
 
         public enum DataRenderingMode
