@@ -44,7 +44,7 @@ public class RwTextBox : BaseComponent
 
     #region [ :: Private Property :: ]
     private ElementReference _text { get; set; }
-    private DotNetObjectReference<RwTextBox> _new { get; set; }
+    private DotNetObjectReference<RwTextBox> _dotNetReference { get; set; }
     private object _itemSource { get; set; }
     private object _itemValue { get; set; }
     private string _oldValue { get; set; } = null;
@@ -233,11 +233,11 @@ public class RwTextBox : BaseComponent
             // A new id is made after the first render, so the rendered id/for/name values change
             // on the next render.
             _uniqueName = Guid.NewGuid().ToString();
-            _new = DotNetObjectReference.Create(this);
+            _dotNetReference = DotNetObjectReference.Create(this);
             if (RwTextBoxType.RadioGroup == Type) { }
             // Passes the element and a .NET reference so the browser script can call
             // UI_To_ItemValue back.
-            await JS.TryInvokeVoidAsync("rwtext_init", _text, _new);
+            await JS.TryInvokeVoidAsync("rwtext_init", _text, _dotNetReference);
             await ItemValue_To_UI();
         }
     }
