@@ -128,7 +128,7 @@ namespace JalveTec.RxComponents.C2024_01
                 __builder.AddAttribute(35, "class", $"autocomplete-container autocomplete-tagify d-flex flex-row gap-1 flex-wrap align-items-center {this.Class}");
                 __builder.AddAttribute(36, "onclick", "javascript:findInputControl(this);");
                 
-                int? nullable = SelectedItems?.Count;
+                int? selectedCount = SelectedItems?.Count;
                 if (SelectedItems != null && SelectedItems.Count > 0)
                 {
                     foreach (var item in SelectedItems)
@@ -161,7 +161,7 @@ namespace JalveTec.RxComponents.C2024_01
                 // Hides the typing area once the number of selected tags reaches MaxCount, which
                 // defaults to 16. When SelectedItems is null, HasValue is false, so the input
                 // stays visible.
-                __builder.AddAttribute(47, "class", $"input-container flex-grow-1 flex-shrink-1 w-100px {this.inputClass} {(nullable.GetValueOrDefault() >= this.MaxCount & nullable.HasValue ? "d-none" : "")}");
+                __builder.AddAttribute(47, "class", $"input-container flex-grow-1 flex-shrink-1 w-100px {this.inputClass} {(selectedCount.GetValueOrDefault() >= this.MaxCount & selectedCount.HasValue ? "d-none" : "")}");
                 __builder.AddAttribute(48, "onfocusin", EventCallback.Factory.Create<FocusEventArgs>(this, HandleFocus));
                 __builder.AddAttribute(49, "onfocusout", EventCallback.Factory.Create<FocusEventArgs>(this, HandleFocusOut));
                 __builder.AddElementReferenceCapture(50, (Action<ElementReference>)(__value => this.containerRef = __value));
@@ -1189,18 +1189,17 @@ namespace JalveTec.RxComponents.C2024_01
         private async Task SelectItem(object item)
         {
             Console.WriteLine("SelectItem called");
-            var ds = this.SelectedItems;
 
             // The single modes replace the selection. The multiple modes only append items that
             // are not already selected.
             if (this.Mode == SelectionMode.SingleTagify || Mode == SelectionMode.Single || Mode == SelectionMode.SingleSelector)
             {
-                ds.Clear(); // 단일 선택 모드에서는 기존 선택을 초기화
-                ds.Add(item);                
+                SelectedItems.Clear(); // 단일 선택 모드에서는 기존 선택을 초기화
+                SelectedItems.Add(item);                
             }
             else if (!SelectedItems.Contains(item))
             {
-                ds.Add(item);
+                SelectedItems.Add(item);
             }
 
             await UI_To_ItemValue();
