@@ -507,7 +507,7 @@ namespace JalveTec.RxComponents.C2024_01
                     __builder2.AddComponentParameter(200, "Columns", ViewModel.Columns);
                     __builder2.AddComponentParameter(201, "PageSize", 50);
                     __builder2.AddComponentParameter(202, "UsePager", true);
-                    __builder2.AddComponentReferenceCapture(203, __value => { rwgrid = (RwDataGrid)__value; });
+                    __builder2.AddComponentReferenceCapture(203, __value => { FilterGrid = (RwDataGrid)__value; });
                     __builder2.CloseComponent();
                     __builder2.CloseElement();
                     __builder2.AddMarkupContent(204, "\r\n            ");
@@ -518,7 +518,7 @@ namespace JalveTec.RxComponents.C2024_01
                     __builder2.AddComponentParameter(209, "ItemsSource", ViewModel.SelectedItems);
                     __builder2.AddComponentParameter(210, "RowClass", "bg-light-primary");
                     __builder2.AddComponentParameter(211, "Columns", ViewModel.Columns);
-                    __builder2.AddComponentReferenceCapture(212, __value => { rwgrid2 = (RwDataGrid)__value; });
+                    __builder2.AddComponentReferenceCapture(212, __value => { FilterSelectedGrid = (RwDataGrid)__value; });
                     __builder2.CloseComponent();
                     __builder2.CloseElement();
                     __builder2.AddMarkupContent(213, "\r\n            ");
@@ -1275,13 +1275,13 @@ namespace JalveTec.RxComponents.C2024_01
         private bool _useFilterWindow = false;
 
         private RwWindow FilterWindow { get; set; }
-        private RwDataGrid rwgrid { get; set; }
-        private RwDataGrid rwgrid2 { get; set; }
+        private RwDataGrid FilterGrid { get; set; }
+        private RwDataGrid FilterSelectedGrid { get; set; }
         private RwTextBox FilterTextBox { get; set; }
        
         private  async void FiterWindowSearch()
         {
-            await rwgrid.DataBind(new RwGridDataBindOptions() {FilterString = this.ViewModel.Search });
+            await FilterGrid.DataBind(new RwGridDataBindOptions() {FilterString = this.ViewModel.Search });
         }
 
         private async void OnFilterWindowOpen()
@@ -1301,11 +1301,11 @@ namespace JalveTec.RxComponents.C2024_01
 
             if (e.Key == "ArrowDown")
             {
-                this.rwgrid.MoveDown();
+                this.FilterGrid.MoveDown();
             }
             else if (e.Key == "ArrowUp")
             {
-                this.rwgrid.MoveUp();
+                this.FilterGrid.MoveUp();
             }
 
             await this.InvokeAsync(StateHasChanged);
@@ -1317,11 +1317,11 @@ namespace JalveTec.RxComponents.C2024_01
 
             if (e.Key == "Enter")
             {
-                if (this.rwgrid?.SelectedItem != null)
+                if (this.FilterGrid?.SelectedItem != null)
                 {
                     // Pressing Enter on the row that is already staged first confirms it and
                     // closes the window. Pressing Enter on any other row stages that row instead.
-                    if (this.rwgrid.SelectedItem == this.ViewModel.SelectedItems.FirstOrDefault())
+                    if (this.FilterGrid.SelectedItem == this.ViewModel.SelectedItems.FirstOrDefault())
                     {
                         this.FilterWindow.Close();
                         await SelectItem(this.ViewModel.SelectedItems.FirstOrDefault());
@@ -1331,7 +1331,7 @@ namespace JalveTec.RxComponents.C2024_01
                     }
                     else
                     {
-                        this.AddFilterSelectedItem(this.rwgrid.SelectedItem);
+                        this.AddFilterSelectedItem(this.FilterGrid.SelectedItem);
                     }
                 }
             }
@@ -1344,7 +1344,7 @@ namespace JalveTec.RxComponents.C2024_01
                 if (last_item != null)
                 {
                     this.ViewModel.SelectedItems.Remove(last_item);
-                    await this.rwgrid2.DataBind();
+                    await this.FilterSelectedGrid.DataBind();
                     await this.InvokeAsync(StateHasChanged);
                 }               
                 
@@ -1372,14 +1372,14 @@ namespace JalveTec.RxComponents.C2024_01
             if (Mode == SelectionMode.SingleTagify || Mode == SelectionMode.Single)
             {
                 this.ViewModel.SelectedItems.Clear();
-                this.ViewModel.SelectedItems.Add(this.rwgrid.SelectedItem);
-                await this.rwgrid2.DataBind();
+                this.ViewModel.SelectedItems.Add(this.FilterGrid.SelectedItem);
+                await this.FilterSelectedGrid.DataBind();
                 await this.InvokeAsync(StateHasChanged);
             }
             else
             {
-                this.ViewModel.SelectedItems.Add(this.rwgrid.SelectedItem);
-                await this.rwgrid2.DataBind();
+                this.ViewModel.SelectedItems.Add(this.FilterGrid.SelectedItem);
+                await this.FilterSelectedGrid.DataBind();
                 await this.InvokeAsync(StateHasChanged);
             }
         }
@@ -1389,7 +1389,7 @@ namespace JalveTec.RxComponents.C2024_01
             // Clicking a cell replaces the staged rows with that single row in every mode.
             this.ViewModel.SelectedItems.Clear();
             this.ViewModel.SelectedItems.Add(e.Item);
-            await this.rwgrid2.DataBind();
+            await this.FilterSelectedGrid.DataBind();
             await this.InvokeAsync(StateHasChanged);        
         }
         #endregion Filter Window
