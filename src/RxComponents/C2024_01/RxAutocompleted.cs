@@ -61,7 +61,7 @@ namespace JalveTec.RxComponents.C2024_01
                 __builder.AddAttribute(13, "class", $"input-container {inputClass}");
                 __builder.AddAttribute(14, "onfocusin", EventCallback.Factory.Create<FocusEventArgs>(this, HandleFocus));
                 __builder.AddAttribute(15, "onfocusout", EventCallback.Factory.Create<FocusEventArgs>(this, HandleFocusOut));
-                __builder.AddElementReferenceCapture(16, (Action<ElementReference>)(__value => this.containerRef = __value));
+                __builder.AddElementReferenceCapture(16, __value => this.containerRef = __value);
                 if (!Readonly && UseInput)
                 {
                     __builder.OpenElement(17, "input");
@@ -74,10 +74,10 @@ namespace JalveTec.RxComponents.C2024_01
                     __builder.AddAttribute(20, "placeholder", "Search items...");
                     __builder.AddAttribute(21, "class", "autocomplete-input");                    
                     __builder.AddAttribute(22, "value", BindConverter.FormatValue(this.inputValue));
-                    __builder.AddAttribute(23, "oninput", EventCallback.Factory.CreateBinder<string>(this, (Action<string>)(__value => this.inputValue = __value), this.inputValue));
+                    __builder.AddAttribute(23, "oninput", EventCallback.Factory.CreateBinder<string>(this, __value => this.inputValue = __value, this.inputValue));
                     __builder.SetUpdatesAttributeName("value");
 
-                        __builder.AddElementReferenceCapture(24, (Action<ElementReference>)(__value => _textInput = __value));
+                        __builder.AddElementReferenceCapture(24, __value => _textInput = __value);
                     __builder.CloseElement();
                 }
                 if (showLayer)
@@ -164,7 +164,7 @@ namespace JalveTec.RxComponents.C2024_01
                 __builder.AddAttribute(47, "class", $"input-container flex-grow-1 flex-shrink-1 w-100px {this.inputClass} {(selectedCount.GetValueOrDefault() >= this.MaxCount & selectedCount.HasValue ? "d-none" : "")}");
                 __builder.AddAttribute(48, "onfocusin", EventCallback.Factory.Create<FocusEventArgs>(this, HandleFocus));
                 __builder.AddAttribute(49, "onfocusout", EventCallback.Factory.Create<FocusEventArgs>(this, HandleFocusOut));
-                __builder.AddElementReferenceCapture(50, (Action<ElementReference>)(__value => this.containerRef = __value));
+                __builder.AddElementReferenceCapture(50, __value => this.containerRef = __value);
                 if (!Readonly && UseInput)
                 {
                     __builder.OpenElement(51, "input");
@@ -177,9 +177,9 @@ namespace JalveTec.RxComponents.C2024_01
                     __builder.AddAttribute(54, "placeholder", "");
                     __builder.AddAttribute(55, "class", "autocomplete-input");                    
                     __builder.AddAttribute(56, "value", BindConverter.FormatValue(this.inputValue));
-                    __builder.AddAttribute(57, "oninput", EventCallback.Factory.CreateBinder<string>(this, (Action<string>)(__value => this.inputValue = __value), this.inputValue));
+                    __builder.AddAttribute(57, "oninput", EventCallback.Factory.CreateBinder<string>(this, __value => this.inputValue = __value, this.inputValue));
                     __builder.SetUpdatesAttributeName("value");
-                        __builder.AddElementReferenceCapture(58, (Action<ElementReference>)(__value => _textInput = __value));
+                        __builder.AddElementReferenceCapture(58, __value => _textInput = __value);
                     __builder.CloseElement();
                 }
                 if (showLayer)
@@ -227,7 +227,7 @@ namespace JalveTec.RxComponents.C2024_01
                 __builder.OpenElement(69, "div");
                 __builder.AddAttribute(70, "class", $"autocomplete-container autocomplete-selector autocomplete-single-selector position-relative d-flex flex-column {Class} {(Readonly ? "disabled" : "")}");
                 __builder.AddAttribute(71, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, HandleContainerClick));
-                __builder.AddElementReferenceCapture(72, (Action<ElementReference>)(__value => containerRef = __value));
+                __builder.AddElementReferenceCapture(72, __value => containerRef = __value);
                 
                 if (!showInputContainer && SelectedItems != null && SelectedItems.Count > 0)
                 {
@@ -276,7 +276,7 @@ namespace JalveTec.RxComponents.C2024_01
                     __builder.AddAttribute(98, "value", BindConverter.FormatValue(inputValue));
                     __builder.AddAttribute(99, "oninput", EventCallback.Factory.CreateBinder<string>(this, __value => inputValue = __value, inputValue));
                     __builder.SetUpdatesAttributeName("value");
-                    __builder.AddElementReferenceCapture(100, (Action<ElementReference>)(__value => _textInput = __value));
+                    __builder.AddElementReferenceCapture(100, __value => _textInput = __value);
                     __builder.CloseElement();
                     __builder.CloseElement();
 
@@ -348,7 +348,7 @@ namespace JalveTec.RxComponents.C2024_01
                 __builder.AddAttribute(122, "class", $"input-container flex-grow-1 flex-shrink-1 {inputClass}");
                 __builder.AddAttribute(123, "onfocusin", EventCallback.Factory.Create<FocusEventArgs>(this, HandleFocus));
                 __builder.AddAttribute(124, "onfocusout", EventCallback.Factory.Create<FocusEventArgs>(this, HandleFocusOut));
-                __builder.AddElementReferenceCapture(125, (Action<ElementReference>)(__value => containerRef = __value));
+                __builder.AddElementReferenceCapture(125, __value => containerRef = __value);
                 
                 if (UseInput)
                 {
@@ -365,7 +365,7 @@ namespace JalveTec.RxComponents.C2024_01
                     __builder.AddAttribute(136, "value", BindConverter.FormatValue(inputValue));
                     __builder.AddAttribute(137, "oninput", EventCallback.Factory.CreateBinder<string>(this, __value => inputValue = __value, inputValue));
                     __builder.SetUpdatesAttributeName("value");
-                    __builder.AddElementReferenceCapture(138, (Action<ElementReference>)(__value => _textInput = __value));
+                    __builder.AddElementReferenceCapture(138, __value => _textInput = __value);
                     __builder.CloseElement();
                     __builder.CloseElement();
 
