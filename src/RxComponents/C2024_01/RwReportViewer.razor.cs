@@ -99,8 +99,7 @@ public class RwReportViewer : ComponentBase
                 var pdfData = await response.Content.ReadAsByteArrayAsync();
                 // The bytes go to JavaScript as a Base64 string, which grows by a third: a 3 000
                 // 000-byte file becomes a 4 000 000-character string.
-                string base64Pdf = Convert.ToBase64String(pdfData);
-                return base64Pdf;
+                return Convert.ToBase64String(pdfData);
             }
             else
             {
