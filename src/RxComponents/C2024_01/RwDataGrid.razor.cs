@@ -1199,8 +1199,7 @@ namespace JalveTec.RxComponents.C2024_01
             // EntityHelper.Filter applies them.
             if (FilterItems.Where(x => x.Condition != "in").ToList().Count > 0)
             {
-                IEnumerable<dynamic> filtered_items = EntityHelper.Filter(items, FilterItems.Where(x => x.Condition != "in").ToList()).ToList();
-                items = filtered_items;
+                items = EntityHelper.Filter(items, FilterItems.Where(x => x.Condition != "in").ToList()).ToList();
 
             }
 
