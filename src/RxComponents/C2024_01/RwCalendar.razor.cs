@@ -143,8 +143,8 @@ namespace JalveTec.RxComponents.C2024_01
                 await Task.Delay(0);
                 if (OnDateChanged.HasDelegate)
                 {
-                    CalendarEvent ctm = new() { Start = start_date, End = end_date, Id = id, };
-                    await OnDateChanged.InvokeAsync(ctm);
+                    CalendarEvent changedEvent = new() { Start = start_date, End = end_date, Id = id, };
+                    await OnDateChanged.InvokeAsync(changedEvent);
                 }
             }
             catch (Exception)
