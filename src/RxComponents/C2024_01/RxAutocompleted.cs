@@ -61,7 +61,7 @@ namespace JalveTec.RxComponents.C2024_01
                 __builder.AddAttribute(13, "class", $"input-container {inputClass}");
                 __builder.AddAttribute(14, "onfocusin", EventCallback.Factory.Create<FocusEventArgs>(this, HandleFocus));
                 __builder.AddAttribute(15, "onfocusout", EventCallback.Factory.Create<FocusEventArgs>(this, HandleFocusOut));
-                __builder.AddElementReferenceCapture(16, (Action<ElementReference>)(__value => this.containerRef = __value));
+                __builder.AddElementReferenceCapture(16, __value => this.containerRef = __value);
                 if (!Readonly && UseInput)
                 {
                     __builder.OpenElement(17, "input");
@@ -74,10 +74,10 @@ namespace JalveTec.RxComponents.C2024_01
                     __builder.AddAttribute(20, "placeholder", "Search items...");
                     __builder.AddAttribute(21, "class", "autocomplete-input");                    
                     __builder.AddAttribute(22, "value", BindConverter.FormatValue(this.inputValue));
-                    __builder.AddAttribute(23, "oninput", EventCallback.Factory.CreateBinder<string>(this, (Action<string>)(__value => this.inputValue = __value), this.inputValue));
+                    __builder.AddAttribute(23, "oninput", EventCallback.Factory.CreateBinder<string>(this, __value => this.inputValue = __value, this.inputValue));
                     __builder.SetUpdatesAttributeName("value");
 
-                        __builder.AddElementReferenceCapture(24, (Action<ElementReference>)(__value => _textInput = __value));
+                        __builder.AddElementReferenceCapture(24, __value => _textInput = __value);
                     __builder.CloseElement();
                 }
                 if (showLayer)
@@ -128,7 +128,7 @@ namespace JalveTec.RxComponents.C2024_01
                 __builder.AddAttribute(35, "class", $"autocomplete-container autocomplete-tagify d-flex flex-row gap-1 flex-wrap align-items-center {this.Class}");
                 __builder.AddAttribute(36, "onclick", "javascript:findInputControl(this);");
                 
-                int? nullable = SelectedItems?.Count;
+                int? selectedCount = SelectedItems?.Count;
                 if (SelectedItems != null && SelectedItems.Count > 0)
                 {
                     foreach (var item in SelectedItems)
@@ -161,10 +161,10 @@ namespace JalveTec.RxComponents.C2024_01
                 // Hides the typing area once the number of selected tags reaches MaxCount, which
                 // defaults to 16. When SelectedItems is null, HasValue is false, so the input
                 // stays visible.
-                __builder.AddAttribute(47, "class", $"input-container flex-grow-1 flex-shrink-1 w-100px {this.inputClass} {(nullable.GetValueOrDefault() >= this.MaxCount & nullable.HasValue ? "d-none" : "")}");
+                __builder.AddAttribute(47, "class", $"input-container flex-grow-1 flex-shrink-1 w-100px {this.inputClass} {(selectedCount.GetValueOrDefault() >= this.MaxCount & selectedCount.HasValue ? "d-none" : "")}");
                 __builder.AddAttribute(48, "onfocusin", EventCallback.Factory.Create<FocusEventArgs>(this, HandleFocus));
                 __builder.AddAttribute(49, "onfocusout", EventCallback.Factory.Create<FocusEventArgs>(this, HandleFocusOut));
-                __builder.AddElementReferenceCapture(50, (Action<ElementReference>)(__value => this.containerRef = __value));
+                __builder.AddElementReferenceCapture(50, __value => this.containerRef = __value);
                 if (!Readonly && UseInput)
                 {
                     __builder.OpenElement(51, "input");
@@ -177,9 +177,9 @@ namespace JalveTec.RxComponents.C2024_01
                     __builder.AddAttribute(54, "placeholder", "");
                     __builder.AddAttribute(55, "class", "autocomplete-input");                    
                     __builder.AddAttribute(56, "value", BindConverter.FormatValue(this.inputValue));
-                    __builder.AddAttribute(57, "oninput", EventCallback.Factory.CreateBinder<string>(this, (Action<string>)(__value => this.inputValue = __value), this.inputValue));
+                    __builder.AddAttribute(57, "oninput", EventCallback.Factory.CreateBinder<string>(this, __value => this.inputValue = __value, this.inputValue));
                     __builder.SetUpdatesAttributeName("value");
-                        __builder.AddElementReferenceCapture(58, (Action<ElementReference>)(__value => _textInput = __value));
+                        __builder.AddElementReferenceCapture(58, __value => _textInput = __value);
                     __builder.CloseElement();
                 }
                 if (showLayer)
@@ -227,7 +227,7 @@ namespace JalveTec.RxComponents.C2024_01
                 __builder.OpenElement(69, "div");
                 __builder.AddAttribute(70, "class", $"autocomplete-container autocomplete-selector autocomplete-single-selector position-relative d-flex flex-column {Class} {(Readonly ? "disabled" : "")}");
                 __builder.AddAttribute(71, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, HandleContainerClick));
-                __builder.AddElementReferenceCapture(72, (Action<ElementReference>)(__value => containerRef = __value));
+                __builder.AddElementReferenceCapture(72, __value => containerRef = __value);
                 
                 if (!showInputContainer && SelectedItems != null && SelectedItems.Count > 0)
                 {
@@ -276,7 +276,7 @@ namespace JalveTec.RxComponents.C2024_01
                     __builder.AddAttribute(98, "value", BindConverter.FormatValue(inputValue));
                     __builder.AddAttribute(99, "oninput", EventCallback.Factory.CreateBinder<string>(this, __value => inputValue = __value, inputValue));
                     __builder.SetUpdatesAttributeName("value");
-                    __builder.AddElementReferenceCapture(100, (Action<ElementReference>)(__value => _textInput = __value));
+                    __builder.AddElementReferenceCapture(100, __value => _textInput = __value);
                     __builder.CloseElement();
                     __builder.CloseElement();
 
@@ -348,7 +348,7 @@ namespace JalveTec.RxComponents.C2024_01
                 __builder.AddAttribute(122, "class", $"input-container flex-grow-1 flex-shrink-1 {inputClass}");
                 __builder.AddAttribute(123, "onfocusin", EventCallback.Factory.Create<FocusEventArgs>(this, HandleFocus));
                 __builder.AddAttribute(124, "onfocusout", EventCallback.Factory.Create<FocusEventArgs>(this, HandleFocusOut));
-                __builder.AddElementReferenceCapture(125, (Action<ElementReference>)(__value => containerRef = __value));
+                __builder.AddElementReferenceCapture(125, __value => containerRef = __value);
                 
                 if (UseInput)
                 {
@@ -365,7 +365,7 @@ namespace JalveTec.RxComponents.C2024_01
                     __builder.AddAttribute(136, "value", BindConverter.FormatValue(inputValue));
                     __builder.AddAttribute(137, "oninput", EventCallback.Factory.CreateBinder<string>(this, __value => inputValue = __value, inputValue));
                     __builder.SetUpdatesAttributeName("value");
-                    __builder.AddElementReferenceCapture(138, (Action<ElementReference>)(__value => _textInput = __value));
+                    __builder.AddElementReferenceCapture(138, __value => _textInput = __value);
                     __builder.CloseElement();
                     __builder.CloseElement();
 
@@ -507,7 +507,7 @@ namespace JalveTec.RxComponents.C2024_01
                     __builder2.AddComponentParameter(200, "Columns", ViewModel.Columns);
                     __builder2.AddComponentParameter(201, "PageSize", 50);
                     __builder2.AddComponentParameter(202, "UsePager", true);
-                    __builder2.AddComponentReferenceCapture(203, __value => { rwgrid = (RwDataGrid)__value; });
+                    __builder2.AddComponentReferenceCapture(203, __value => { FilterGrid = (RwDataGrid)__value; });
                     __builder2.CloseComponent();
                     __builder2.CloseElement();
                     __builder2.AddMarkupContent(204, "\r\n            ");
@@ -518,7 +518,7 @@ namespace JalveTec.RxComponents.C2024_01
                     __builder2.AddComponentParameter(209, "ItemsSource", ViewModel.SelectedItems);
                     __builder2.AddComponentParameter(210, "RowClass", "bg-light-primary");
                     __builder2.AddComponentParameter(211, "Columns", ViewModel.Columns);
-                    __builder2.AddComponentReferenceCapture(212, __value => { rwgrid2 = (RwDataGrid)__value; });
+                    __builder2.AddComponentReferenceCapture(212, __value => { FilterSelectedGrid = (RwDataGrid)__value; });
                     __builder2.CloseComponent();
                     __builder2.CloseElement();
                     __builder2.AddMarkupContent(213, "\r\n            ");
@@ -1189,18 +1189,17 @@ namespace JalveTec.RxComponents.C2024_01
         private async Task SelectItem(object item)
         {
             Console.WriteLine("SelectItem called");
-            var ds = this.SelectedItems;
 
             // The single modes replace the selection. The multiple modes only append items that
             // are not already selected.
             if (this.Mode == SelectionMode.SingleTagify || Mode == SelectionMode.Single || Mode == SelectionMode.SingleSelector)
             {
-                ds.Clear(); // 단일 선택 모드에서는 기존 선택을 초기화
-                ds.Add(item);                
+                SelectedItems.Clear(); // 단일 선택 모드에서는 기존 선택을 초기화
+                SelectedItems.Add(item);                
             }
             else if (!SelectedItems.Contains(item))
             {
-                ds.Add(item);
+                SelectedItems.Add(item);
             }
 
             await UI_To_ItemValue();
@@ -1276,13 +1275,13 @@ namespace JalveTec.RxComponents.C2024_01
         private bool _useFilterWindow = false;
 
         private RwWindow FilterWindow { get; set; }
-        private RwDataGrid rwgrid { get; set; }
-        private RwDataGrid rwgrid2 { get; set; }
+        private RwDataGrid FilterGrid { get; set; }
+        private RwDataGrid FilterSelectedGrid { get; set; }
         private RwTextBox FilterTextBox { get; set; }
        
         private  async void FiterWindowSearch()
         {
-            await rwgrid.DataBind(new RwGridDataBindOptions() {FilterString = this.ViewModel.Search });
+            await FilterGrid.DataBind(new RwGridDataBindOptions() {FilterString = this.ViewModel.Search });
         }
 
         private async void OnFilterWindowOpen()
@@ -1302,11 +1301,11 @@ namespace JalveTec.RxComponents.C2024_01
 
             if (e.Key == "ArrowDown")
             {
-                this.rwgrid.MoveDown();
+                this.FilterGrid.MoveDown();
             }
             else if (e.Key == "ArrowUp")
             {
-                this.rwgrid.MoveUp();
+                this.FilterGrid.MoveUp();
             }
 
             await this.InvokeAsync(StateHasChanged);
@@ -1318,11 +1317,11 @@ namespace JalveTec.RxComponents.C2024_01
 
             if (e.Key == "Enter")
             {
-                if (this.rwgrid?.SelectedItem != null)
+                if (this.FilterGrid?.SelectedItem != null)
                 {
                     // Pressing Enter on the row that is already staged first confirms it and
                     // closes the window. Pressing Enter on any other row stages that row instead.
-                    if (this.rwgrid.SelectedItem == this.ViewModel.SelectedItems.FirstOrDefault())
+                    if (this.FilterGrid.SelectedItem == this.ViewModel.SelectedItems.FirstOrDefault())
                     {
                         this.FilterWindow.Close();
                         await SelectItem(this.ViewModel.SelectedItems.FirstOrDefault());
@@ -1332,7 +1331,7 @@ namespace JalveTec.RxComponents.C2024_01
                     }
                     else
                     {
-                        this.AddFilterSelectedItem(this.rwgrid.SelectedItem);
+                        this.AddFilterSelectedItem(this.FilterGrid.SelectedItem);
                     }
                 }
             }
@@ -1345,7 +1344,7 @@ namespace JalveTec.RxComponents.C2024_01
                 if (last_item != null)
                 {
                     this.ViewModel.SelectedItems.Remove(last_item);
-                    await this.rwgrid2.DataBind();
+                    await this.FilterSelectedGrid.DataBind();
                     await this.InvokeAsync(StateHasChanged);
                 }               
                 
@@ -1373,14 +1372,14 @@ namespace JalveTec.RxComponents.C2024_01
             if (Mode == SelectionMode.SingleTagify || Mode == SelectionMode.Single)
             {
                 this.ViewModel.SelectedItems.Clear();
-                this.ViewModel.SelectedItems.Add(this.rwgrid.SelectedItem);
-                await this.rwgrid2.DataBind();
+                this.ViewModel.SelectedItems.Add(this.FilterGrid.SelectedItem);
+                await this.FilterSelectedGrid.DataBind();
                 await this.InvokeAsync(StateHasChanged);
             }
             else
             {
-                this.ViewModel.SelectedItems.Add(this.rwgrid.SelectedItem);
-                await this.rwgrid2.DataBind();
+                this.ViewModel.SelectedItems.Add(this.FilterGrid.SelectedItem);
+                await this.FilterSelectedGrid.DataBind();
                 await this.InvokeAsync(StateHasChanged);
             }
         }
@@ -1390,7 +1389,7 @@ namespace JalveTec.RxComponents.C2024_01
             // Clicking a cell replaces the staged rows with that single row in every mode.
             this.ViewModel.SelectedItems.Clear();
             this.ViewModel.SelectedItems.Add(e.Item);
-            await this.rwgrid2.DataBind();
+            await this.FilterSelectedGrid.DataBind();
             await this.InvokeAsync(StateHasChanged);        
         }
         #endregion Filter Window
