@@ -372,7 +372,7 @@ namespace JalveTec.RxComponents._2024._01
                     __builder2.AddComponentParameter(101, "ItemsSource", ViewModel.SelectedItems);
                     __builder2.AddComponentParameter(102, "RowClass", "bg-light-primary");
                     __builder2.AddComponentParameter(103, "Columns", ViewModel.Columns);
-                    __builder2.AddComponentReferenceCapture(104, __value => SelectedItemsGrid = (RwDataGrid)__value);
+                    __builder2.AddComponentReferenceCapture(104, __value => FilterSelectedGrid = (RwDataGrid)__value);
                     __builder2.CloseComponent();
                     __builder2.CloseElement();
                     __builder2.AddMarkupContent(105, "\r\n            ");
@@ -417,7 +417,7 @@ namespace JalveTec.RxComponents._2024._01
 
         #region Save ComponentId
         private RwDataGrid? FilterGrid { get; set; }
-        private RwDataGrid? SelectedItemsGrid { get; set; }
+        private RwDataGrid? FilterSelectedGrid { get; set; }
         private RwTextBox? FilterTextBox { get; set; }
 
         private async void FiterWindowSearch()
@@ -471,7 +471,7 @@ namespace JalveTec.RxComponents._2024._01
                     {
                         ViewModel.SelectedItems.Clear();
                         ViewModel.SelectedItems.Add(FilterGrid.SelectedItem);
-                        await SelectedItemsGrid.DataBind(null);
+                        await FilterSelectedGrid.DataBind(null);
                         await InvokeAsync(StateHasChanged);
                     }
                 }
@@ -479,7 +479,7 @@ namespace JalveTec.RxComponents._2024._01
             else if (e.Key == "Escape")
             {
                 ViewModel.SelectedItems.Clear();
-                await SelectedItemsGrid.DataBind(null);
+                await FilterSelectedGrid.DataBind(null);
                 await InvokeAsync(StateHasChanged);
             }
         }
@@ -500,7 +500,7 @@ namespace JalveTec.RxComponents._2024._01
         {
             ViewModel.SelectedItems.Clear();
             ViewModel.SelectedItems.Add(e.Item);
-            await SelectedItemsGrid.DataBind(null);
+            await FilterSelectedGrid.DataBind(null);
             await InvokeAsync(StateHasChanged);
         }
         #endregion
