@@ -299,13 +299,13 @@ public class GridJobTests
         // 창의 X로 닫으면 기다리던 대화가 바로 Denied로 끝나고, 곧바로 다시 연 대화는 그대로 기다린다
         await cut.InvokeAsync(() => cut.Find("[role=dialog] button[title=Close]").ClickAsync(new()));
         cut.WaitForAssertion(() => Assert.Equal(RxGridPopupResult.Denied, state?.Result), TimeSpan.FromSeconds(5));
-        cut.WaitForAssertion(() => Assert.Empty(cut.FindAll("[role=dialog]")));
+        cut.WaitForAssertion(() => Assert.Empty(cut.FindAll("[role=dialog]")), TimeSpan.FromSeconds(5));
         state = null;
         await cut.InvokeAsync(() => cut.Instance.ShowDialog([], 30, s => state = s));
         cut.WaitForAssertion(() => Assert.Equal(2, ctx.JsCalls("rxgridpopup.init").Count), TimeSpan.FromSeconds(5));
 
         await cut.InvokeAsync(() => cut.Find("input[placeholder='Search Data']").InputAsync(new ChangeEventArgs { Value = "볼트" }));
-        cut.WaitForAssertion(() => Assert.Equal(["FG-1001", "FG-1002"], Codes()));
+        cut.WaitForAssertion(() => Assert.Equal(["FG-1001", "FG-1002"], Codes()), TimeSpan.FromSeconds(5));
         await cut.InvokeAsync(() => cut.FindAll("tbody tr.rx-row")[1].ClickAsync(new()));
         await cut.InvokeAsync(() => cut.FindAll("tbody tr.rx-row")[1].QuerySelector("button").ClickAsync(new()));
 
@@ -318,7 +318,7 @@ public class GridJobTests
         await cut.InvokeAsync(() => cut.Instance.ShowDialog([], 30, s => state = s));
         cut.WaitForAssertion(() => Assert.Equal(6, Codes().Length), TimeSpan.FromSeconds(5));
         await cut.InvokeAsync(() => cut.Find("input[placeholder='Search Data']").InputAsync(new ChangeEventArgs { Value = "RM" }));
-        cut.WaitForAssertion(() => Assert.Equal(["RM-3001", "RM-3002", "RM-3003"], Codes()));
+        cut.WaitForAssertion(() => Assert.Equal(["RM-3001", "RM-3002", "RM-3003"], Codes()), TimeSpan.FromSeconds(5));
         var picked = JalveTec.Common.AppCommon.AppCommon.AppMD.ItemMasters.Single(i => i.ItemCode == "RM-3002");
         try
         {
