@@ -1077,7 +1077,7 @@ public class RxDataGrid : ComponentBase
     {
         // The column Template must really be a RenderFragment<object>. Any other delegate type
         // throws InvalidCastException here.
-        var template = (RenderFragment<object>)(object)column.Template;
+        var template = column.Template;
         return template(item);
     }
 

@@ -221,7 +221,7 @@ namespace JalveTec.RxComponents.Component
                     // A column's own Template wins. Its stored value is cast through object to
                     // RenderFragment<object>, so a template of any other type throws
                     // InvalidCastException here.
-                    RenderFragment<object> template = (RenderFragment<object>)(object)columnInfo.Template ?? _Bind_ColumnTemplate(columnInfo, false);
+                    RenderFragment<object> template = columnInfo.Template ?? _Bind_ColumnTemplate(columnInfo, false);
                     __builder2.OpenComponent<GridColumn>(58);
                     __builder2.AddAttribute(59, "Template", template);
                     __builder2.AddAttribute(60, "Field", columnInfo.FieldName);
@@ -418,7 +418,7 @@ namespace JalveTec.RxComponents.Component
                 // Footers are built for every column whenever any column sums. Columns that
                 // neither sum nor set SumText render an empty footer.
                 bool hasSum = ColumnsSource.Any(x => x.SumFunctionType == "Sum");
-                RenderFragment<object> template = (RenderFragment<object>)(object)columnInfo.Template ?? _Bind_ColumnTemplate(columnInfo, false);
+                RenderFragment<object> template = columnInfo.Template ?? _Bind_ColumnTemplate(columnInfo, false);
                 RenderFragment<FooterTemplateContext> footerTemplate = hasSum ? _Bind_ColumnFooterTemplate(columnInfo, false) : null;
                 __builder2.OpenComponent<GridColumn>(129);
                 __builder2.AddAttribute(130, "Template", template);
